@@ -1,0 +1,122 @@
+using Renci.SshNet;
+using System;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+
+namespace SMART.Models
+{
+    /// <summary>
+    /// Holds one SftpClient for its lifetime; Connect must be called before any upload, otherwise
+    /// client is null and the upload throws inside its try block and is only logged.
+    /// </summary>
+    internal class SFTPManager
+    {
+        private SftpClient client;
+        private string host;
+        private int port = 22; // Default SFTP port
+        private string username;
+        private string password;
+        private string localFilePath;
+        private string remoteDirectory;
+
+        public SFTPManager(string host, int port, string username, string password, string localFilePath, string remoteDirectory)
+        {
+            this.host = host;
+            this.port = port;
+            this.username = username;
+            this.password = password;
+            this.localFilePath = localFilePath;
+            this.remoteDirectory = remoteDirectory;
+        }
+
+        public void Connect()
+        {
+            // Each call creates a new client and does not dispose the previous one, so call
+            // Connect once per session.
+            client = new SftpClient(host, port, username, password);
+            client.Connect();
+            Alerts.LogHelper.LogInfo("Connected to SFTP server.");
+        }
+
+        public void UploadAllFilesFromRemoteDirectory()
+        {
+            // Any exception stops the whole loop: files after the failing one are neither uploaded
+            // nor moved, and remain for the next run.
+            try
+            {
+                // get all files from localFilePath
+                string[] files = System.IO.Directory.GetFiles(localFilePath);
+
+                // upload all files to remoteDirectory
+                foreach (string file in files)
+                {
+                    // open file
+                    using (FileStream fileStream = new FileStream(file, FileMode.Open))
+                    {
+                        // upload file
+                        string remoteFilePath = remoteDirectory + "/" + file.Replace(localFilePath, "");
+                        // The file is moved to done only after UploadFile returns, so a failed
+                        // upload leaves it in place to be retried.
+                        client.UploadFile(fileStream, remoteFilePath);
+                        Alerts.LogHelper.LogInfo("File uploaded to " + remoteDirectory + file);
+                    }
+
+                    // move file to done folder
+                    Utils.MoveFileToDoneFolder(file, localFilePath + "\\done\\");
+                }
+            }
+            catch (Exception ex)
+            {
+                // Only the message is logged; the caller cannot tell that the batch stopped part
+                // way.
+                Alerts.LogHelper.LogError("SFTP Client: An error occurred: " + ex.Message);
+            }
+        }
+
+        public void UploadFile(string file)
+        {
+            // The name is given without extension and ".csv" is appended, so "A1" becomes "A1.csv"
+            // under localFilePath.
+            try
+            {
+                // valore fisso aggiungere alla fine di ogni file daemon
+                file += ".csv";
+
+                // The file passed to the move below is the bare name plus ".csv", not this
+                // combined path.
+                string localFile = Path.Combine(localFilePath, file);
+                // open file
+                using (FileStream fileStream = new FileStream(localFile, FileMode.Open))
+                {
+                    // upload file
+                    string remoteFilePath = remoteDirectory + "/" + file.Replace(localFilePath, "");
+                    client.UploadFile(fileStream, remoteFilePath);
+                    Alerts.LogHelper.LogInfo("File uploaded to " + remoteDirectory + file);
+                }
+
+                // move file to done folder
+                Utils.MoveFileToDoneFolder(file, localFilePath + "\\done\\");
+            }
+            catch (Exception ex)
+            {
+                Alerts.LogHelper.LogError("SFTP Client: An error occurred: " + ex.Message);
+            }
+        }
+
+        public void Disconnect()
+        {
+            client.Disconnect();
+            Alerts.LogHelper.LogInfo("Disconnected from SFTP server.");
+        }
+
+        /// <summary>
+        /// The finalizer runs on the finalizer thread and calls Disconnect, which throws if Connect
+        /// was never called and client is null.
+        /// </summary>
+        ~SFTPManager()
+        {
+            Disconnect();
+        }
+    }
+}
