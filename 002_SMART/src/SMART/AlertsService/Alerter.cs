@@ -3,6 +3,7 @@ using CsvHelper.Configuration.Attributes;
 using DevExpress.Data.Filtering;
 using DevExpress.XtraPrinting;
 using DevExpress.Xpo;
+using DevExpress.Xpo.DB;
 using Newtonsoft.Json;
 using SMART.Alerts;
 using SMART.Alerts.Service;
@@ -2035,7 +2036,7 @@ namespace SMART.AlertsService
                 newTask.StartTime = DateTime.Now;
                 newTask.BeginHour = 0;
                 newTask.EndHour = 24;
-                newTask.TaskParameters = XmlManager<TaskParametersFiscalExpert>.SerializeAsString(taskParameters);
+                newTask.TaskParameters = SMART.Models.XmlManager<TaskParametersFiscalExpert>.SerializeAsString(taskParameters);
                 DeviceTasks deviceTasks = new DeviceTasks(session);
                 deviceTasks.DeviceId = device;
                 deviceTasks.TaskId = newTask;

@@ -5,10 +5,7 @@ using TalbeNo.SDIMassiveClient.Services;
 using SMART.AlertsService;
 using SMART.DataLayer;
 using SMART.DataLayer.DevMon;
-using SMART.IdpayAPI.Services;
 using SMART.Models;
-using SMART.Models.Proxies;
-using SMART.ReportsService.TALNONIAReports;
 using System;
 using System.Collections.Generic;
 using System.Configuration;
@@ -23,15 +20,9 @@ using System.Globalization;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
-using SMART.ReportsService.AERButton;
 using System.Diagnostics.PerformanceData;
-using SMART.ReportsService.Idpay;
-using SMART.CashRegisters;
 using DevExpress.Xpo.DB.Exceptions;
-using SMART.DataLayer.DevMonArchive;
-using SMART.ReportsService.LocalStorageReports;
 using System.Threading.Tasks;
-using TalbeNo.SDIMassiveClient.Exceptions;
 
 namespace SMART.Alerts.Service
 {

@@ -1379,7 +1379,7 @@ namespace SMART.Alerts.Service
 
             LogHelper.LogDebug(string.Format("**** COOKIES {0}: ", operation));
             CookieCollection cookieCollection = webClient.CookieContainer.GetCookies(new Uri(url));
-            foreach (Cookie cookie in cookieCollection)
+            foreach (System.Net.Cookie cookie in cookieCollection)
             {
                 LogHelper.LogDebug(string.Format("{0}={1}", cookie.Name, cookie.Value));
             }

@@ -1,5 +1,6 @@
 using System;
 using SMART.Alerts.Service;
+using SDIMassiveDownloadClient = SMART.Alerts.Service.SDIMassiveDownloadClient;
 
 namespace TalbeNo.SDIMassiveClient.Models
 {

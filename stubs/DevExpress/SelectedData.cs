@@ -1,0 +1,15 @@
+// Stand-in for DevExpress XPO's raw query results (DevExpress.Xpo.DB.SelectedData and its rows).
+namespace DevExpress.Xpo.DB {
+    public class SelectedData {
+        public SelectedData(params SelectStatementResult[] resultSet) { ResultSet = resultSet; }
+        public SelectStatementResult[] ResultSet;
+    }
+    public class SelectStatementResult {
+        public SelectStatementResult(params SelectStatementResultRow[] rows) { Rows = rows; }
+        public SelectStatementResultRow[] Rows;
+    }
+    public class SelectStatementResultRow {
+        public SelectStatementResultRow(object[] values) { Values = values; }
+        public object[] Values;
+    }
+}
