@@ -5,5 +5,9 @@ ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 bash "$ROOT/scripts/setup.sh"
 bash "$ROOT/scripts/db.sh"
 export MONO_IOMAP=all
+# The alert and report steps read the local clock (alerts go out from 10:00): run the tests in the
+# fixed-offset zone where it is now about noon.
+h=$(date -u +%-H); k=$((12 - h))
+if [ $k -ge 0 ]; then export TZ="Etc/GMT-$k"; else export TZ="Etc/GMT+$((-k))"; fi
 cd "$ROOT"
 dotnet test SMART.sln "$@"

@@ -12,7 +12,7 @@ namespace SMART.Tests
     /// <summary>A fresh test database for the run, emptied before each test that asks for it.</summary>
     public static class TestDb
     {
-        const string Name = "DevMonTest";
+        static readonly string Name = Environment.GetEnvironmentVariable("SMART_TEST_DB") ?? "DevMonTest";
         static bool created;
 
         static MySqlConnection Open(string database = null)
@@ -23,9 +23,9 @@ namespace SMART.Tests
             return c;
         }
 
-        public static void Exec(string sql, string database = Name)
+        public static void Exec(string sql, string database = "")
         {
-            using (var c = Open(database))
+            using (var c = Open(database == "" ? Name : database))
             using (var cmd = new MySqlCommand(sql, c))
                 cmd.ExecuteNonQuery();
         }
@@ -39,7 +39,7 @@ namespace SMART.Tests
                 string functions = Path.Combine(RepoRoot, "001_SMARTDataLayerDevMon", "sql", "functions.sql");
                 if (File.Exists(functions))
                     Exec(File.ReadAllText(functions));
-                XpoHelper.ConnectionString = ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString;
+                XpoHelper.ConnectionString = ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString.Replace("DevMonTest", Name);
                 XpoHelper.GetNewSession().Dispose();
                 created = true;
             }
@@ -59,14 +59,8 @@ namespace SMART.Tests
             }
         }
 
-        public static string RepoRoot
-        {
-            get
-            {
-                var d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-                while (d != null && !File.Exists(Path.Combine(d.FullName, "SMART.sln"))) d = d.Parent;
-                return d.FullName;
-            }
-        }
+        public static string RepoRoot => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(SourceFile()), "..", ".."));
+
+        static string SourceFile([System.Runtime.CompilerServices.CallerFilePath] string path = "") => path;
     }
 }
