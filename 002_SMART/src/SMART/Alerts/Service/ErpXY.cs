@@ -520,7 +520,7 @@ namespace SMART.Alerts.Service
         }
 
         /// <summary>
-        /// Fetches the detail node for each transaction one by one from a fixed host. The first
+        /// Fetches the detail node for each transaction one by one from the base URL. The first
         /// request that throws stops the whole loop silently, so the remaining transactions keep a
         /// null node.
         /// </summary>
@@ -530,7 +530,7 @@ namespace SMART.Alerts.Service
 
             foreach (var transaction in transactions)
             {
-                RestSharp.RestRequest request = new RestSharp.RestRequest("https://xypopapi.xyretail.com/_api/xyretail/dev/2024-05-01/transaction/orders/node/" + transaction.id, RestSharp.Method.Get);
+                RestSharp.RestRequest request = new RestSharp.RestRequest(this.baseUrl + "/transaction/orders/node/" + transaction.id, RestSharp.Method.Get);
                 request.AddHeader("XY-GATEWAY-KEY", this.gatewayKey);
 
                 RestSharp.RestResponse response;

@@ -1,0 +1,164 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using Newtonsoft.Json;
+using SMART.DataLayer;
+using SMART.DataLayer.DevMon;
+using Xunit;
+
+namespace SMART.Tests
+{
+    /// <summary>GetXyERPClosures against the remote-services stand-in's ERP XY API.</summary>
+    public class ErpXYTests
+    {
+        static readonly DateTime Day1 = DateTime.Today.AddDays(-2), Day2 = DateTime.Today.AddDays(-1);
+
+        [Fact]
+        public void TwoDaysOfTwoStoresGiveHeadersVatRowsAndExemptionCode()
+        {
+            using (var erp = new StandIn())
+            {
+                Seed(erp, "secret");
+                ServiceSteps.Run("GetXyERPClosures");
+                string[] expected =
+                {
+                    $"S1 {Day1:yyyyMMdd} 1 1 docs 1 12.20 | 22 2.20 10.00 12.20 -",
+                    $"S2 {Day1:yyyyMMdd} 1 1 docs 1 24.40 | 22 4.40 20.00 24.40 -",
+                    $"S1 {Day2:yyyyMMdd} 2 1 docs 2 9.10 | 0 0.00 3.00 3.00 N4",
+                    $"S1 {Day2:yyyyMMdd} 2 1 docs 2 9.10 | 22 1.10 5.00 6.10 N4",
+                    $"S2 {Day2:yyyyMMdd} 2 1 docs 1 11.00 | 10 1.00 10.00 11.00 -",
+                };
+                Assert.Equal(expected.OrderBy(x => x), Rows());
+                Assert.Equal(Day2.ToString("yyyy-MM-dd HH:mm:ss.fff"), Marker());
+
+                // The next cycle finds no day left to import: nothing is added twice.
+                ServiceSteps.Run("GetXyERPClosures");
+                Assert.Equal(expected.OrderBy(x => x), Rows());
+            }
+        }
+
+        [Fact]
+        public void WrongKeyLeavesTheMarker()
+        {
+            using (var erp = new StandIn())
+            {
+                Seed(erp, "wrong");
+                ServiceSteps.Run("GetXyERPClosures");
+                Assert.Empty(Rows());
+                Assert.Equal(Day1.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.fff"), Marker());
+            }
+        }
+
+        /// <summary>Stores S1, S2 (device SN-S1/SN-S2, register 1) of a company with the given key; the stand-in holds
+        /// five transactions over Day1 and Day2 (one exempt, N4) and S1's Day2 closure; the marker is the day before Day1.</summary>
+        static void Seed(StandIn erp, string companyKey)
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var account = new Accounts(uow) { FirstName = "Account" };
+                var company = new Companies(uow) { AccountId = account, Code = "C1", Name = "C1", ErpApiKey = companyKey };
+                foreach (var code in new[] { "S1", "S2" })
+                    new Devices(uow) { StoreId = new Stores(uow) { CompanyId = company, Code = code }, SerialNumber = "SN-" + code, CashRegister = 1, IsEnabled = true };
+                new Settings(uow) { AccountId = account, SettingName = "ERPAPIDownload", SettingValue = "True" };
+                new Settings(uow) { AccountId = account, SettingName = "ERPAPIBaseUrl", SettingValue = erp.Url };
+                new Settings(uow) { AccountId = account, SettingName = "ERPAPILastDownloadTime", SettingValue = Day1.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.fff") };
+                uow.CommitChanges();
+            }
+            erp.Write("erpxy/key.txt", "secret");
+            erp.Write("erpxy/transactions/t.json", new[]
+            {
+                Tx("t1", "S1", Day1, 1, 22, 1000, 220), Tx("t2", "S2", Day1, 1, 22, 2000, 440),
+                Tx("t3", "S1", Day2, 2, 22, 500, 110), Tx("t4", "S1", Day2, 2, 0, 300, 0, true), Tx("t5", "S2", Day2, 2, 10, 1000, 100),
+            });
+            erp.Write("erpxy/storecloses/c.json", new
+            {
+                id = "S1/2",
+                businessDate = new { year = Day2.Year.ToString(), month = Day2.Month.ToString(), day = Day2.Day.ToString() },
+                closedOn = new { date = new { dateKey = long.Parse(Day2.ToString("yyyyMMdd")) } },
+                registerTotals = new[] { new { fiscalPrinterId = "1", taxExemptTotals = new[] { new { taxExemptCode = "N4", taxExemptName = "Esente", total = 3, count = 1 } } } },
+            });
+        }
+
+        static object Tx(string id, string store, DateTime day, int zRep, decimal rate, long net, long tax, bool exempt = false) => new
+        {
+            id,
+            zRepNumber = zRep.ToString(),
+            fiscalPrinterName = "1",
+            taxExempt = exempt,
+            channel = new { id = store },
+            orderDate = new DateTimeOffset(day.Year, day.Month, day.Day, 12, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(),
+            charges = new { taxRate = rate, netAmount = new { value = net + tax }, netAmountBeforeTax = new { value = net }, taxes = new { value = tax } },
+            payments = new[] { new { type = "Cash", status = "Complete", amount = new { value = net + tax } } },
+            revenueReport = new { reportDate = new { date = new { dateKey = long.Parse(day.ToString("yyyyMMdd")) } } },
+            node = new { id, fiscalPrinterSerialNumber = "SN-" + store, orderLines = new[] { new { returned = false, taxExemptCode = exempt ? new { code = "N4", name = "Esente", id = "N4" } : null } } },
+        };
+
+        /// <summary>One line per VAT row: its header (store, day, closure, register, documents, total) and the row.</summary>
+        static string[] Rows()
+        {
+            using (var session = XpoHelper.GetNewSession())
+                return new XPCollection<ERPFiscalDayVats>(session).Select(v => FormattableString.Invariant(
+                    $"{v.ErpFiscalDayHeaderId.StoreId.Code} {v.ErpFiscalDayHeaderId.ClosureDate:yyyyMMdd} {v.ErpFiscalDayHeaderId.ClosureNumber} {v.ErpFiscalDayHeaderId.CashRegister} docs {v.ErpFiscalDayHeaderId.CommercialDocumentCount} {v.ErpFiscalDayHeaderId.TotalNetSalesVatIncluded:0.00} | {v.VatRate:0} {v.NetVatValue:0.00} {v.SalesVatExcluded:0.00} {v.NetSalesVatIncluded:0.00} {v.VatExemptionCode ?? "-"}")).OrderBy(x => x).ToArray();
+        }
+
+        static string Marker()
+        {
+            using (var session = XpoHelper.GetNewSession())
+                return session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = ?", "ERPAPILastDownloadTime")).SettingValue;
+        }
+
+        /// <summary>The remote-services stand-in (built with the solution) on a free 127.0.0.1 port, serving a temporary data folder.</summary>
+        sealed class StandIn : IDisposable
+        {
+            public readonly string Url, Data = Path.Combine(Path.GetTempPath(), "smart-erpxy-" + Guid.NewGuid().ToString("N"));
+            readonly Process process;
+
+            public StandIn()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port;
+                Directory.CreateDirectory(Data);
+                process = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{Exe()}\" --port {port} --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
+                var ready = new ManualResetEventSlim();
+                process.OutputDataReceived += (s, e) => { if (e.Data?.Contains("listening") == true) ready.Set(); };
+                process.Start();
+                process.BeginOutputReadLine();
+                Assert.True(ready.Wait(30000), "RemoteServices did not start");
+            }
+
+            /// <summary>The exe next to this test's output (artifacts layout bin/&lt;project&gt;/&lt;config&gt;), else under the stand-in's own bin.</summary>
+            static string Exe()
+            {
+                string tests = Path.GetDirectoryName(new Uri(typeof(StandIn).Assembly.CodeBase).LocalPath);
+                return new[] { Path.Combine(tests, "..", "..", "RemoteServices"), Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin") }
+                    .Where(Directory.Exists)
+                    .Select(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault())
+                    .FirstOrDefault(f => f != null) ?? throw new FileNotFoundException("RemoteServices.exe not built: build SMART.sln");
+            }
+
+            public void Write(string relative, object value)
+            {
+                string file = Path.Combine(Data, relative);
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, value as string ?? JsonConvert.SerializeObject(value));
+            }
+
+            public void Dispose()
+            {
+                if (!process.HasExited) process.Kill();
+                process.Dispose();
+                Directory.Delete(Data, true);
+            }
+        }
+    }
+}
