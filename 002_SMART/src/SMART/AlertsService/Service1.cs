@@ -68,12 +68,13 @@ namespace SMART.AlertsService
             uploadToDBTimer.Interval = 30 * 60 * 1000;     // ogni 30 minuti
             uploadToDBTimer.Enabled = true;
 
+            sdiCoopTimer = new Timer();
+            sdiCoopTimer.Elapsed += new ElapsedEventHandler(sdiCoopTimer_Tick);
+            sdiCoopTimer.Interval = AEDownloadInterval;
+            sdiCoopTimer.Enabled = true;
+
         }
 
-        /// <summary>
-        /// Never wired to an Elapsed event or enabled in OnStart, so this handler does not run as
-        /// written.
-        /// </summary>
         private void sdiCoopTimer_Tick(object sender, ElapsedEventArgs e)
         {
             try
@@ -217,9 +218,6 @@ namespace SMART.AlertsService
             {
                 DownloadManager downloadManager = new DownloadManager();
                 downloadManager.DownloadCorrispettiviFromMassiveAPI(null);
-                // Shares lastCleanupTime with CleanOldData, so a download run marks the day as
-                // cleaned.
-                lastCleanupTime = DateTime.Now;
             }
             catch (Exception ex)
             {
