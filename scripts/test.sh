@@ -4,6 +4,7 @@ set -e
 ROOT="$(cd "$(dirname "$0")/.." && pwd)"
 bash "$ROOT/scripts/setup.sh"
 bash "$ROOT/scripts/db.sh"
+bash "$ROOT/scripts/sshd.sh"
 export MONO_IOMAP=all
 # The alert and report steps read the local clock (alerts go out from 10:00): run the tests in the
 # fixed-offset zone where it is now about noon.

@@ -42,8 +42,12 @@ namespace SMART.Alerts.Service
         private const string URL_AE_FATSC = "https://ivaservizi.agenziaentrate.gov.it/dp/api";
         private const string URL_AE_TOKENB2BCOOKIE = "https://ivaservizi.agenziaentrate.gov.it/cons/cons-services/sc/tokenB2BCookie/get";
         private const string URL_AE_GETDEVICEDAYVATS = "https://ivaservizi.agenziaentrate.gov.it/cons/cons-services/rs/corrispettivi/dettaglio";
-        private const string URL_AE_API_GETCLOSURES = "https://apig-ivaservizi.agenziaentrate.gov.it/apig/v1/gestori/me/corrispettivi";
-        private const string URL_AE_API_GETDEVICES = "https://apig-ivaservizi.agenziaentrate.gov.it/apig/v1/gestori/me/dispositivi";
+        // AdE hosts: App.config settings, defaulting to the real hosts.
+        private static readonly string AE_LOGIN_HOST = System.Configuration.ConfigurationManager.AppSettings["AdELoginHost"] ?? "https://iampe.agenziaentrate.gov.it";
+        private static readonly string AE_PORTAL_HOST = System.Configuration.ConfigurationManager.AppSettings["AdEPortalHost"] ?? "https://ivaservizi.agenziaentrate.gov.it";
+        private static readonly string AE_API_HOST = System.Configuration.ConfigurationManager.AppSettings["AdEApiHost"] ?? "https://apig-ivaservizi.agenziaentrate.gov.it";
+        private static readonly string URL_AE_API_GETCLOSURES = AE_API_HOST + "/apig/v1/gestori/me/corrispettivi";
+        private static readonly string URL_AE_API_GETDEVICES = AE_API_HOST + "/apig/v1/gestori/me/dispositivi";
         private const string URL_AE_SELECT_PIVA = "https://ivaservizi.agenziaentrate.gov.it/portale/scelta-utenza-lavoro?p_auth=MWboIm3s&p_p_id=SceltaUtenzaLavoro_WAR_SceltaUtenzaLavoroportlet&p_p_lifecycle=1&p_p_state=normal&p_p_mode=view&p_p_col_id=column-1&p_p_col_count=1&_SceltaUtenzaLavoro_WAR_SceltaUtenzaLavoroportlet_javax.portlet.action=incarichiAction";
 
         private IPlaywright playwright;
@@ -311,7 +315,7 @@ namespace SMART.Alerts.Service
                 LogHelper.LogDebug("Starting page login to AE.");
                 await InitBrowserAsync();
                 LogHelper.LogInfo("Starting page login to AE.");
-                var result = await page.GotoAsync("https://iampe.agenziaentrate.gov.it/sam/UI/Login?realm=/agenziaentrate", new()
+                var result = await page.GotoAsync(AE_LOGIN_HOST + "/sam/UI/Login?realm=/agenziaentrate", new()
                 {
                     Timeout = 60_000,
                     WaitUntil = WaitUntilState.NetworkIdle
@@ -521,7 +525,7 @@ namespace SMART.Alerts.Service
             {
                 try
                 {
-                    var aeUrl = "https://apig-ivaservizi.agenziaentrate.gov.it/apig/v1/gestori/me/dispositivi/" + dispositivo.uid+"/info/qrcode";
+                    var aeUrl = URL_AE_API_GETDEVICES + "/" + dispositivo.uid+"/info/qrcode";
                     dispositivo.QRCodeImageBytes = certWebClient.DownloadData(aeUrl);
                 }
                 catch (Exception ex)
@@ -886,8 +890,8 @@ namespace SMART.Alerts.Service
                     response.Headers.ContainsKey("content-type") &&
                     response.Headers["content-type"].Contains("application/json"));
 
-            LogHelper.LogDebug("Getting to page: https://ivaservizi.agenziaentrate.gov.it/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione);
-            await page.GotoAsync("https://ivaservizi.agenziaentrate.gov.it/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione, new()
+            LogHelper.LogDebug("Getting to page: " + AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione);
+            await page.GotoAsync(AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione, new()
             {
                 Timeout = 60_000,
                 WaitUntil = WaitUntilState.NetworkIdle

@@ -1,0 +1,159 @@
+using System;
+using System.Configuration;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using DevExpress.Data.Filtering;
+using DevExpress.Xpo;
+using Newtonsoft.Json;
+using SMART.DataLayer;
+using SMART.DataLayer.DevMon;
+using Xunit;
+
+namespace SMART.Tests
+{
+    /// <summary>DownloadFromFiscalAuthority against the AdE stand-in (stubs/RemoteServices) on the port of the AdE hosts in App.config.</summary>
+    public class FiscalAuthorityTests : IDisposable
+    {
+        readonly string data = Path.Combine(Path.GetTempPath(), "smart-ade-" + Guid.NewGuid().ToString("N"));
+        Process server;
+
+        [Fact]
+        public void DownloadImportsClosuresOnce()
+        {
+            Seed("pw");
+            WriteData("ade/corrispettivi/c.json", new object[] {
+                Closure("OP1", "99MEX000001", -4, "ELABORATO", new { matricolaCassa = "99MEX000001", imponibile = "1.000,00", imposta = "220,00", resi = "10,00", annullato = "0,00",
+                    datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "1.000,00", imposta = "220,00", natura = "", progressivo = "1" },
+                        new { aliquota = "0.00", imponibile = "50,00", imposta = "0,00", natura = "Esenti", progressivo = "2" } } }),
+                Closure("OP2", "99MEX000001", -3, "ELABORATO", new { imponibile = "100,00", imposta = "22,00",
+                    datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "100,00", imposta = "22,00", natura = "", progressivo = "1" } } }),
+                Closure("OP3", "99MEX000002", -2, "SCARTATO", null) });
+            StartServer();
+
+            ServiceSteps.Run("DownloadFromFiscalAuthority");
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var headers = new XPCollection<AEDeviceDayHeaders>(uow).OrderBy(h => h.OperationId).ToList();
+                Assert.Equal(new[] { "OP1", "OP2", "OP3" }, headers.Select(h => h.OperationId));
+                Assert.Equal(new[] { "ELABORATO", "ELABORATO", "SCARTATO" }, headers.Select(h => h.State));
+                Assert.Equal(1210m, headers[0].TotalNetSalesVatIncluded);
+                Assert.Equal(DateTime.Today.AddDays(-4).AddHours(21), headers[0].CreateTime);
+                var vats = new XPCollection<AEDeviceDayVats>(uow).OrderBy(v => v.AEDeviceDayVatId).ToList();
+                Assert.Equal(new[] { "OP1", "OP1", "OP2" }, vats.Select(v => v.AEDeviceDayHeaderId.OperationId));
+                Assert.Equal(new[] { 1000m, 50m, 100m }, vats.Select(v => v.SalesVatExcluded));
+                Assert.Equal(new[] { "N4" }, vats.Where(v => v.ExemptionNature == "Esenti").Select(v => uow.GetObjectByKey<Vats>(v.VatId).EIVatExemptionCode));
+                var status = new XPCollection<RTDeviceStatus>(uow).OrderBy(s => s.DeviceId.SerialNumber).ToList();
+                Assert.Equal(new[] { "02", "01" }, status.Select(s => s.RTMainStatus));
+                Assert.Equal(new[] { null, "07" }, status.Select(s => s.RTSubStatus));
+                // The rejected closure was detected before it was transmitted: a REJ file of the second device.
+                var file = Assert.Single(new XPCollection<DeviceFiles>(uow));
+                Assert.Equal(("OP3", "REJ", "99MEX000002"), (file.OperationId, file.FileStatus, file.DeviceId.SerialNumber));
+            }
+
+            // The next run finds the same closures again: none is imported twice.
+            ServiceSteps.Run("DownloadFromFiscalAuthority");
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                Assert.Equal(3, new XPCollection<AEDeviceDayHeaders>(uow).Count);
+                Assert.Equal(3, new XPCollection<AEDeviceDayVats>(uow).Count);
+                Assert.Single(new XPCollection<DeviceFiles>(uow));
+            }
+        }
+
+        [Fact]
+        public void WrongCredentialsOpenAE1AndLeaveAE3Open()
+        {
+            Seed("wrong", "AE2", "AE3");
+            StartServer();
+
+            ServiceSteps.Run("DownloadFromFiscalAuthority");
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var open = new XPCollection<Issues>(uow, CriteriaOperator.Parse("CloseTime IS NULL")).Select(i => i.IssueTypeId.IssueTypeId).OrderBy(t => t);
+                // AE2 (password expiring) gives way to AE1; the connection issue AE3 is not closed by a failed login.
+                Assert.Equal(new[] { "AE1", "AE3" }, open);
+            }
+        }
+
+        /// <summary>An account, a company with AdE credentials and its certificate, two disabled AdE devices and the settings the download reads.</summary>
+        void Seed(string password, params string[] openIssues)
+        {
+            TestDb.Reset();
+            string certs = Path.Combine(data, "certs");
+            Directory.CreateDirectory(Path.Combine(certs, "C1"));
+            MakeCertificate(Path.Combine(certs, "C1", "Certificate.pfx"), "secret");
+            WriteData("ade/users.json", new[] { new { login = "USR0001", password = "pw", pin = "1234",
+                incarichi = new[] { new { codiceFiscale = "DLGCF0001", denominazione = "Negozi Srl", partiteIva = new[] { "01234567890" } } } } });
+            WriteData("ade/dispositivi/d.json", new[] { new { idDispositivo = "99MEX000001", uid = "u1", stato = "IN_SERVIZIO", tipologia = "RT" },
+                new { idDispositivo = "99MEX000002", uid = "u2", stato = "ATTIVATO", tipologia = "RT" } });
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var account = new Accounts(uow) { FirstName = "Account" };
+                var company = new Companies(uow) { AccountId = account, Code = "C1", Name = "Negozi Srl", VatCode = "01234567890", AELogin = "USR0001",
+                    AEPassword = password, AEPin = "1234", AECertPassphrase = "secret", AEDelegateFiscalCode = "DLGCF0001", IsEncrypted = false };
+                var store = new Stores(uow) { CompanyId = company, Code = "S1", Name = "Negozio 1" };
+                var product = new Products(uow) { Code = "RTP" };
+                for (int i = 1; i <= 2; i++)
+                    new Devices(uow) { StoreId = store, ProductId = product, SerialNumber = "99MEX00000" + i, CashRegister = i, IsAdEEnabled = true, CreateTime = DateTime.Now };
+                new Settings(uow) { SettingName = "CertificatesPath", SettingValue = certs };
+                new Settings(uow) { SettingName = "ClosureDownloadStartDate", SettingValue = DateTime.Today.AddDays(-10).ToString() };
+                new Vats(uow) { Rate = 22 };
+                new Vats(uow) { Rate = 0, EIVatExemptionCode = "N4" };
+                foreach (var type in openIssues)
+                    new Issues(uow) { CompanyId = company, IssueTypeId = uow.GetObjectByKey<IssueTypes>(type), OpenTime = DateTime.Now };
+                uow.CommitChanges();
+            }
+        }
+
+        static object Closure(string id, string device, int day, string state, object detail) => new
+        {
+            idOperazione = id, idDispositivo = device, stato = state, dettaglio = detail,
+            dataRilevazione = DateTime.Today.AddDays(day).AddHours(21).ToString("yyyy-MM-ddTHH:mm:ss"),
+            dataOraTrasmissione = DateTime.Today.AddDays(day).AddHours(22).ToString("yyyy-MM-ddTHH:mm:ss"),
+        };
+
+        void WriteData(string relative, object value)
+        {
+            string file = Path.Combine(data, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, JsonConvert.SerializeObject(value));
+        }
+
+        /// <summary>A self-signed certificate as PFX with the legacy encryption Mono reads.</summary>
+        void MakeCertificate(string pfx, string passphrase)
+        {
+            string pem = Path.Combine(data, "cert.pem");
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{pem}\" -out \"{pem}.crt\" -subj /CN=C1 -days 30");
+            Run("openssl", $"pkcs12 -export -in \"{pem}.crt\" -inkey \"{pem}\" -out \"{pfx}\" -passout pass:{passphrase} -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+        }
+
+        static void Run(string file, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, err);
+            }
+        }
+
+        /// <summary>Starts the built stand-in on the port the AdE hosts name, serving this test's data folder.</summary>
+        void StartServer()
+        {
+            int port = new Uri(ConfigurationManager.AppSettings["AdEApiHost"]).Port;
+            string exe = new[] { Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "RemoteServices") }
+                .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories))
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("RemoteServices listening", server.StandardOutput.ReadLine());
+        }
+
+        public void Dispose()
+        {
+            if (server != null && !server.HasExited) server.Kill();
+            server?.Dispose();
+            if (Directory.Exists(data)) Directory.Delete(data, true);
+        }
+    }
+}
