@@ -38,9 +38,8 @@ namespace DevExpress.Xpo {
         static object MapKey(ClassMeta c, object key) => c.Keys.Count == 1 ? Values.To(key, c.Key.StoredType) : key;
 
         internal void Track(XPLiteObject o) { if(pendingSet.Add(o)) pending.Add(o); }
-        /// <summary>The objects of a class the session holds: loaded ones and new ones.</summary>
-        internal IEnumerable<XPLiteObject> Tracked(Type t) =>
-            MapOf(t).Values.Concat(pending.Where(o => o.IsNew && t.IsInstanceOfType(o))).ToList();
+        /// <summary>The new and changed objects of a class the session holds.</summary>
+        internal IEnumerable<XPLiteObject> Tracked(Type t) => pending.Where(o => t.IsInstanceOfType(o) && !o.IsDeleted).ToList();
 
         // ---- loading ----
 
@@ -50,7 +49,7 @@ namespace DevExpress.Xpo {
             string where = q.Where(criteria) + (c.Deferred ? " AND N0.`GCRecord` IS NULL" : "");
             string order = sorting == null || sorting.Length == 0 ? "" : " ORDER BY " + string.Join(", ", sorting.Select(s => q.Column(s.PropertyName).Sql + (s.Direction == SortingDirection.Descending ? " DESC" : "")));
             string sql = "SELECT " + string.Join(", ", c.Columns.Select(m => "N0.`" + m.Column + "`")) + " FROM `" + c.Table + "` N0" + q.Joins + " WHERE " + where + order + (top > 0 ? " LIMIT " + top : "");
-            return Materialize(c, Store.Rows(sql, q.Params));
+            return Materialize(c, Store.Rows(sql, q.Params)).Where(o => !o.IsDeleted).ToList();
         }
 
         List<XPLiteObject> Materialize(ClassMeta c, List<object[]> rows) {
@@ -115,7 +114,7 @@ namespace DevExpress.Xpo {
             var q = new SqlBuilder(c);
             string where = q.Where(criteria), what = q.Expression(expression, out MemberMeta m);
             object v = Store.Rows("SELECT " + what + " FROM `" + c.Table + "` N0" + q.Joins + " WHERE " + where + (c.Deferred ? " AND N0.`GCRecord` IS NULL" : ""), q.Params)[0][0];
-            return v is DBNull ? null : m != null && !m.IsReference && !(expression is FunctionNode f && f.Name.Equals("Count", StringComparison.OrdinalIgnoreCase)) ? Values.To(v, m.Type) : v;
+            return v is DBNull ? null : m != null && !m.IsReference ? Values.To(v, m.Type) : v;
         }
 
         // ---- writing ----
@@ -175,11 +174,13 @@ namespace DevExpress.Xpo {
                     throw;
                 }
             }
-            foreach(XPLiteObject o in objects.Concat(done)) {
+            var flushed = new HashSet<XPLiteObject>(objects.Concat(done));
+            foreach(XPLiteObject o in flushed) {
                 o.Changed.Clear();
                 if(o.IsDeleted) { ClassMeta c = ClassMeta.Get(o.GetType()); MapOf(c.Type).Remove(MapKey(c, c.KeyOf(o))); }
-                if(pendingSet.Remove(o)) pending.Remove(o);
+                pendingSet.Remove(o);
             }
+            pending.RemoveAll(flushed.Contains);
         }
 
         void Write(MySqlConnection cn, MySqlTransaction tx, XPLiteObject o, HashSet<XPLiteObject> done, List<XPLiteObject> inserted) {

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace DevExpress.Xpo {
     internal static class TSql {
-        static readonly string[] StatementStarts = { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "DROP", "CREATE", "TRUNCATE", "IF", "BEGIN", "END", "ELSE", "EXEC", "PRINT" };
+        static readonly string[] StatementStarts = { "SELECT", "INSERT", "UPDATE", "DELETE", "DECLARE", "SET", "DROP", "CREATE", "TRUNCATE", "IF", "BEGIN", "END" };
 
         public static string ToMariaDb(string sql) {
             var output = new StringBuilder();
@@ -69,7 +69,7 @@ namespace DevExpress.Xpo {
                 bool split = depth == 0 && cases == 0 && StatementStarts.Contains(u) && cur.Any(x => !Blank(x) && x != ";")
                     && !(u == "SELECT" && (first == "INSERT" || first == "CREATE" || prev == "UNION" || prev == "ALL" || prev == "EXCEPT" || prev == "INTERSECT"))
                     && !(u == "SET" && first == "UPDATE");
-                if(split || first == "IF" && depth == 0 && u == "BEGIN" || first == "BEGIN" || first == "END" && cases == 0 || first == "ELSE") {
+                if(split || first == "BEGIN" || first == "END" && cases == 0) {
                     if(cur.Any(x => !Blank(x) && x != ";")) list.Add(cur);
                     cur = new List<string>();
                 }
@@ -106,7 +106,7 @@ namespace DevExpress.Xpo {
                         int n = i + 1; while(Blank(st[n])) n++;
                         string table = st[n];
                         var rest = st.Take(i).Concat(st.Skip(n + 1)).ToList();
-                        rest.Insert(0, "CREATE TEMPORARY TABLE " + table + " AS ");
+                        rest.InsertRange(0, new[] { "CREATE TEMPORARY TABLE", " ", table, " ", "AS", " " });
                         return rest;
                     }
                 }
@@ -157,7 +157,8 @@ namespace DevExpress.Xpo {
                 }
                 if(tok == "(") {
                     int close = Close(t, i);
-                    List<List<string>> args = SplitCommas(t.GetRange(i + 1, close - i - 1));
+                    List<string> inner = t.GetRange(i + 1, close - i - 1);
+                    List<List<string>> args = SplitCommas(inner);
                     string fn = prev;
                     i = close;
                     prev = ")";
@@ -165,7 +166,7 @@ namespace DevExpress.Xpo {
                     if(fn == "DATEADD") sb.Append("(" + A(2) + ", INTERVAL (" + A(1) + ") " + Part(A(0)) + ")");
                     else if(fn == "DATEDIFF") sb.Append("(" + Part(A(0)) + ", " + A(1) + ", " + A(2) + ")");
                     else if(fn == "CONVERT" && args.Count >= 2) sb.Append("(" + A(1) + " AS " + CastType(A(0)) + ")");
-                    else sb.Append("(" + string.Join(",", args.Select(a => Rewrite(a))) + ")");
+                    else sb.Append("(" + Rewrite(inner) + ")");
                     continue;
                 }
                 if(u == "DATEADD") tok = "DATE_ADD";

@@ -51,7 +51,7 @@ namespace DevExpress.Xpo {
         public static int? Compare(object a, object b) {
             if(a == null || b == null) return null;
             if(a is string || b is string) return string.Compare(To(a, typeof(string)) as string, To(b, typeof(string)) as string, StringComparison.OrdinalIgnoreCase);
-            if(a is DateTime || b is DateTime) return ((DateTime)To(a, typeof(DateTime))).CompareTo(To(b, typeof(DateTime)));
+            if(a is DateTime || b is DateTime) return To(a, typeof(DateTime)) is DateTime x && To(b, typeof(DateTime)) is DateTime y ? x.CompareTo(y) : (int?)null;
             if(a is IConvertible && b is IConvertible) return Convert.ToDecimal(a is bool x ? (x ? 1 : 0) : a, Inv).CompareTo(Convert.ToDecimal(b is bool y ? (y ? 1 : 0) : b, Inv));
             return a.Equals(b) ? 0 : 1;
         }

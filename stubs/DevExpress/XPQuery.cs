@@ -41,19 +41,32 @@ namespace DevExpress.Xpo {
         }
         internal IEnumerable<E> Run<E>(Expression expression) => new EnumerableQuery<E>(new Rewriter(session).Visit(expression)).ToList();
 
-        /// <summary>Roots become the loaded objects (LINQ to Objects), member access becomes null-safe.</summary>
+        /// <summary>Roots become the loaded objects (LINQ to Objects), member access becomes null-safe, and a DateTime?
+        /// compared with default(DateTime) matches NULL too (DateTime.MinValue is stored as NULL).</summary>
         sealed class Rewriter : ExpressionVisitor {
             readonly Session session;
             public Rewriter(Session session) { this.session = session; }
 
             protected override Expression VisitConstant(ConstantExpression node) {
-                if(node.Value != null && node.Type.IsGenericType && node.Type.GetGenericTypeDefinition() == typeof(XPQueryBase<>)) {
-                    Type t = node.Type.GetGenericArguments()[0];
+                if(node.Value is IQueryable q && q.Provider is XPQueryProvider) {
+                    Type t = q.ElementType;
                     IList all = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(t));
                     foreach(object o in session.GetObjects(t, null, null, 0)) all.Add(o);
                     return Expression.Constant(Queryable.AsQueryable((IEnumerable)all));
                 }
                 return node;
+            }
+
+            protected override Expression VisitBinary(BinaryExpression node) {
+                var b = (BinaryExpression)base.VisitBinary(node);
+                Expression x = IsMinValue(b.Right) ? b.Left : IsMinValue(b.Left) ? b.Right : null;
+                if(x?.Type != typeof(DateTime?) || b.NodeType != ExpressionType.Equal && b.NodeType != ExpressionType.NotEqual) return b;
+                Expression isNull = Expression.Equal(x, Expression.Constant(null, x.Type));
+                return b.NodeType == ExpressionType.Equal ? Expression.OrElse(isNull, b) : Expression.AndAlso(Expression.Not(isNull), b);
+            }
+            static bool IsMinValue(Expression e) {
+                while(e is UnaryExpression u && u.NodeType == ExpressionType.Convert) e = u.Operand;
+                return e is ConstantExpression c && c.Value is DateTime d && d == DateTime.MinValue;
             }
 
             protected override Expression VisitMember(MemberExpression node) {
