@@ -1,13 +1,7 @@
 using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Threading;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
-using Newtonsoft.Json;
 using SMART.DataLayer;
 using SMART.DataLayer.DevMon;
 using Xunit;
@@ -22,7 +16,7 @@ namespace SMART.Tests
         [Fact]
         public void TwoDaysOfTwoStoresGiveHeadersVatRowsAndExemptionCode()
         {
-            using (var erp = new StandIn())
+            using (var erp = new RemoteServicesStandIn())
             {
                 Seed(erp, "secret");
                 ServiceSteps.Run("GetXyERPClosures");
@@ -46,7 +40,7 @@ namespace SMART.Tests
         [Fact]
         public void WrongKeyLeavesTheMarker()
         {
-            using (var erp = new StandIn())
+            using (var erp = new RemoteServicesStandIn())
             {
                 Seed(erp, "wrong");
                 ServiceSteps.Run("GetXyERPClosures");
@@ -57,7 +51,7 @@ namespace SMART.Tests
 
         /// <summary>Stores S1, S2 (device SN-S1/SN-S2, register 1) of a company with the given key; the stand-in holds
         /// five transactions over Day1 and Day2 (one exempt, N4) and S1's Day2 closure; the marker is the day before Day1.</summary>
-        static void Seed(StandIn erp, string companyKey)
+        static void Seed(RemoteServicesStandIn erp, string companyKey)
         {
             TestDb.Reset();
             using (var uow = XpoHelper.GetNewUnitOfWork())
@@ -112,53 +106,6 @@ namespace SMART.Tests
         {
             using (var session = XpoHelper.GetNewSession())
                 return session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = ?", "ERPAPILastDownloadTime")).SettingValue;
-        }
-
-        /// <summary>The remote-services stand-in (built with the solution) on a free 127.0.0.1 port, serving a temporary data folder.</summary>
-        sealed class StandIn : IDisposable
-        {
-            public readonly string Url, Data = Path.Combine(Path.GetTempPath(), "smart-erpxy-" + Guid.NewGuid().ToString("N"));
-            readonly Process process;
-
-            public StandIn()
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-                Url = "http://127.0.0.1:" + port;
-                Directory.CreateDirectory(Data);
-                process = new Process { StartInfo = new ProcessStartInfo("mono", $"\"{Exe()}\" --port {port} --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true } };
-                var ready = new ManualResetEventSlim();
-                process.OutputDataReceived += (s, e) => { if (e.Data?.Contains("listening") == true) ready.Set(); };
-                process.Start();
-                process.BeginOutputReadLine();
-                Assert.True(ready.Wait(30000), "RemoteServices did not start");
-            }
-
-            /// <summary>The exe next to this test's output (artifacts layout bin/&lt;project&gt;/&lt;config&gt;), else under the stand-in's own bin.</summary>
-            static string Exe()
-            {
-                string tests = Path.GetDirectoryName(new Uri(typeof(StandIn).Assembly.CodeBase).LocalPath);
-                return new[] { Path.Combine(tests, "..", "..", "RemoteServices"), Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin") }
-                    .Where(Directory.Exists)
-                    .Select(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault())
-                    .FirstOrDefault(f => f != null) ?? throw new FileNotFoundException("RemoteServices.exe not built: build SMART.sln");
-            }
-
-            public void Write(string relative, object value)
-            {
-                string file = Path.Combine(Data, relative);
-                Directory.CreateDirectory(Path.GetDirectoryName(file));
-                File.WriteAllText(file, value as string ?? JsonConvert.SerializeObject(value));
-            }
-
-            public void Dispose()
-            {
-                if (!process.HasExited) process.Kill();
-                process.Dispose();
-                Directory.Delete(Data, true);
-            }
         }
     }
 }

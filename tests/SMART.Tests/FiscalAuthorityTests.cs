@@ -1,11 +1,9 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
-using Newtonsoft.Json;
 using SMART.DataLayer;
 using SMART.DataLayer.DevMon;
 using Xunit;
@@ -15,21 +13,19 @@ namespace SMART.Tests
     /// <summary>DownloadFromFiscalAuthority against the AdE stand-in (stubs/RemoteServices) on the port of the AdE hosts in App.config.</summary>
     public class FiscalAuthorityTests : IDisposable
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "smart-ade-" + Guid.NewGuid().ToString("N"));
-        Process server;
+        RemoteServicesStandIn ade;
 
         [Fact]
         public void DownloadImportsClosuresOnce()
         {
             Seed("pw");
-            WriteData("ade/corrispettivi/c.json", new object[] {
+            ade.Write("ade/corrispettivi/c.json", new object[] {
                 Closure("OP1", "99MEX000001", -4, "ELABORATO", new { matricolaCassa = "99MEX000001", imponibile = "1.000,00", imposta = "220,00", resi = "10,00", annullato = "0,00",
                     datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "1.000,00", imposta = "220,00", natura = "", progressivo = "1" },
                         new { aliquota = "0.00", imponibile = "50,00", imposta = "0,00", natura = "Esenti", progressivo = "2" } } }),
                 Closure("OP2", "99MEX000001", -3, "ELABORATO", new { imponibile = "100,00", imposta = "22,00",
                     datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "100,00", imposta = "22,00", natura = "", progressivo = "1" } } }),
                 Closure("OP3", "99MEX000002", -2, "SCARTATO", null) });
-            StartServer();
 
             ServiceSteps.Run("DownloadFromFiscalAuthority");
             using (var uow = XpoHelper.GetNewUnitOfWork())
@@ -65,7 +61,6 @@ namespace SMART.Tests
         public void WrongCredentialsOpenAE1AndLeaveAE3Open()
         {
             Seed("wrong", "AE2", "AE3");
-            StartServer();
 
             ServiceSteps.Run("DownloadFromFiscalAuthority");
             using (var uow = XpoHelper.GetNewUnitOfWork())
@@ -80,12 +75,12 @@ namespace SMART.Tests
         void Seed(string password, params string[] openIssues)
         {
             TestDb.Reset();
-            string certs = Path.Combine(data, "certs");
-            Directory.CreateDirectory(Path.Combine(certs, "C1"));
-            MakeCertificate(Path.Combine(certs, "C1", "Certificate.pfx"), "secret");
-            WriteData("ade/users.json", new[] { new { login = "USR0001", password = "pw", pin = "1234",
+            ade = new RemoteServicesStandIn(new Uri(ConfigurationManager.AppSettings["AdEApiHost"]).Port);
+            string certs = Path.Combine(ade.Data, "certs");
+            RemoteServicesStandIn.MakePfx(Path.Combine(certs, "C1", "Certificate.pfx"), "C1", "secret");
+            ade.Write("ade/users.json", new[] { new { login = "USR0001", password = "pw", pin = "1234",
                 incarichi = new[] { new { codiceFiscale = "DLGCF0001", denominazione = "Negozi Srl", partiteIva = new[] { "01234567890" } } } } });
-            WriteData("ade/dispositivi/d.json", new[] { new { idDispositivo = "99MEX000001", uid = "u1", stato = "IN_SERVIZIO", tipologia = "RT" },
+            ade.Write("ade/dispositivi/d.json", new[] { new { idDispositivo = "99MEX000001", uid = "u1", stato = "IN_SERVIZIO", tipologia = "RT" },
                 new { idDispositivo = "99MEX000002", uid = "u2", stato = "ATTIVATO", tipologia = "RT" } });
             using (var uow = XpoHelper.GetNewUnitOfWork())
             {
@@ -113,47 +108,6 @@ namespace SMART.Tests
             dataOraTrasmissione = DateTime.Today.AddDays(day).AddHours(22).ToString("yyyy-MM-ddTHH:mm:ss"),
         };
 
-        void WriteData(string relative, object value)
-        {
-            string file = Path.Combine(data, relative);
-            Directory.CreateDirectory(Path.GetDirectoryName(file));
-            File.WriteAllText(file, JsonConvert.SerializeObject(value));
-        }
-
-        /// <summary>A self-signed certificate as PFX with the legacy encryption Mono reads.</summary>
-        void MakeCertificate(string pfx, string passphrase)
-        {
-            string pem = Path.Combine(data, "cert.pem");
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -keyout \"{pem}\" -out \"{pem}.crt\" -subj /CN=C1 -days 30");
-            Run("openssl", $"pkcs12 -export -in \"{pem}.crt\" -inkey \"{pem}\" -out \"{pfx}\" -passout pass:{passphrase} -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-        }
-
-        static void Run(string file, string args)
-        {
-            using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true }))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, err);
-            }
-        }
-
-        /// <summary>Starts the built stand-in on the port the AdE hosts name, serving this test's data folder.</summary>
-        void StartServer()
-        {
-            int port = new Uri(ConfigurationManager.AppSettings["AdEApiHost"]).Port;
-            string exe = new[] { Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin"), Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "RemoteServices") }
-                .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories))
-                .OrderByDescending(File.GetLastWriteTimeUtc).First();
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.StartsWith("RemoteServices listening", server.StandardOutput.ReadLine());
-        }
-
-        public void Dispose()
-        {
-            if (server != null && !server.HasExited) server.Kill();
-            server?.Dispose();
-            if (Directory.Exists(data)) Directory.Delete(data, true);
-        }
+        public void Dispose() => ade?.Dispose();
     }
 }

@@ -1,12 +1,16 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
 using SMART.AlertsService;
+using Xunit;
 
 namespace SMART.Tests
 {
@@ -113,5 +117,68 @@ namespace SMART.Tests
         }
 
         public void Dispose() => listener.Close();
+    }
+
+    /// <summary>The remote-services stand-in (stubs/RemoteServices, built with the solution) on a 127.0.0.1 port
+    /// (a free one unless given), serving a temporary data folder that the test writes.</summary>
+    public sealed class RemoteServicesStandIn : IDisposable
+    {
+        public readonly string Url, Data = Path.Combine(Path.GetTempPath(), "smart-remote-" + Guid.NewGuid().ToString("N"));
+        readonly Process process;
+
+        public RemoteServicesStandIn(int port = 0)
+        {
+            if (port == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
+            Url = "http://127.0.0.1:" + port;
+            Directory.CreateDirectory(Data);
+            string exe = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "RemoteServices"), Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin") }
+                .Where(Directory.Exists).SelectMany(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories))
+                .OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault() ?? throw new FileNotFoundException("RemoteServices.exe not built: build SMART.sln");
+            process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.StartsWith("RemoteServices listening", process.StandardOutput.ReadLine());
+        }
+
+        /// <summary>Writes a data file: a string as it is, anything else as JSON.</summary>
+        public void Write(string relative, object value)
+        {
+            string file = Path.Combine(Data, relative);
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            File.WriteAllText(file, value as string ?? JsonConvert.SerializeObject(value));
+        }
+
+        /// <summary>A self-signed certificate in a PFX with the legacy encryption Mono reads.</summary>
+        public static void MakePfx(string pfx, string name, string password)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(pfx));
+            string pem = pfx + ".pem";
+            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN={name}\" -keyout \"{pem}\" -out \"{pem}.crt\"");
+            Run("openssl", $"pkcs12 -export -in \"{pem}.crt\" -inkey \"{pem}\" -out \"{pfx}\" -passout pass:{password} -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
+            File.Delete(pem);
+            File.Delete(pem + ".crt");
+        }
+
+        static void Run(string file, string args)
+        {
+            using (var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true }))
+            {
+                string err = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                Assert.True(p.ExitCode == 0, file + " " + args + ": " + err);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited) process.Kill();
+            process.WaitForExit();
+            process.Dispose();
+            Directory.Delete(Data, true);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using DevExpress.Data.Filtering;
@@ -13,62 +12,24 @@ namespace SMART.Tests
 {
     /// <summary>
     /// The stand-in server (SDI "servizi massivi" + EU-QES) on the port that tests/SMART.Tests/App.config names,
-    /// with a data folder of its own, the SDI client certificate where App.config looks for it and the signer's.
+    /// with the SDI client certificate where App.config looks for it and the signer's.
     /// </summary>
     public sealed class SdiStandIn : IDisposable
     {
-        const string CertDir = "/var/tmp/smart-tests/sdi";
-        public readonly string Data = Path.Combine(Path.GetTempPath(), "smart-sdi-" + Guid.NewGuid().ToString("N"));
-        readonly Process server;
+        public readonly RemoteServicesStandIn Server = new RemoteServicesStandIn(new Uri(ConfigurationManager.AppSettings["EUQES:Local:BaseUrl"]).Port);
+        public string Data => Server.Data;
 
         public SdiStandIn()
         {
-            Directory.CreateDirectory(CertDir);
-            Directory.CreateDirectory(Path.Combine(Data, "euqes"));
-            Directory.CreateDirectory(Path.Combine(Data, "sdi", "corrispettivi"));
-            MakePfx(Path.Combine(CertDir, "client.p12"), "SMART SDI client");
-            MakePfx(Path.Combine(Data, "euqes", "signer.pfx"), "SMART EU-QES signer");
-            File.WriteAllText(Path.Combine(Data, "euqes", "signer-password.txt"), "smart");
+            RemoteServicesStandIn.MakePfx("/var/tmp/smart-tests/sdi/client.p12", "SMART SDI client", "smart");
+            RemoteServicesStandIn.MakePfx(Path.Combine(Data, "euqes", "signer.pfx"), "SMART EU-QES signer", "smart");
+            Server.Write("euqes/signer-password.txt", "smart");
             // The plain values of the encrypted EUQES:Local:Certificate* keys in App.config.
-            File.WriteAllText(Path.Combine(Data, "euqes", "account.json"), "{\"username\":\"smart-signer\",\"password\":\"smart-signer-password\"}");
-
-            int port = new Uri(ConfigurationManager.AppSettings["EUQES:Local:BaseUrl"]).Port;
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{ServerExe()}\" --port {port} --data \"{Data}\"")
-            { UseShellExecute = false, RedirectStandardOutput = true });
-            Assert.StartsWith("RemoteServices listening", server.StandardOutput.ReadLine());
+            Server.Write("euqes/account.json", "{\"username\":\"smart-signer\",\"password\":\"smart-signer-password\"}");
+            Directory.CreateDirectory(Path.Combine(Data, "sdi", "corrispettivi"));
         }
 
-        /// <summary>A self-signed certificate in a PFX with the legacy encryption Mono reads (password "smart").</summary>
-        static void MakePfx(string pfx, string name)
-        {
-            string pem = pfx + ".pem";
-            Run("openssl", $"req -x509 -newkey rsa:2048 -nodes -days 30 -subj \"/CN={name}\" -keyout \"{pem}\" -out \"{pem}.crt\"");
-            Run("openssl", $"pkcs12 -export -in \"{pem}.crt\" -inkey \"{pem}\" -out \"{pfx}\" -passout pass:smart -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1");
-            File.Delete(pem);
-            File.Delete(pem + ".crt");
-        }
-
-        static void Run(string file, string args)
-        {
-            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardError = true });
-            string err = p.StandardError.ReadToEnd();
-            p.WaitForExit();
-            if (p.ExitCode != 0) throw new Exception(file + " " + args + ": " + err);
-        }
-
-        /// <summary>The stand-in built beside the tests (artifacts layout), else in its own bin folder (built with SMART.sln).</summary>
-        static string ServerExe() =>
-            new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "RemoteServices"), Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin") }
-                .Where(Directory.Exists)
-                .Select(d => Directory.GetFiles(d, "RemoteServices.exe", SearchOption.AllDirectories).OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault())
-                .FirstOrDefault(f => f != null) ?? throw new FileNotFoundException("RemoteServices.exe not built: build SMART.sln");
-
-        public void Dispose()
-        {
-            server.Kill();
-            server.WaitForExit();
-            Directory.Delete(Data, true);
-        }
+        public void Dispose() => Server.Dispose();
     }
 
     public class SdiMassiveTests : IClassFixture<SdiStandIn>
