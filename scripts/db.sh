@@ -26,6 +26,6 @@ GRANT ALL PRIVILEGES ON *.* TO 'smart'@'127.0.0.1';
 GRANT ALL PRIVILEGES ON *.* TO 'smart'@'localhost';
 SET GLOBAL log_bin_trust_function_creators = 1;
 SQL
-if [ -f "$ROOT/001_SMARTDataLayerDevMon/sql/functions.sql" ]; then
-  mariadb --socket="$SOCK" -uroot "$DB" < "$ROOT/001_SMARTDataLayerDevMon/sql/functions.sql"
-fi
+for f in "$ROOT"/001_SMARTDataLayerDevMon/sql/*.sql; do
+  [ -f "$f" ] && mariadb --socket="$SOCK" -uroot "$DB" < "$f"
+done

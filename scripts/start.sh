@@ -6,6 +6,8 @@ bash "$ROOT/scripts/setup.sh"
 bash "$ROOT/scripts/db.sh"
 bash "$ROOT/scripts/sshd.sh"
 export MONO_IOMAP=all
+# The folders the seeded settings (001_SMARTDataLayerDevMon/sql/Settings.sql) name.
+mkdir -p /var/tmp/smart/reports /var/tmp/smart/csv /var/tmp/smart/devicefiles /var/tmp/smart/certificates
 cd "$ROOT"
 dotnet build 002_SMART/SMART.AlertsService.csproj -c Release
 # The stand-in for the remote services (stubs/RemoteServices) on the port App.config names, unless already up.

@@ -36,9 +36,8 @@ namespace SMART.Tests
             if (!created)
             {
                 Exec("DROP DATABASE IF EXISTS " + Name + "; CREATE DATABASE " + Name, null);
-                string functions = Path.Combine(RepoRoot, "001_SMARTDataLayerDevMon", "sql", "functions.sql");
-                if (File.Exists(functions))
-                    Exec(File.ReadAllText(functions));
+                foreach (string file in Directory.GetFiles(Path.Combine(RepoRoot, "001_SMARTDataLayerDevMon", "sql"), "*.sql"))
+                    Exec(File.ReadAllText(file));
                 XpoHelper.ConnectionString = ConfigurationManager.ConnectionStrings["DefaultConnection"].ConnectionString.Replace("DevMonTest", Name);
                 XpoHelper.GetNewSession().Dispose();
                 created = true;
