@@ -1,0 +1,33 @@
+-- Reference rows of the issue types the service raises, by the codes it looks up (IssueManager's ISSUE_* constants).
+-- The table is created here when the service has not created it yet; the service adds the columns it lacks.
+CREATE TABLE IF NOT EXISTS IssueTypes (IssueTypeId VARCHAR(3) NOT NULL, Name VARCHAR(100) NULL, PRIMARY KEY (IssueTypeId));
+INSERT IGNORE INTO IssueTypes (IssueTypeId, Name) VALUES
+('NRD', 'Nessuna lettura recente'),
+('DIF', 'Differenze di IVA'),
+('REJ', 'File rifiutati'),
+('COR', 'File corrotti'),
+('TSN', 'File da inviare'),
+('NLS', 'Nessuna licenza'),
+('DGF', 'Memoria DGFE piena'),
+('AE1', 'Credenziali AdE non valide'),
+('AE2', 'Password AdE in scadenza'),
+('AE3', 'Errore di connessione AdE'),
+('AE4', 'Dispositivo non trovato in AdE'),
+('AE5', 'Nessuna lettura AdE recente'),
+('AE6', 'IVA AdE diverse dai reparti'),
+('SNM', 'Numero di serie diverso'),
+('NFV', 'Verifica fiscale in scadenza'),
+('EFV', 'Verifica fiscale scaduta'),
+('NRV', 'Nessuna chiusura fiscale recente'),
+('TNS', 'Ora della stampante non sincronizzata'),
+('L6L', 'Meno di 6 codici lotteria'),
+('NLC', 'Nessun codice lotteria'),
+('EXM', 'Memoria in esaurimento'),
+('CSB', 'Sequenza delle chiusure interrotta'),
+('MZR', 'Chiusura mancante'),
+('DNE', 'DGFE non esportato'),
+('CLR', 'Limite delle chiusure raggiunto'),
+('CNR', 'Limite delle chiusure quasi raggiunto'),
+('ECD', 'Certificato scaduto'),
+('NCD', 'Certificato in scadenza'),
+('LEX', 'Licenza scaduta');
