@@ -7,6 +7,7 @@ command -v mono-service >/dev/null 2>&1 || need+=(mono-4.0-service)
 command -v mariadbd >/dev/null 2>&1 || need+=(mariadb-server)
 command -v chromium >/dev/null 2>&1 || need+=(chromium)
 command -v /usr/sbin/sshd >/dev/null 2>&1 || need+=(openssh-server)
+command -v openssl >/dev/null 2>&1 || need+=(openssl)
 if [ ${#need[@]} -gt 0 ]; then
   export DEBIAN_FRONTEND=noninteractive
   apt-get update -q
