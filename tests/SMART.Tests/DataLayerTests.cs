@@ -5,31 +5,73 @@ using Xunit;
 
 namespace SMART.Tests
 {
+    /// <summary>The data layer's own rules, through XpoHelper on MariaDB.</summary>
     public class DataLayerTests
     {
         [Fact]
-        public void PersistentClassesRoundTripThroughXpoHelper()
+        public void WithoutALicenceNoDeviceIsCountedAndAnEmptyKeyIsRefused()
         {
             TestDb.Reset();
-            int accountId;
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var account = new Accounts(uow) { FirstName = "Account" };
+                uow.CommitChanges();
+                Assert.Equal(0, Licenses.GetDeviceCount(uow, account.AccountId));
+                Assert.False(Licenses.DecodeLicenseKey(account, "").isValid);
+            }
+        }
+
+        [Fact]
+        public void UserPermissionIsFoundThroughItsRoles()
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var user = new AspNetUsers(uow) { Id = "u1", UserName = "user" };
+                var role = new AspNetRoles(uow) { Id = "r1", Name = "Role" };
+                new AspNetUserRoles(uow) { UserId = user, RoleId = role };
+                new RolePermissions(uow) { RoleId = role, PermissionId = new Permissions(uow) { PermissionId = 7, Name = "Reports" } };
+                new AspNetRoles(uow) { Id = "r2", Name = "Other" }.RolePermissionsCollection.Add(new RolePermissions(uow) { PermissionId = new Permissions(uow) { PermissionId = 8, Name = "Admin" } });
+                uow.CommitChanges();
+            }
+            using (var session = XpoHelper.GetNewSession())
+            {
+                var user = session.GetObjectByKey<AspNetUsers>("u1");
+                Assert.True(user.HasPermission("REPORTS"));
+                Assert.False(user.HasPermission("Admin"));
+            }
+        }
+
+        [Fact]
+        public void DitronPasswordOverrideRoundTripsThroughDeviceSettingsAndIssueCompanyFallsBackToTheStore()
+        {
+            TestDb.Reset();
+            int deviceId;
             using (var uow = XpoHelper.GetNewUnitOfWork())
             {
                 var account = new Accounts(uow) { FirstName = "Account" };
                 var company = new Companies(uow) { AccountId = account, Code = "C1" };
-                var store = new Stores(uow) { CompanyId = company, Code = "S1" };
-                new Devices(uow) { StoreId = store, SerialNumber = "99MEX000001", IsEnabled = true };
-                new Licenses(uow) { AccountId = account, LicenseKey = "" };
+                var product = new Products(uow) { Code = "RTP", ProducerId = new Producers(uow) { Code = "DTR" } };
+                var device = new Devices(uow) { StoreId = new Stores(uow) { CompanyId = company, Code = "S1" }, ProductId = product,
+                    DataCollectorId = new DataCollectors(uow) { AccountId = account }, SerialNumber = "DT1" };
+                new Settings(uow) { SettingName = "DitronUpdateFirmwarePassword", SettingValue = "default" };
+                new Issues(uow) { DeviceId = device };
                 uow.CommitChanges();
-                accountId = account.AccountId;
+                deviceId = device.DeviceId;
+                Assert.Equal("default", device.DitronUpdateFirmwarePassword);
+                device.DitronUpdateFirmwarePassword = "override";
+                uow.CommitChanges();
+            }
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var device = uow.GetObjectByKey<Devices>(deviceId);
+                Assert.Equal("override", device.DitronUpdateFirmwarePassword);
+                Assert.Equal("C1", uow.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ?", deviceId)).Company.Code);
+                device.DitronUpdateFirmwarePassword = "";
+                uow.CommitChanges();
             }
             using (var session = XpoHelper.GetNewSession())
-            {
-                var device = session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", "99MEX000001"));
-                Assert.Equal(accountId, device.StoreId.CompanyId.AccountId.AccountId);
-                Assert.Single(device.StoreId.DevicesCollection);
-                // No valid licence key: the licence check counts no device.
-                Assert.Equal(0, Licenses.GetDeviceCount(session, accountId));
-            }
+                Assert.Equal("default", session.GetObjectByKey<Devices>(deviceId).DitronUpdateFirmwarePassword);
         }
     }
 }
