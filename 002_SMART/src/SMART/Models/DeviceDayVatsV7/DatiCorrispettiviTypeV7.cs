@@ -2,7 +2,8 @@ namespace SMART.Models.DeviceDayVatsV7
 {
     /// <summary>
     /// Root of the daily takings file with Totali (the other classes of this schema are in
-    /// DeviceDayVatsV7.cs). Only the root is namespaced; its children are unqualified.
+    /// DeviceDayVatsV7.cs; Trasmissione is the older schema's, SMART.Models.TrasmissioneType). Only the
+    /// root is namespaced; its children are unqualified.
     /// </summary>
     [System.Serializable()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
@@ -22,26 +23,5 @@ namespace SMART.Models.DeviceDayVatsV7
 
         [System.Xml.Serialization.XmlElementAttribute("InterventoTecnico", Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
         public InterventoTecnicoType[] InterventoTecnico { get; set; }
-    }
-
-    [System.Serializable()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://ivaservizi.agenziaentrate.gov.it/docs/xsd/corrispettivi/dati/v1.0")]
-    public class TrasmissioneType
-    {
-        [System.Xml.Serialization.XmlElementAttribute(Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public string Progressivo { get; set; }
-
-        [System.Xml.Serialization.XmlElementAttribute(Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public DispositivoType Dispositivo { get; set; }
-    }
-
-    [System.Serializable()]
-    [System.ComponentModel.DesignerCategoryAttribute("code")]
-    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://ivaservizi.agenziaentrate.gov.it/docs/xsd/corrispettivi/dati/v1.0")]
-    public class DispositivoType
-    {
-        [System.Xml.Serialization.XmlElementAttribute(Form = System.Xml.Schema.XmlSchemaForm.Unqualified)]
-        public string IdDispositivo { get; set; }
     }
 }
