@@ -20,7 +20,7 @@ namespace DevExpress.Data.Filtering {
     /// <summary>Op: NOT, ISNULL, NOTNULL.</summary>
     internal sealed class UnaryNode : CriteriaOperator { public string Op; public CriteriaOperator Operand; }
     internal sealed class InNode : CriteriaOperator { public CriteriaOperator Operand; public List<CriteriaOperator> Items; }
-    /// <summary>Functions (Contains, StartsWith, EndsWith, GetYear, GetMonth, GetDay, IsNull…) and aggregates (Max, Min, Sum, Avg, Count).</summary>
+    /// <summary>Functions (Contains, GetYear, GetMonth) and the aggregate Max.</summary>
     internal sealed class FunctionNode : CriteriaOperator { public string Name; public List<CriteriaOperator> Args; }
 
     internal sealed class Parser {

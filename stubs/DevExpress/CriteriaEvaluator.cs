@@ -60,15 +60,8 @@ namespace DevExpress.Xpo {
                     string s0 = args[0] as string, s1 = args.Length > 1 ? args[1]?.ToString() : null;
                     switch(f.Name.ToUpperInvariant()) {
                         case "CONTAINS": return s1 == null ? (bool?)null : s0.IndexOf(s1, StringComparison.OrdinalIgnoreCase) >= 0;
-                        case "STARTSWITH": return s1 == null ? (bool?)null : s0.StartsWith(s1, StringComparison.OrdinalIgnoreCase);
-                        case "ENDSWITH": return s1 == null ? (bool?)null : s0.EndsWith(s1, StringComparison.OrdinalIgnoreCase);
                         case "GETYEAR": return ((DateTime)args[0]).Year;
                         case "GETMONTH": return ((DateTime)args[0]).Month;
-                        case "GETDAY": return ((DateTime)args[0]).Day;
-                        case "GETDATE": return ((DateTime)args[0]).Date;
-                        case "LEN": return s0.Length;
-                        case "UPPER": return s0.ToUpperInvariant();
-                        case "LOWER": return s0.ToLowerInvariant();
                     }
                     throw new NotSupportedException("Criteria function " + f.Name);
                 }

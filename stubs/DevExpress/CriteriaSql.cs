@@ -70,18 +70,9 @@ namespace DevExpress.Xpo {
                     var args = f.Args.Select(a => Expression(a, out _)).ToList();
                     switch(f.Name.ToUpperInvariant()) {
                         case "CONTAINS": return "(" + args[0] + " LIKE CONCAT('%', " + args[1] + ", '%'))";
-                        case "STARTSWITH": return "(" + args[0] + " LIKE CONCAT(" + args[1] + ", '%'))";
-                        case "ENDSWITH": return "(" + args[0] + " LIKE CONCAT('%', " + args[1] + "))";
                         case "GETYEAR": return "YEAR(" + args[0] + ")";
                         case "GETMONTH": return "MONTH(" + args[0] + ")";
-                        case "GETDAY": return "DAY(" + args[0] + ")";
-                        case "GETDATE": return "DATE(" + args[0] + ")";
-                        case "ISNULL": return args.Count == 1 ? "(" + args[0] + " IS NULL)" : "IFNULL(" + args[0] + ", " + args[1] + ")";
-                        case "LEN": return "CHAR_LENGTH(" + args[0] + ")";
-                        case "UPPER": return "UPPER(" + args[0] + ")";
-                        case "LOWER": return "LOWER(" + args[0] + ")";
-                        case "COUNT": return args.Count == 0 ? "COUNT(*)" : "COUNT(" + args[0] + ")";
-                        case "MAX": case "MIN": case "SUM": case "AVG":
+                        case "MAX":
                             if(f.Args[0] is PropertyNode fp) member = Column(fp.Path).Member;
                             return f.Name.ToUpperInvariant() + "(" + args[0] + ")";
                     }

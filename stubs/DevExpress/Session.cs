@@ -145,8 +145,7 @@ namespace DevExpress.Xpo {
             ClassMeta c = Meta(o.GetType());
             foreach(MemberMeta coll in c.Collections.Where(m => m.Aggregated))
                 foreach(XPLiteObject child in (XPBaseCollection)coll.Get(o)) MarkDeleted(child, deleted);
-            foreach(MemberMeta r in c.Columns.Where(m => m.IsReference && m.Association != null))
-                (r.Get(o) as XPLiteObject)?.LoadedCollection(r.Opposite)?.Detach(o);
+            o.DetachFromOwners();
         }
 
         /// <summary>Writes objects in one transaction: inserts (referenced new objects first), updates, deletes.</summary>
@@ -219,8 +218,7 @@ namespace DevExpress.Xpo {
                 ClassMeta c = Meta(o.GetType());
                 if(o.IsNew) {
                     o.IsDeleted = true;
-                    foreach(MemberMeta r in c.Columns.Where(m => m.IsReference && m.Association != null))
-                        (r.Get(o) as XPLiteObject)?.LoadedCollection(r.Opposite)?.Detach(o);
+                    o.DetachFromOwners();
                 } else {
                     o.IsDeleted = false;
                     o.Changed.Clear();

@@ -1,6 +1,6 @@
 // Stand-in for SQL Server's dialect: the raw T-SQL the code sends, rewritten for MariaDB by general rules:
 // dbo. dropped, [x] → `x`, TOP n → LIMIT n, DECLARE @v T = e → SET @v = CAST(e AS T), SELECT … INTO #t → CREATE TEMPORARY
-// TABLE t AS SELECT …, DROP TABLE #t → DROP TEMPORARY TABLE t, GETDATE, DATEADD, DATEDIFF, ISNULL, CONVERT(T, x),
+// TABLE t AS SELECT …, DROP TABLE #t → DROP TEMPORARY TABLE t, GETDATE, DATEADD, ISNULL, CONVERT(T, x),
 // 'yyyy-MM-dd HH:mm:ss:fff' literals, IF … BEGIN … END → IF … THEN … END IF, and ';' between the statements of a batch.
 using System;
 using System.Collections.Generic;
@@ -164,13 +164,11 @@ namespace DevExpress.Xpo {
                     prev = ")";
                     string A(int k) => Rewrite(args[k]).Trim();
                     if(fn == "DATEADD") sb.Append("(" + A(2) + ", INTERVAL (" + A(1) + ") " + Part(A(0)) + ")");
-                    else if(fn == "DATEDIFF") sb.Append("(" + Part(A(0)) + ", " + A(1) + ", " + A(2) + ")");
                     else if(fn == "CONVERT" && args.Count >= 2) sb.Append("(" + A(1) + " AS " + CastType(A(0)) + ")");
                     else sb.Append("(" + Rewrite(inner) + ")");
                     continue;
                 }
                 if(u == "DATEADD") tok = "DATE_ADD";
-                else if(u == "DATEDIFF") tok = "TIMESTAMPDIFF";
                 else if(u == "CONVERT" && nextTok == "(") tok = "CAST";
                 else if(u == "GETDATE") tok = "NOW";
                 else if(u == "ISNULL" && nextTok == "(") tok = "IFNULL";

@@ -2,6 +2,7 @@
 // association collections and the back-reference sync of associations.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DevExpress.Xpo.Metadata;
 
 namespace DevExpress.Xpo {
@@ -50,6 +51,12 @@ namespace DevExpress.Xpo {
                 }
                 return (XPCollection<T>)coll;
             }
+        }
+
+        /// <summary>Takes the object out of the loaded association collections of the objects it references.</summary>
+        internal void DetachFromOwners() {
+            foreach(MemberMeta r in ClassMeta.Get(GetType()).Columns.Where(m => m.IsReference && m.Association != null))
+                (r.Get(this) as XPLiteObject)?.LoadedCollection(r.Opposite)?.Detach(this);
         }
 
         /// <summary>The association collection of a member, when it has been loaded already.</summary>
