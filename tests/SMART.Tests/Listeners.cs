@@ -92,11 +92,7 @@ namespace SMART.Tests
 
         public HttpRequestListener()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Url = "http://127.0.0.1:" + port + "/";
+            Url = "http://127.0.0.1:" + RemoteServicesStandIn.FreePort() + "/";
             listener.Prefixes.Add(Url);
             listener.Start();
             new Thread(() =>
@@ -128,13 +124,7 @@ namespace SMART.Tests
 
         public RemoteServicesStandIn(int port = 0)
         {
-            if (port == 0)
-            {
-                var probe = new TcpListener(IPAddress.Loopback, 0);
-                probe.Start();
-                port = ((IPEndPoint)probe.LocalEndpoint).Port;
-                probe.Stop();
-            }
+            if (port == 0) port = FreePort();
             Url = "http://127.0.0.1:" + port;
             Directory.CreateDirectory(Data);
             string exe = new[] { Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "RemoteServices"), Path.Combine(TestDb.RepoRoot, "stubs", "RemoteServices", "bin") }
@@ -142,6 +132,16 @@ namespace SMART.Tests
                 .OrderByDescending(File.GetLastWriteTimeUtc).FirstOrDefault() ?? throw new FileNotFoundException("RemoteServices.exe not built: build SMART.sln");
             process = Process.Start(new ProcessStartInfo("mono", $"\"{exe}\" --port {port} --data \"{Data}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             Assert.StartsWith("RemoteServices listening", process.StandardOutput.ReadLine());
+        }
+
+        /// <summary>A 127.0.0.1 port free at the time of the call.</summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>Writes a data file: a string as it is, anything else as JSON.</summary>
