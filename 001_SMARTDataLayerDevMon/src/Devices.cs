@@ -166,6 +166,7 @@ namespace SMART.DataLayer.DevMon
             for (int i = 0; i < 9; i++)
             {
                 Settings Setting = Session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = ?", string.Format("HeaderLine{0}", i + 1)));
+                if (Setting == null) continue;
                 DeviceSettings DeviceSetting = Session.FindObject<DeviceSettings>(CriteriaOperator.Parse("SettingId = ? and DeviceId = ?", Setting.SettingId, DeviceId));
                 if (Setting != null)
                 {
@@ -196,10 +197,9 @@ namespace SMART.DataLayer.DevMon
                 for (int i = 0; i < 9; i++)
                 {
                     Settings Setting = Session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = ?", string.Format("HeaderLine{0}", i + 1)));
+                    if (Setting == null) continue;
                     DeviceSettings DeviceSetting = Session.FindObject<DeviceSettings>(CriteriaOperator.Parse("SettingId = ? and DeviceId = ?", Setting.SettingId, DeviceId));
-                    // Stamps the owning device's CreateTime before its override is deleted.
-                    if (DeviceSetting != null) DeviceSetting.DeviceId.CreateTime = DateTime.Now;
-                    Session.Delete(DeviceSetting);
+                    if (DeviceSetting != null) Session.Delete(DeviceSetting);
                 }
             }
             else
@@ -212,6 +212,7 @@ namespace SMART.DataLayer.DevMon
                     if (i < LinesToInsert.Length && !String.IsNullOrEmpty(LinesToInsert[i]))
                     {
                         Settings Setting = Session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = ?", string.Format("HeaderLine{0}", i + 1)));
+                        if (Setting == null) continue;
                         DeviceSettings DeviceSetting = Session.FindObject<DeviceSettings>(CriteriaOperator.Parse("SettingId = ? and DeviceId = ?", Setting.SettingId, DeviceId));
                         if (Setting != null)
                         {
@@ -484,7 +485,7 @@ namespace SMART.DataLayer.DevMon
         public byte[] QRCodeImageBytes
         {
             get { return fQRCodeImageBytes; }
-            set { SetPropertyValue<byte[]>("fQRCodeImageBytes", ref fQRCodeImageBytes, value); }
+            set { SetPropertyValue<byte[]>("QRCodeImageBytes", ref fQRCodeImageBytes, value); }
         }
 
 

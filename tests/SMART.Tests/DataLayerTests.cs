@@ -73,5 +73,27 @@ namespace SMART.Tests
             using (var session = XpoHelper.GetNewSession())
                 Assert.Equal("default", session.GetObjectByKey<Devices>(deviceId).DitronUpdateFirmwarePassword);
         }
+
+        [Fact]
+        public void HeaderLinesSkipLinesWithoutASettingRowAndClearOnlyTheOverrides()
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var account = new Accounts(uow) { FirstName = "Account" };
+                var device = new Devices(uow) { StoreId = new Stores(uow) { CompanyId = new Companies(uow) { AccountId = account }, Code = "S1" },
+                    DataCollectorId = new DataCollectors(uow) { AccountId = account }, SerialNumber = "H1" };
+                new Settings(uow) { SettingName = "HeaderLine1", SettingValue = "A" };
+                new Settings(uow) { SettingName = "HeaderLine3", SettingValue = "C" };
+                uow.CommitChanges();
+                Assert.Equal("A\nC\n", device.HeaderLines);
+                device.HeaderLines = "X\nY\nZ";
+                uow.CommitChanges();
+                Assert.Equal("X\nZ\n", device.HeaderLines);
+                device.HeaderLines = null;
+                uow.CommitChanges();
+                Assert.Equal("A\nC\n", device.HeaderLines);
+            }
+        }
     }
 }
