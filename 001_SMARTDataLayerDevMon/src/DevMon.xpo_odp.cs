@@ -63,11 +63,11 @@ namespace SMART.DataLayer.DevMon {
 			List<int> stores = new List<int>();
 			if (!admin) {
 				foreach (UserBrands userBrand in UserBrandsCollection) {
-					// Stores reached through a brand are added without the "9999-" code filter
-					// used on the company and store paths, so such stores can still appear through
-					// a brand assignment.
+					// Stores reached through a brand get the same "9999-" code filter as the
+					// company and store paths.
 					foreach (Stores store in userBrand.BrandId.StoresCollection)
-						stores.Add(store.StoreId);
+						if (!store.Code.Contains("9999-"))
+							stores.Add(store.StoreId);
 				}
 				foreach (UserCompanies userCompany in UserCompaniesCollection) {
 					foreach (Stores store in userCompany.CompanyId.StoresCollection) {

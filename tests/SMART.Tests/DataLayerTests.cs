@@ -95,5 +95,23 @@ namespace SMART.Tests
                 Assert.Equal("A\nC\n", device.HeaderLines);
             }
         }
+
+        [Fact]
+        public void StoresWithTheExcludedCodeAreHiddenOnTheBrandPathToo()
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var account = new Accounts(uow) { FirstName = "Account" };
+                var brand = new Brands(uow) { AccountId = account };
+                var company = new Companies(uow) { AccountId = account };
+                var visible = new Stores(uow) { CompanyId = company, BrandId = brand, Code = "S1" };
+                new Stores(uow) { CompanyId = company, BrandId = brand, Code = "9999-S2" };
+                var user = new AspNetUsers(uow) { Id = "u1", UserName = "user", AccountId = account };
+                new UserBrands(uow) { UserId = user, BrandId = brand };
+                uow.CommitChanges();
+                Assert.Equal(new[] { visible.StoreId }, user.GetUserStoresList());
+            }
+        }
     }
 }
