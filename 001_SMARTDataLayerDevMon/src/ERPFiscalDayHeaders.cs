@@ -110,11 +110,11 @@ namespace SMART.DataLayer.DevMon {
             set { SetPropertyValue<DateTime>(nameof(CreateTime), ref fCreateTime, value); }
         }
         /// <summary>
-        /// This index attribute sits on the field, not on the property. It makes store, register,
-        /// closure number and date unique together, so a repeated closure is rejected when saved.
+        /// The index makes store, register, closure number and date unique together, so a
+        /// repeated closure is rejected when saved.
         /// </summary>
-        [Indexed("StoreId;CashRegister;ClosureNumber;ClosureDate", Unique = true, Name = "IDX_ErpDeviceDayHeaders_Unique")]
         DateTime fClosureDate;
+        [Indexed("StoreId;CashRegister;ClosureNumber", Unique = true, Name = "IDX_ErpDeviceDayHeaders_Unique")]
         public DateTime ClosureDate {
             get { return fClosureDate; }
             set { SetPropertyValue<DateTime>(nameof(ClosureDate), ref fClosureDate, value); }

@@ -21,8 +21,8 @@ namespace SMART.DataLayer.DevMon {
             get { return fRequestId; }
             set { SetPropertyValue(nameof(RequestId), ref fRequestId, value); }
         }
-        [Size(SizeAttribute.Unlimited)]
         string fCompanies;
+        [Size(SizeAttribute.Unlimited)]
         public string Companies {
             get { return fCompanies; }
             set { SetPropertyValue(nameof(Companies), ref fCompanies, value); }
@@ -48,8 +48,8 @@ namespace SMART.DataLayer.DevMon {
             get { return fStatusCode; }
             set { SetPropertyValue(nameof(StatusCode), ref fStatusCode, value); }
         }
-        [Size(500)]
         string fStatusMessage;
+        [Size(500)]
         public string StatusMessage {
             get { return fStatusMessage; }
             set { SetPropertyValue(nameof(StatusMessage), ref fStatusMessage, value); }

@@ -113,5 +113,25 @@ namespace SMART.Tests
                 Assert.Equal(new[] { visible.StoreId }, user.GetUserStoresList());
             }
         }
+
+        [Fact]
+        public void BulkRequestCompaniesAndStatusMessageKeepTheirFullLength()
+        {
+            TestDb.Reset();
+            string companies = new string('1', 300), message = new string('m', 400);
+            int requestId;
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var request = new SDIMassiveRequests(uow) { Companies = companies, StatusMessage = message };
+                uow.CommitChanges();
+                requestId = request.PendingSDIRequestId;
+            }
+            using (var session = XpoHelper.GetNewSession())
+            {
+                var request = session.GetObjectByKey<SDIMassiveRequests>(requestId);
+                Assert.Equal(companies, request.Companies);
+                Assert.Equal(message, request.StatusMessage);
+            }
+        }
     }
 }
