@@ -1,3 +1,6 @@
+using System.IO;
+using System.Xml;
+using System.Xml.Serialization;
 using DevExpress.Data.Filtering;
 using SMART.DataLayer;
 using SMART.DataLayer.DevMon;
@@ -132,6 +135,15 @@ namespace SMART.Tests
                 Assert.Equal(companies, request.Companies);
                 Assert.Equal(message, request.StatusMessage);
             }
+        }
+
+        [Fact]
+        public void DefaultSerializeGivesBytesThatAStandardXmlReaderParses()
+        {
+            byte[] xml = XmlManager<DWSSettings>.Serialize(new DWSSettings { DWSAddress = "caff\u00e8" });
+            using (var reader = XmlReader.Create(new MemoryStream(xml)))
+                Assert.Equal("caff\u00e8", ((DWSSettings)new XmlSerializer(typeof(DWSSettings)).Deserialize(reader)).DWSAddress);
+            Assert.Equal("caff\u00e8", XmlManager<DWSSettings>.Deserialize(xml).DWSAddress);
         }
     }
 }

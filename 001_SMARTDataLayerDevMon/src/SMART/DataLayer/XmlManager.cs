@@ -13,7 +13,8 @@ namespace SMART.DataLayer {
         }
 
         public static byte[] Serialize(T obj, EncodingType encodingType) {
-            TextWriter writer = GetStringWriter(encodingType);
+            // The bytes are UTF-8 whatever encodingType says, so the declaration says utf-8 too.
+            TextWriter writer = GetStringWriter(EncodingType.Utf8);
             XmlWriter xmlWriter = null;
 
             try {
