@@ -245,17 +245,22 @@ namespace SMART.AlertsService
         private void timer_Tick(object sender, ElapsedEventArgs e)
         {
             timer.Stop();
-            GenerateIssues();
-            GenerateAlerts();
-            GenerateReport();
-            SaveERPFiscalDayHeaders();
-            SendReceiptCSVToSFTP();
-            // Called every cycle; the method itself limits the cleanup to the night window.
-            CleanOldData();
-            GetXyERPClosures();
-            // Not in a finally; an exception escaping a step leaves the timer stopped. Every step
-            // except CleanOldData catches its own.
-            timer.Start();
+            try
+            {
+                GenerateIssues();
+                GenerateAlerts();
+                GenerateReport();
+                SaveERPFiscalDayHeaders();
+                SendReceiptCSVToSFTP();
+                // Called every cycle; the method itself limits the cleanup to the night window.
+                CleanOldData();
+                GetXyERPClosures();
+            }
+            finally
+            {
+                // Start again regardless of exceptions
+                timer.Start();
+            }
         }
 
         private void downloadTimer_Tick(object sender, ElapsedEventArgs e)
@@ -325,6 +330,9 @@ namespace SMART.AlertsService
         protected override void OnStop()
         {
             LogHelper.LogInfo("Service Stopped");
+            // Disposed, so a handler's finally cannot start them again; OnStart makes new ones.
+            foreach (Timer t in new[] { startTimer, timer, downloadTimer, uploadToDBTimer, sdiCoopTimer })
+                t?.Dispose();
         }
 
         protected override void Dispose(bool disposing)
