@@ -89,6 +89,25 @@ namespace SMART.Tests
             }
         }
 
+        [Fact]
+        public void GenerateAlertsPostsEveryOpenIssueToTheSameWebService()
+        {
+            TestDb.Reset();
+            using (var http = new HttpRequestListener())
+            {
+                using (var uow = XpoHelper.GetNewUnitOfWork())
+                {
+                    var account = new Accounts(uow) { FirstName = "Account" };
+                    new AspNetUsers(uow) { Id = "u1", UserName = "user", AccountId = account, IsWebServiceAlertEnabled = true, WebServiceAlertAddress = http.Url };
+                    foreach (var device in NewDevices(uow, account, (true, false), (true, false), (true, false)))
+                        new Issues(uow) { DeviceId = device, IssueTypeId = uow.GetObjectByKey<IssueTypes>("NLS"), OpenTime = DateTime.Now };
+                    uow.CommitChanges();
+                }
+                ServiceSteps.Run("GenerateAlerts");
+                Assert.Equal(3, http.Bodies.Count);
+            }
+        }
+
         /// <summary>The text of a base64 attachment of a raw MIME message, found by its file name.</summary>
         static string Attachment(string mail, string fileName)
         {
@@ -127,6 +146,49 @@ namespace SMART.Tests
                 Assert.False(device.HasLicense());
                 Assert.Equal(true, uow.ExecuteScalar($"SELECT dbo.CheckDeviceLicense(1, {device.DeviceId})"));
                 Assert.Equal(false, uow.ExecuteScalar($"SELECT dbo.CheckDeviceLicense(1, {devices[1].DeviceId})"));
+            }
+        }
+    
+
+        [Fact]
+        public void ExpiredCertificateAndCorruptedFileWithoutRetriesSettingRaiseTheirIssues()
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var devices = NewDevices(uow, new Accounts(uow) { FirstName = "Account" }, (true, false), (true, false));
+                new Settings(uow) { SettingName = "CDExpiryLimit", SettingValue = "30" };
+                new RTDeviceStatus(uow) { DeviceId = devices[0], ReadTime = DateTime.Now, RTExpiryCD = DateTime.Today.AddDays(-1) };
+                new DeviceFiles(uow) { DeviceId = devices[1], FileType = "VAT", FileStatus = "COR", FileName = "corrupted", CreateTime = DateTime.Today };
+                uow.CommitChanges();
+                var manager = new IssueManager(uow);
+
+                manager.CheckCDCertificate(devices[0]);
+                manager.CheckAllDeviceFiles(devices[1]);
+                Assert.Equal("ECD", Assert.Single(OpenIssues(uow, devices[0])).IssueTypeId.IssueTypeId);
+                Assert.Equal("COR", Assert.Single(OpenIssues(uow, devices[1])).IssueTypeId.IssueTypeId);
+            }
+        }
+
+        [Fact]
+        public void MissingClosureIssuesMatchTheirWholeNumber()
+        {
+            TestDb.Reset();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var device = NewDevices(uow, new Accounts(uow) { FirstName = "Account" }, (true, false))[0];
+                foreach (int n in Enumerable.Range(1, 125).Where(n => n != 12 && n != 123))
+                    new DeviceDayHeaders(uow) { DeviceId = device, ClosureNumber = n.ToString(), CreateTime = DateTime.Today.AddMinutes(n) };
+                new Issues(uow) { DeviceId = device, IssueTypeId = uow.GetObjectByKey<IssueTypes>("MZR"), OpenTime = DateTime.Now, Description = "Missing closure number: 123" };
+                uow.CommitChanges();
+
+                new IssueManager(uow).CheckClosureNumberSequence(device);
+                Assert.Equal(new[] { "Missing closure number: 12", "Missing closure number: 123" }, OpenIssues(uow, device).Select(i => i.Description).OrderBy(d => d));
+
+                new DeviceDayHeaders(uow) { DeviceId = device, ClosureNumber = "12", CreateTime = DateTime.Today.AddMinutes(12) };
+                uow.CommitChanges();
+                new IssueManager(uow).CheckClosureNumberSequence(device);
+                Assert.Equal("Missing closure number: 123", Assert.Single(OpenIssues(uow, device)).Description);
             }
         }
     }

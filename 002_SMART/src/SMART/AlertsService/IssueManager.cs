@@ -76,9 +76,9 @@ namespace SMART.AlertsService
 
         private void ReadSettings()
         {
-            // If the setting is missing or not a number, TryParse sets the field to 0. With 0,
-            // CheckAELastReadTime flags every header, because no age can be below 0 days.
-            int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'AELastFileMaxAgeDays'"), out AELastFileMaxAgeDays);
+            // If the setting is missing or not a number, the default of 3 days is kept.
+            if (!int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'AELastFileMaxAgeDays'"), out AELastFileMaxAgeDays))
+                AELastFileMaxAgeDays = 3;
         }
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace SMART.AlertsService
                     return;
                 }
                 RTDeviceStatus rtDeviceStatus = unitOfWork.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId));
-                if (rtDeviceStatus == null || rtDeviceStatus.RTExpiryCD == null) return;
+                if (rtDeviceStatus == null || rtDeviceStatus.RTExpiryCD == DateTime.MinValue) return;
                 if (SExpiryLimit.SettingValue != null)
                 {
 
@@ -294,9 +294,8 @@ namespace SMART.AlertsService
                         else
                             CloseOpenIssuesByType(device, ISSUE_EXPIRING_CDCERTIFICATE);
                 }
-                // Expired is raised only when the expiry date equals today's date with no time
-                // part; from the next day on, the expired issue is closed again.
-                if (rtDeviceStatus.RTExpiryCD == DateTime.Now.Date)
+                // Expired from RTExpiryCD on, where the expiring window ends.
+                if (DateTime.Now >= rtDeviceStatus.RTExpiryCD)
                 {
                     CreateIssueIfNotExists(device, ISSUE_EXPIRED_CDCERTIFICATE);
                     return;
@@ -569,13 +568,16 @@ namespace SMART.AlertsService
         public void CheckNumberOfInstantLotteryCodes(Devices device)
         {
             RTDeviceStatus rtDeviceStatus = unitOfWork.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId));
-            if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount > 6)
+            if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount >= 6)
             {
                 CloseOpenIssuesByType(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
                 CloseOpenIssuesByType(device, ISSUE_NO_LOTTERY_CODES);
             }
             else if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount < 6 && rtDeviceStatus.RTInstantLotteryAvailableCodesCount > 0)
+            {
+                CloseOpenIssuesByType(device, ISSUE_NO_LOTTERY_CODES);
                 CreateIssueIfNotExists(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
+            }
             else if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount == 0)
             {
                 CloseOpenIssuesByType(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
@@ -716,9 +718,9 @@ namespace SMART.AlertsService
         private void CheckAllDeviceFiles(int? lastLicensedDeviceId, Devices device)
         {
             int corruptedFileRetryCount = 10;
-            // A missing or non-numeric setting makes TryParse write 0 over the default of 10, and
-            // then no file passes the retries-below-limit filter.
-            int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'MaxCorruptedFileRetries'"), out corruptedFileRetryCount);
+            // A missing or non-numeric setting keeps the default of 10.
+            if (!int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'MaxCorruptedFileRetries'"), out corruptedFileRetryCount))
+                corruptedFileRetryCount = 10;
 
             XPQuery<DeviceFiles> querydFiles = unitOfWork.Query<DeviceFiles>();
             // Only corrupted files with no existing issue get a new one, so a file is never
@@ -873,16 +875,15 @@ namespace SMART.AlertsService
         }
         private Issues FindMZRIssue(Devices device, int missingClosureNumber, string issueType)
         {
-            // Matches by substring, so number 12 can also match the description of issue 123. This
-            // lookup also ignores close state, so a closed issue stops a new one from being
-            // created.
-            Issues issue = unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? AND IssueTypeId.IssueTypeId = ? AND Contains(Description, ?)", device, issueType, missingClosureNumber.ToString()));
+            // Matches the whole description, so number 12 does not match issue 123. This lookup
+            // ignores close state, so a closed issue stops a new one from being created.
+            Issues issue = unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? AND IssueTypeId.IssueTypeId = ? AND Description = ?", device, issueType, $"Missing closure number: {missingClosureNumber}"));
             return issue;
         }
         public void CloseOpenIssuesByClosureNumber(Devices device, string issueType, int closureNumber)
         {
             XPCollection<Issues> issues = new XPCollection<Issues>(unitOfWork);
-            issues.Criteria = CriteriaOperator.Parse("DeviceId = ? AND (CloseTime IS NULL OR CloseType = 'S') AND IssueTypeId.IssueTypeId = ? AND Contains(Description, ?)", device, issueType, closureNumber.ToString());
+            issues.Criteria = CriteriaOperator.Parse("DeviceId = ? AND (CloseTime IS NULL OR CloseType = 'S') AND IssueTypeId.IssueTypeId = ? AND Description = ?", device, issueType, $"Missing closure number: {closureNumber}");
             foreach (Issues issue in issues)
                 CloseIssue(issue);
         }
