@@ -137,5 +137,28 @@ namespace SMART.Tests
                     Assert.Equal(DateTime.Now.Date.AddDays(-1), session.FindObject<AspNetUsers>(CriteriaOperator.Parse("Id = ?", "u1")).LastReportTime);
             }
         }
+    
+
+        [Fact]
+        public void NewDevicesMailGoesOutWhenANewDeviceHasNoStatusRowYet()
+        {
+            TestDb.Reset();
+            using (var smtp = new SmtpListener())
+            {
+                using (var uow = XpoHelper.GetNewUnitOfWork())
+                {
+                    var device = Scene(uow, smtp, out var account);
+                    new RTDeviceStatus(uow) { DeviceId = device, ReadTime = DateTime.Now };
+                    new Devices(uow) { StoreId = device.StoreId, SerialNumber = "99MEX000002", IsEnabled = true, CreateTime = DateTime.Now };
+                    new Licenses(uow) { AccountId = account, EndDay = DateTime.Now.AddDays(30), DeviceCount = 10 };
+                    Setting(uow, account, "NewDeviceAlertEmail", "ops@test.local");
+                    Setting(uow, account, "FeesBalancingLastReportTime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    uow.CommitChanges();
+                }
+
+                ServiceSteps.Run("GenerateReport");
+                Assert.Contains("99MEX000001", Assert.Single(smtp.WaitFor(1, 1500)));
+            }
+        }
     }
 }

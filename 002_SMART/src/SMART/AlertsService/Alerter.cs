@@ -492,9 +492,8 @@ namespace SMART.AlertsService
                 {
                     SendNewDeviceEmail(account);
                     account.LastNewEmailSentTime = DateTime.Now;
-                    // SaveAsync is not awaited, and the session is disposed in the finally.
-                    // SendNewDeviceEmail has already saved LastNewEmailSentTime synchronously.
-                    session.SaveAsync(account);
+                    // Saved before the session is disposed in the finally.
+                    session.Save(account);
                 }
             }
             finally
@@ -712,9 +711,8 @@ namespace SMART.AlertsService
             foreach (Devices device in newDevices)
             {
                 RTDeviceStatus status = session.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId));
-                // The first new device without an RTDeviceStatus row ends the method, so no mail
-                // is sent and no later devices are listed.
-                if (status == null) return;
+                // A new device without an RTDeviceStatus row is left out of the list.
+                if (status == null) continue;
 
                 if (status != null)
                 {
@@ -1295,7 +1293,7 @@ namespace SMART.AlertsService
             {
                 // Send a report if enough time has passed from the last alert?
                 if (user.LastFinancialReportTime.Date != DateTime.Now.Date // not sent today and
-                    && DateTime.Now.TimeOfDay >= user.LastReportTime.TimeOfDay) // after report send time?
+                    && DateTime.Now.TimeOfDay >= user.LastFinancialReportTime.TimeOfDay) // after report send time?
                     return true;
             }
 
@@ -1582,10 +1580,12 @@ namespace SMART.AlertsService
             dataStreamResquest.Close();
 
             // Get the response from the web service.
-            var response = (System.Net.HttpWebResponse)request.GetResponse();
-            if (response.StatusCode != System.Net.HttpStatusCode.OK)
+            using (var response = (System.Net.HttpWebResponse)request.GetResponse())
             {
-                throw new Exception("Could not send the alert to WS: " + webServiceAddress);
+                if (response.StatusCode != System.Net.HttpStatusCode.OK)
+                {
+                    throw new Exception("Could not send the alert to WS: " + webServiceAddress);
+                }
             }
         }
 
