@@ -97,9 +97,15 @@ namespace TalbeNo.SDIMassiveClient.Services
 
                 // Verify signature
                 var collection = new System.Security.Cryptography.X509Certificates.X509Certificate2Collection(certificate);
-                // verifySignatureOnly checks the signature against the given certificate alone,
-                // without chain or revocation checks. Any mismatch throws and becomes false.
+                // verifySignatureOnly skips chain and revocation checks. CheckSignature also takes
+                // the certificates embedded in the envelope, so each signer must be the given
+                // certificate as well. Any mismatch throws or returns false.
                 signedCms.CheckSignature(collection, verifySignatureOnly: true);
+                foreach (var signerInfo in signedCms.SignerInfos)
+                {
+                    if (signerInfo.Certificate != null && signerInfo.Certificate.Thumbprint != certificate.Thumbprint)
+                        return false;
+                }
 
                 return true;
             }
