@@ -15,8 +15,7 @@ namespace SMART.Models.Properties
         }
 
 
-        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=10.5.3.112\\HQ;Initial Catalog=DevMon;Integrated Security=False;User" +
-            " Id=sa;Password=<db-password>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("Data Source=10.5.3.112\\HQ;Initial Catalog=DevMon;Integrated Security=False")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         [global::System.Configuration.SpecialSettingAttribute(global::System.Configuration.SpecialSetting.ConnectionString)]
@@ -41,7 +40,7 @@ namespace SMART.Models.Properties
         }
 
 
-        [global::System.Configuration.DefaultSettingValueAttribute("<smtp-password>")]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
         public string Password
