@@ -97,7 +97,34 @@ namespace SMART.Tests
         }
 
         [Fact]
-        public void FailedRequestKeepsItsErrorAndFutureRequestIsRefused()
+        public void UnreadableReceiptLeavesTheRequestUndownloaded()
+        {
+            TestDb.Reset();
+            // The cash amount is written with a decimal comma, so the receipt XML cannot be read.
+            File.WriteAllText(Path.Combine(sdi.Data, "sdi", "corrispettivi", "c2.json"), $@"{{""partitaIva"":""01234567892"",""idDispositivo"":""99MEX000002"",
+                ""tipo"":""RT"",""progressivo"":""3"",""dataOraRilevazione"":""{DateTime.Today.AddDays(-1).AddHours(21):yyyy-MM-ddTHH:mm:ss}"",
+                ""datiRT"":{{""Totali"":{{""PagatoContanti"":""80,00""}},""Riepilogo"":[{{""IVA"":{{""AliquotaIVA"":22.00,""Imposta"":22.00}},""Ammontare"":100.00}}]}}}}");
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                var store = new Stores(uow) { CompanyId = NewCompany(uow, "01234567892"), Code = "S2" };
+                new Devices(uow) { StoreId = store, SerialNumber = "99MEX000002", IsEnabled = true };
+                uow.CommitChanges();
+            }
+
+            ServiceSteps.Run("DownloadFromTalbeNo");
+            ServiceSteps.Run("DownloadFromTalbeNo");
+
+            using (var session = XpoHelper.GetNewSession())
+            {
+                var request = RequestOf(session, "01234567892");
+                Assert.Equal("ST01", request.StatusCode);
+                Assert.NotEqual("Download Successful", request.StatusMessage);
+                Assert.Empty(new XPCollection<AEDeviceDayHeaders>(session));
+            }
+        }
+
+        [Fact]
+        public void FailedRequestKeepsItsErrorAndFutureRequestWaits()
         {
             TestDb.Reset();
             string future = $"09876543210_{DateTime.Today.AddDays(1):yyyyMMdd}_{DateTime.Today.AddDays(30):yyyyMMdd}.xml";
@@ -118,9 +145,10 @@ namespace SMART.Tests
                 var failed = requests.Single(r => r.FileName != future);
                 Assert.Equal("ST02", failed.StatusCode);
                 Assert.StartsWith("ER05 - ", failed.StatusMessage);
-                var refused = requests.Single(r => r.FileName == future);
-                Assert.Equal("ST00", refused.StatusCode);
-                Assert.Null(refused.RequestId);
+                // Not due yet: left unsigned and unsubmitted for a later run, not refused.
+                var waiting = requests.Single(r => r.FileName == future);
+                Assert.Equal("USGN", waiting.StatusCode);
+                Assert.Null(waiting.RequestId);
             }
         }
     }

@@ -367,7 +367,7 @@ namespace SMART.Alerts.Service
                     // 3. The end date of this file is not in the future
 
 
-                    if (ValidateSignedFile(pendingRequest, unitOfWork))
+                    if (ValidateSignedFile(pendingRequest, unitOfWork, out bool notDueYet))
                     {
                         if (pendingRequest.StatusCode == "SGND")
                         {
@@ -412,12 +412,18 @@ namespace SMART.Alerts.Service
                         }
 
                     }
+                    else if (notDueYet)
+                    {
+                        // A request whose end date is still in the future keeps its status, so the
+                        // query above selects it again on a later run.
+                        LogHelper.LogInfo($"Signed file {pendingRequest.FileName} for request {pendingRequest.RequestId} is not valid yet. Skipping for now.");
+                        continue;
+                    }
                     else
                     {
-                        // A request that fails validation is set to ST00. This includes a request
-                        // whose end date is still in the future. The query above does not select
-                        // it again.
-                        LogHelper.LogInfo($"Signed file {pendingRequest.FileName} for request {pendingRequest.RequestId} is not valid yet. Skipping for now.");
+                        // Any other request that fails validation is set to ST00. The query above
+                        // does not select it again.
+                        LogHelper.LogInfo($"Signed file {pendingRequest.FileName} for request {pendingRequest.RequestId} is not valid. Skipping.");
                         pendingRequest.StatusCode = "ST00"; // State 0
                         pendingRequest.StatusMessage = "File not valid for download.";
 
@@ -439,9 +445,11 @@ namespace SMART.Alerts.Service
         /// </summary>
         /// <param name="pendingRequest">The pending request to validate.</param>
         /// <param name="unitOfWork">Unit of work used to look up the associated company.</param>
+        /// <param name="notDueYet">Set when the file is valid except that its end date is still in the future.</param>
         /// <returns>True if the file is ready to be downloaded; false otherwise.</returns>
-        bool ValidateSignedFile(SMART.DataLayer.DevMon.SDIMassiveRequests pendingRequest, UnitOfWork unitOfWork)
+        bool ValidateSignedFile(SMART.DataLayer.DevMon.SDIMassiveRequests pendingRequest, UnitOfWork unitOfWork, out bool notDueYet)
         {
+            notDueYet = false;
             string fileName = pendingRequest.FileName;
             // The name is split on underscores. parts[0] is taken as the VAT code and parts[2] as
             // the end date. Any later parts are ignored.
@@ -469,6 +477,7 @@ namespace SMART.Alerts.Service
             // tomorrow or later fails.
             if (endDate > DateTime.Now.Date)
             {
+                notDueYet = true;
                 return false;
             }
             return true;
@@ -596,7 +605,7 @@ namespace SMART.Alerts.Service
                             startDate = lastAEDDH.CreateTime.Date.AddDays(-7);
 
                     }
-                    else if (closureDateSetting.SettingValue != null)
+                    else if (closureDateSetting?.SettingValue != null)
                     {
                         // DateTime.Parse uses the current culture, so the setting must be written
                         // in a format that culture accepts.

@@ -264,9 +264,10 @@ namespace TalbeNo.SDIMassiveClient.Services
             }
             catch (Exception e)
             {
-                // Every exception, including extraction and database errors, ends up here as one
-                // generic message. Status fields already assigned before the throw are still
-                // committed below.
+                // Every exception, including extraction and database errors, is logged and ends up
+                // here as one generic message. Status fields already assigned before the throw are
+                // still committed below.
+                LogHelper.LogError($"Error while checking request {pendingRequest.RequestId} status", e);
                 finalResult = SDIMassiveDownloadResult.Failure("Error while checking request status");
             }
             // Only ST03 and exceptions reach this point, apart from a status outside ST00 to ST03,
@@ -372,9 +373,9 @@ namespace TalbeNo.SDIMassiveClient.Services
                 LogHelper.LogDebug("File Richiesta XML Done: " + reqXML);
                 var signer = EUQESClient.CreateFromConfig();
                 byte[] signedBytes = signer.SignXml(reqXML);
-                // A copy of the signed bytes is also written under a fixed local folder; if that
-                // folder is missing, the write throws and signing fails.
-                File.WriteAllBytes("C:\\BBC\\" + request.NomeFile + ".p7m", signedBytes);
+                // A copy of the signed bytes is also written to the output directory, which
+                // configuration validation creates.
+                File.WriteAllBytes(_config.OutputDirectory + "\\" + request.NomeFile + ".p7m", signedBytes);
                 return signedBytes;
             }
             catch (Exception ex)
@@ -913,8 +914,8 @@ namespace TalbeNo.SDIMassiveClient.Services
         }
 
         /// <summary>
-        /// Every parse or deserialize error is logged and turned into null, which the caller treats
-        /// as a failed file.
+        /// Every parse or deserialize error is logged and rethrown, so the file fails and the
+        /// request is not reported as successful.
         /// </summary>
         private T DeserializeXml<T>(string xmlContent) where T : class
         {
@@ -943,7 +944,7 @@ namespace TalbeNo.SDIMassiveClient.Services
             catch (Exception ex)
             {
                 LogHelper.LogError($"Error deserializing XML: {ex.Message}", ex);
-                return null;
+                throw;
             }
         }
 
