@@ -75,13 +75,13 @@ namespace SMART.Models
         }
 
         /// <summary>
-        /// A months value of zero or less never passes to, so the loop would not end. From Jan 31
-        /// with 1, the next dates are Feb 28 or 29, then 28 or 29 of each month.
+        /// A months value of zero or less never passes to, so the loop would not end. Each date is
+        /// counted from from, so from Jan 31 with 1 the next dates are Feb 28 or 29, then Mar 31.
         /// </summary>
         public static IEnumerable<DateTime> EachNrMonths(DateTime from, DateTime to, int months)
         {
-            for (var day = from.Date; day.Date <= to.Date; day = day.AddMonths(months))
-                yield return day;
+            for (int i = 0; from.Date.AddMonths(i * months) <= to.Date; i++)
+                yield return from.Date.AddMonths(i * months);
         }
 
     }
