@@ -7,7 +7,7 @@ using System.Security.Cryptography;
 namespace SMART.Models
 {
     /// <summary>
-    /// Holds one SftpClient for its lifetime; Connect must be called before any upload, otherwise
+    /// Holds one SftpClient at a time; Connect must be called before any upload, otherwise
     /// client is null and the upload throws inside its try block and is only logged.
     /// </summary>
     internal class SFTPManager
@@ -32,8 +32,8 @@ namespace SMART.Models
 
         public void Connect()
         {
-            // Each call creates a new client and does not dispose the previous one, so call
-            // Connect once per session.
+            // Each call creates a new client and disposes the previous one.
+            client?.Dispose();
             client = new SftpClient(host, port, username, password);
             client.Connect();
             Alerts.LogHelper.LogInfo("Connected to SFTP server.");
@@ -55,7 +55,7 @@ namespace SMART.Models
                     using (FileStream fileStream = new FileStream(file, FileMode.Open))
                     {
                         // upload file
-                        string remoteFilePath = remoteDirectory + "/" + file.Replace(localFilePath, "");
+                        string remoteFilePath = remoteDirectory + "/" + Path.GetFileName(file);
                         // The file is moved to done only after UploadFile returns, so a failed
                         // upload leaves it in place to be retried.
                         client.UploadFile(fileStream, remoteFilePath);
@@ -83,8 +83,6 @@ namespace SMART.Models
                 // valore fisso aggiungere alla fine di ogni file daemon
                 file += ".csv";
 
-                // The file passed to the move below is the bare name plus ".csv", not this
-                // combined path.
                 string localFile = Path.Combine(localFilePath, file);
                 // open file
                 using (FileStream fileStream = new FileStream(localFile, FileMode.Open))
@@ -96,7 +94,7 @@ namespace SMART.Models
                 }
 
                 // move file to done folder
-                Utils.MoveFileToDoneFolder(file, localFilePath + "\\done\\");
+                Utils.MoveFileToDoneFolder(localFile, localFilePath + "\\done\\");
             }
             catch (Exception ex)
             {
@@ -106,17 +104,19 @@ namespace SMART.Models
 
         public void Disconnect()
         {
-            client.Disconnect();
+            // Dispose disconnects and releases the client; a second call does nothing.
+            client.Dispose();
             Alerts.LogHelper.LogInfo("Disconnected from SFTP server.");
         }
 
         /// <summary>
-        /// The finalizer runs on the finalizer thread and calls Disconnect, which throws if Connect
-        /// was never called and client is null.
+        /// The finalizer runs on the finalizer thread and calls Disconnect only when Connect has
+        /// created a client.
         /// </summary>
         ~SFTPManager()
         {
-            Disconnect();
+            if (client != null)
+                Disconnect();
         }
     }
 }
