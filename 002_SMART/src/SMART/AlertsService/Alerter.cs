@@ -978,9 +978,10 @@ namespace SMART.AlertsService
 
                         }
                     }
-                    // Files are uploaded once after all devices. Upload errors are logged inside
-                    // SendCSVFiles and do not stop the timestamp update below.
-                    SendCSVFiles(sFTPSettings);
+                    // Files are uploaded once after all devices, unless no SFTP URL is set. Upload
+                    // errors are logged inside SendCSVFiles and do not stop the timestamp update below.
+                    if (sFTPSettings != null)
+                        SendCSVFiles(sFTPSettings);
 
                     lastReceiptReportTime.SettingValue = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
                     session.Save(lastReceiptReportTime);

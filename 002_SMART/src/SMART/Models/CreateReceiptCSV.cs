@@ -197,11 +197,11 @@ namespace SMART.Models
             // Loads every DGFEReceiptSFTP setting in one query, then picks each one by exact name.
             var xpCollection = new XPCollection<Settings>(session, DevExpress.Data.Filtering.CriteriaOperator.Parse("SettingName LIKE 'DGFEReceiptSFTP%' "));
 
-            // Only logs here; when the URL row is missing the FirstOrDefault().SettingValue below
-            // throws.
+            // Without the URL row there is nothing to send to, so no settings are returned.
             if (xpCollection.Where(x => x.SettingName == "DGFEReceiptSFTPURL").FirstOrDefault() == null)
             {
                 Alerts.LogHelper.LogInfo("No SFTP URL found, no receipts will be sent");
+                return null;
             }
 
             SFTPSettings sFTPSettings = new SFTPSettings()
