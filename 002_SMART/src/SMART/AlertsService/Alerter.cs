@@ -1997,10 +1997,10 @@ namespace SMART.AlertsService
             TaskParametersFiscalExpert taskParameters = new TaskParametersFiscalExpert();
             taskParameters.ClosureNumber = closureNumber;
             taskParameters.Date = day;
-            // Ongoing fiscal-expert tasks for the device from this day onwards are looked up.
+            // Ongoing fiscal-expert tasks for the device started on this day are looked up.
             // Finding one that is unfinished is only logged.
             DeviceTasks taskIsOngoing = (new XPCollection<DeviceTasks>(unitOfWork,
-                CriteriaOperator.Parse("DeviceId = ? AND TaskId.TaskTypeId.Code = ? AND TaskId.StartTime >= ? AND TaskId.StartTime < ?", device.DeviceId, "FS_EX", day.Date))).FirstOrDefault();
+                CriteriaOperator.Parse("DeviceId = ? AND TaskId.TaskTypeId.Code = ? AND TaskId.StartTime >= ? AND TaskId.StartTime < ?", device.DeviceId, "FS_EX", day.Date, day.Date.AddDays(1)))).FirstOrDefault();
             if (taskIsOngoing != null && taskIsOngoing.ResultCode != "OK")
             {
                 LogHelper.LogInfo($"Fiscal Expert task already exists for device {device.DeviceId} on date {day.Date} and is not finished yet");
@@ -2030,15 +2030,15 @@ namespace SMART.AlertsService
             // happens only when all three files are present.
             if (taskParameters.GetZReport || taskParameters.GetClosure || taskParameters.GetDGFE)
             {
-                DataLayer.DevMon.Tasks newTask = new DataLayer.DevMon.Tasks(session);
-                TaskTypes ts = session.FindObject<TaskTypes>(CriteriaOperator.TryParse("Code = 'FS_EX'"));
+                DataLayer.DevMon.Tasks newTask = new DataLayer.DevMon.Tasks(unitOfWork);
+                TaskTypes ts = unitOfWork.FindObject<TaskTypes>(CriteriaOperator.TryParse("Code = 'FS_EX'"));
                 newTask.TaskTypeId = ts;
                 newTask.CreateTime = DateTime.Now;
                 newTask.StartTime = DateTime.Now;
                 newTask.BeginHour = 0;
                 newTask.EndHour = 24;
                 newTask.TaskParameters = SMART.Models.XmlManager<TaskParametersFiscalExpert>.SerializeAsString(taskParameters);
-                DeviceTasks deviceTasks = new DeviceTasks(session);
+                DeviceTasks deviceTasks = new DeviceTasks(unitOfWork);
                 deviceTasks.DeviceId = device;
                 deviceTasks.TaskId = newTask;
 
@@ -2046,9 +2046,11 @@ namespace SMART.AlertsService
             }
             else
             {
-                // Passing no CSV path lets InitializeSFTPSettings decide the local folder. Files
-                // are written there and then uploaded in one batch.
-                SFTPSettings sFTPSettings = receiptCSV.InitializeSFTPSettings(session, null);
+                // The files are written to the CSVFilePath folder and then uploaded in one batch;
+                // without an SFTP URL nothing is written.
+                SFTPSettings sFTPSettings = receiptCSV.InitializeSFTPSettings(unitOfWork, unitOfWork.FindObject<Settings>(CriteriaOperator.Parse("SettingName = 'CSVFilePath'")));
+                if (sFTPSettings == null)
+                    return;
 
                 System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, zrp.FileName + ".txt"), zrp.FileContent);
                 System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, vat.FileName + ".xml"), vat.FileContent);
