@@ -29,8 +29,8 @@ namespace SMART.Models
         /// </summary>
         protected System.Globalization.CultureInfo cultureIT = new System.Globalization.CultureInfo("IT-IT");
         /// <summary>
-        /// Parse state carried between lines; GetReceiptsNew resets only the receipt list and the
-        /// current receipt, not the section or pending row state.
+        /// Parse state carried between lines; GetReceiptsNew resets the receipt list, the current
+        /// receipt and the section, not the pending row state.
         /// </summary>
         Receipt receipt = null;
         Section currentSection = Section.None;
@@ -68,6 +68,7 @@ namespace SMART.Models
 
             receipts = new List<Receipt>();
             receipt = null;
+            currentSection = Section.None;
             decimal contanteImporto = 0;
             decimal contanteResto = 0;
             foreach (var line in lines)
@@ -320,9 +321,9 @@ namespace SMART.Models
             {
                 foreach (var row in r.ProductRows)
                 {
-                    // Commas in the description are escaped with a backslash; the N2 formats use
-                    // the current culture, which may write a comma as decimal separator.
-                    sb.AppendLine($"{r.PrinterSN},{r.ReceiptDate:dd/MM/yyyy HH:mm},{r.ReceiptNumber},{r.Type},{row.ProductDescription.Replace(",", "\\,")},{row.Quantity:N2},{row.VATRate:N2},{row.UnitPrice:N2},{row.TotalPrice:N2}");
+                    // Commas in the description are escaped with a backslash; numbers are written
+                    // with a decimal point and no group separator, whatever the current culture.
+                    sb.AppendLine(FormattableString.Invariant($"{r.PrinterSN},{r.ReceiptDate:dd/MM/yyyy HH:mm},{r.ReceiptNumber},{r.Type},{row.ProductDescription.Replace(",", "\\,")},{row.Quantity:F2},{row.VATRate:F2},{row.UnitPrice:F2},{row.TotalPrice:F2}"));
                 }
             }
             return sb.ToString();
@@ -337,8 +338,9 @@ namespace SMART.Models
             {
                 foreach (var row in r.PaymentRows)
                 {
-                    // PaidAmount is not written out; only value and change are.
-                    sb.AppendLine($"{r.PrinterSN},{r.ReceiptDate:dd/MM/yyyy HH:mm},{r.ReceiptNumber},{r.Type},{row.Name},{row.Value:N2},{row.Rest:N2}");
+                    // PaidAmount is not written out; only value and change are, with a decimal
+                    // point and no group separator.
+                    sb.AppendLine(FormattableString.Invariant($"{r.PrinterSN},{r.ReceiptDate:dd/MM/yyyy HH:mm},{r.ReceiptNumber},{r.Type},{row.Name},{row.Value:F2},{row.Rest:F2}"));
                 }
             }
             return sb.ToString();
@@ -371,6 +373,7 @@ namespace SMART.Models
 
             receipts = new List<Receipt>();
             receipt = null;
+            currentSection = Section.None;
             decimal paymentValue = 0;
             decimal restValue = 0;
             for (int i = 0; i < lines.Length; i++)
@@ -523,6 +526,9 @@ namespace SMART.Models
                         || line.Contains("TOT. cuori"))
                         continue;
                     ProcessPaymentLine(line, restValue, paymentValue);
+                    // Only the first payment row gets the change and tendered amount.
+                    if (receipt.PaymentRows.Count != 0)
+                        restValue = paymentValue = 0;
                 }
             }
             if (receipt != null && receipt.ProductRows.Count != 0)
