@@ -161,5 +161,139 @@ namespace SMART.Tests
                 Assert.NotNull(session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = 'LastReceiptReportTime'")).SettingValue);
             }
         }
+
+        static string SftpPort => Environment.GetEnvironmentVariable("SMART_SFTP_PORT") ?? "2222";
+        static string SftpUser => Environment.GetEnvironmentVariable("SMART_SFTP_USER") ?? "smartsftp";
+        static string SftpPassword => Environment.GetEnvironmentVariable("SMART_SFTP_PASSWORD") ?? "smartsftp";
+
+        /// <summary>The CSVFilePath setting and the DGFEReceiptSFTP* settings of the sshd of scripts/sshd.sh.</summary>
+        static void SftpSettings(UnitOfWork uow, string csvDir, string remoteDir)
+        {
+            Setting(uow, "CSVFilePath", csvDir);
+            Setting(uow, "DGFEReceiptSFTPURL", "127.0.0.1");
+            Setting(uow, "DGFEReceiptSFTPPort", SftpPort);
+            Setting(uow, "DGFEReceiptSFTPUsername", SftpUser);
+            Setting(uow, "DGFEReceiptSFTPPassword", EncryptionManager.EncryptStringAES(SftpPassword));
+            Setting(uow, "DGFEReceiptSFTPRemoteDirectory", remoteDir);
+        }
+
+        [Fact]
+        public void SendReceiptCSVToSFTPWithoutSftpSettingsStillWritesTheCsvAndAdvancesTheLastCsvTime()
+        {
+            TestDb.Reset();
+            TestDb.Exec("INSERT INTO Accounts (AccountId, FirstName) VALUES (1, 'Account')");
+            string csvDir = NewFolder();
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            {
+                new DeviceFiles(uow) { DeviceId = NewDevice(uow), FileType = "RPT", FileStatus = "OK", FileName = "RPT_1", ReadTime = DateTime.Now, CreateTime = DateTime.Now,
+                    FileContent = File.ReadAllText(Path.Combine(TestDb.RepoRoot, "tests", "SMART.Tests", "Data", "ErpCsvAndSftp", "receipt.txt")) };
+                Setting(uow, "LastReceiptReportTime", null);
+                Setting(uow, "CSVFilePath", csvDir);
+                uow.CommitChanges();
+            }
+
+            ServiceSteps.Run("SendReceiptCSVToSFTP");
+
+            Assert.True(File.Exists(csvDir + "RPT_1.csv"));
+            using (var session = XpoHelper.GetNewSession())
+                Assert.NotNull(session.FindObject<Devices>(null).LastReceiptCSVCreateTime);
+            Directory.Delete(csvDir, true);
+        }
+
+        [Fact]
+        public void SendCSVManuallyUploadsTheNamedCsvAndMovesItToDone()
+        {
+            string csvDir = NewFolder(), remoteDir = "manual-" + Guid.NewGuid().ToString("N");
+            File.WriteAllText(csvDir + "A1.csv", "MATRICOLA DISPOSITIVO");
+            using (var sftp = new SftpClient("127.0.0.1", int.Parse(SftpPort), SftpUser, SftpPassword))
+            {
+                sftp.Connect();
+                sftp.CreateDirectory(remoteDir);
+                new Models.CreateReceiptCSV().SendCSVManually(new Models.SFTPSettings { SFTPURL = "127.0.0.1", SFTPPort = int.Parse(SftpPort), SFTPUserName = SftpUser,
+                    SFTPPassword = SftpPassword, CSVPath = csvDir, SFTPRemoteDirectory = sftp.WorkingDirectory + "/" + remoteDir }, "A1");
+                Assert.Equal("MATRICOLA DISPOSITIVO", sftp.ReadAllText(remoteDir + "/A1.csv"));
+                sftp.DeleteFile(remoteDir + "/A1.csv");
+                sftp.DeleteDirectory(remoteDir);
+            }
+            Assert.Empty(Directory.GetFiles(csvDir));
+            Assert.True(File.Exists(csvDir + "done/A1.csv"));
+            Directory.Delete(csvDir, true);
+        }
+
+        [Fact]
+        public void SendFiscalExpertFilesToSFTPQueuesOneFetchTaskWhileFilesAreMissingAndUploadsThemOnceAllArePresent()
+        {
+            string csvDir = NewFolder(), remoteDir = "expert-" + Guid.NewGuid().ToString("N");
+            TestDb.Reset();
+            TestDb.Exec("INSERT INTO Accounts (AccountId, FirstName) VALUES (1, 'Account')");
+            var log = new NLog.Targets.MemoryTarget { Layout = "${message}" };
+            var config = new NLog.Config.LoggingConfiguration();
+            config.AddRuleForAllLevels(log);
+            NLog.LogManager.Configuration = config;
+            using (var sftp = new SftpClient("127.0.0.1", int.Parse(SftpPort), SftpUser, SftpPassword))
+            using (var uow = XpoHelper.GetNewUnitOfWork())
+            try
+            {
+                sftp.Connect();
+                sftp.CreateDirectory(remoteDir);
+                var device = NewDevice(uow);
+                new TaskTypes(uow) { Code = "FS_EX", Name = "Fiscal expert" };
+                SftpSettings(uow, csvDir, sftp.WorkingDirectory + "/" + remoteDir);
+                uow.CommitChanges();
+                var alerter = new AlertsService.Alerter { unitOfWork = uow };
+
+                alerter.SendFiscalExpertFilesToSFTP(device, DateTime.Today, 7);
+                using (var session = XpoHelper.GetNewSession())
+                    Assert.Equal("FS_EX", Assert.Single(new XPCollection<DeviceTasks>(session)).TaskId.TaskTypeId.Code);
+                Assert.DoesNotContain(log.Logs, l => l.StartsWith("Fiscal Expert task already exists"));
+
+                foreach (var type in new[] { "ZRP", "VAT", "RPT" })
+                    new DeviceFiles(uow) { DeviceId = device, FileType = type, FileName = "99MEX000001_0007_" + type, FileContent = type, CreateTime = DateTime.Now };
+                uow.CommitChanges();
+                alerter.SendFiscalExpertFilesToSFTP(device, DateTime.Today, 7);
+                Assert.Contains(log.Logs, l => l.StartsWith("Fiscal Expert task already exists"));
+                Assert.Equal(new[] { "99MEX000001_0007_RPT.txt", "99MEX000001_0007_VAT.xml", "99MEX000001_0007_ZRP.txt" },
+                    sftp.ListDirectory(remoteDir).Where(f => f.IsRegularFile).Select(f => f.Name).OrderBy(n => n));
+                Assert.Equal("VAT", sftp.ReadAllText(remoteDir + "/99MEX000001_0007_VAT.xml"));
+                foreach (var f in sftp.ListDirectory(remoteDir).Where(f => f.IsRegularFile))
+                    sftp.DeleteFile(f.FullName);
+                sftp.DeleteDirectory(remoteDir);
+            }
+            finally
+            {
+                NLog.LogManager.Configuration = null;
+            }
+            Directory.Delete(csvDir, true);
+        }
+
+        /// <summary>An Epson journal line: left text and right-aligned amount in 46 columns.</summary>
+        static string Line(string left, string right = "") => left.PadRight(46 - right.Length) + right;
+
+        [Fact]
+        public void EpsonDecoderDecodesAJournalTwiceAndWritesItsRowsWithPointDecimalsUnderAnItalianCulture()
+        {
+            var decoder = new Models.EpsonReceiptDecoder(string.Join("\n", Line("NEGOZIO01 MILANO"), Line("DOCUMENTO  COMMERCIALE"),
+                Line("DESCRIZIONE                 IVA      Prezzo(€)"), Line("CAFFE ESPRESSO           22,00", "1.201,20"),
+                Line("TOTALE COMPLESSIVO", "1.201,20"), Line("13-12-2026 10:30"), Line("DOCUMENTO N. 0001-0001"), Line("99MEX000001"),
+                Line("DETTAGLIO FORME di PAGAMENTO"), Line("CONTANTI", "1.201,20")));
+            decoder.GetReceiptsNew();
+            var receipts = decoder.GetReceiptsNew();
+            Assert.Equal(1201.2m, Assert.Single(Assert.Single(receipts).PaymentRows).Value);
+
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("it-IT");
+            string products, payments;
+            try
+            {
+                products = decoder.GetProductsString(receipts);
+                payments = decoder.GetPaymentsString(receipts);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+            Assert.EndsWith(",0001-0001,,CAFFE ESPRESSO,1.00,22.00,1201.20,1201.20", products.Split('\n')[1].TrimEnd());
+            Assert.EndsWith(",0001-0001,,CONTANTI,1201.20,0.00", payments.Split('\n')[1].TrimEnd());
+        }
     }
 }
