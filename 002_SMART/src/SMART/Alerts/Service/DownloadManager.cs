@@ -712,10 +712,12 @@ namespace SMART.Alerts.Service
                     DeviceFile fileFormatted = JsonConvert.DeserializeObject<DeviceFile>(json);
                     // Each file gets its own unit of work and commit, so the files already loaded
                     // stay saved if a later file fails.
-                    UnitOfWork uow = XpoHelper.GetNewUnitOfWork();
-                    Devices device = uow.GetObjectByKey<Devices>(Convert.ToInt32(fileFormatted.Device));
-                    uploadFilesManager.UploadFile(fileFormatted, device, device.SerialNumber, uow);
-                    uow.CommitChanges();
+                    using (UnitOfWork uow = XpoHelper.GetNewUnitOfWork())
+                    {
+                        Devices device = uow.GetObjectByKey<Devices>(Convert.ToInt32(fileFormatted.Device));
+                        uploadFilesManager.UploadFile(fileFormatted, device, device.SerialNumber, uow);
+                        uow.CommitChanges();
+                    }
                     // A file is deleted only after its commit, so a file that failed is still in
                     // Extracted.
                     File.Delete(extactedFile);
@@ -760,9 +762,9 @@ namespace SMART.Alerts.Service
                     DeviceFile fileFormatted = JsonConvert.DeserializeObject<DeviceFile>(json);
                     Devices device = unitOfWork.GetObjectByKey<Devices>(Convert.ToInt32(fileFormatted.Device));
                     uploadFilesManager.UploadFile(fileFormatted, device, device.SerialNumber, unitOfWork);
-                    // Files are moved to Done as they are read, but everything is saved in one
-                    // commit at the end. An exception before that commit leaves the moved files
-                    // without saved data.
+                    // Each file's data is committed before the file is moved to Done, so an
+                    // exception on a later file leaves no moved file without saved data.
+                    unitOfWork.CommitChanges();
                     Utils.MoveFileToDoneFolder(dir, doneDirectoryFiles);
 
                 }
