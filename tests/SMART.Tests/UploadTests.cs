@@ -49,10 +49,12 @@ namespace SMART.Tests
             }
         }
 
-        /// <summary>Copies a sample wrapper of Data/upload into the upload folder, addressed to the device.</summary>
-        void Drop(string sample, int deviceId)
+        /// <summary>Copies a sample wrapper of Data/upload into the upload folder, addressed to the device, with optional (old, new) text replacements.</summary>
+        void Drop(string sample, int deviceId, params string[] replace)
         {
             string json = File.ReadAllText(Path.Combine(TestDb.RepoRoot, "tests", "SMART.Tests", "Data", "upload", sample));
+            for (int i = 0; i < replace.Length; i += 2)
+                json = json.Replace(replace[i], replace[i + 1]);
             File.WriteAllText(Path.Combine(folder, sample), json.Replace("\"DEVICE\"", "\"" + deviceId + "\""));
         }
 
@@ -108,6 +110,45 @@ namespace SMART.Tests
                 var rt = session.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", id));
                 Assert.Equal(new DateTime(2026, 4, 1, 10, 0, 0), rt.RTNextFiscalVisit);
             }
+        }
+
+        [Fact]
+        public void NonAsciiResultTextAndAxonVatWithoutResultAreStored()
+        {
+            int id = NewDevice("EPS", "RTP", "99MEX012345", rtClosures: 0);
+            Drop("vat-v7.json", id, "Dispositivo non attivo", "Attività già sospesa");
+            int axon = NewDevice("AXN", "RTP", "8AMTN012345");
+            // An Axon VAT file whose result has not come back yet.
+            Drop("vat.json", axon, "\"ResultFile", "\"NoResultFile");
+
+            ServiceSteps.Run("UploadDeviceFilesToDatabase");
+
+            using (var session = XpoHelper.GetNewSession())
+            {
+                var file = session.FindObject<DeviceFiles>(CriteriaOperator.Parse("DeviceId.DeviceId = ?", id));
+                Assert.Equal("Attività già sospesa", file.ResultDescription);
+                file = session.FindObject<DeviceFiles>(CriteriaOperator.Parse("DeviceId.DeviceId = ?", axon));
+                Assert.Equal(("99MEX012345_20240501T210000_0123_CORRISP.xml", null), (file.FileName, file.ResultFileContent));
+                Assert.Equal(92.00m, file.DeviceDayHeadersCollection.Single().TotalSalesVatExcluded);
+            }
+        }
+
+        [Fact]
+        public void FilesReadBeforeABadFileAreSavedWhenMovedToDone()
+        {
+            int id = NewDevice("EPS", "RTP", "99MEX012345");
+            Drop("rts-epson.json", id);
+            Drop("vat.json", 999999);
+            // The good file goes where the job reads first (the folder's own listing order), the unknown device's file after it.
+            string[] order = Directory.GetFiles(folder), text = order.Select(File.ReadAllText).OrderBy(t => t.Contains("999999")).ToArray();
+            File.WriteAllText(order[0], text[0]);
+            File.WriteAllText(order[1], text[1]);
+
+            ServiceSteps.Run("UploadDeviceFilesToDatabase");
+
+            Assert.Equal(new[] { Path.GetFileName(order[0]) }, Done());
+            using (var session = XpoHelper.GetNewSession())
+                Assert.Equal("02", session.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", id)).RTMainStatus);
         }
 
         [Fact]

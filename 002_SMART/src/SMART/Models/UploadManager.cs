@@ -61,8 +61,9 @@ namespace SMART.Models
                 }
 
                 // Axon VAT files have their result content cleaned before it is stored, so the
-                // stored ResultFileContent never holds the "<<n_ID.XML>>" markers.
-                if (device.ProductId.ProducerId.Code.ToUpper() == "AXN" && file.FileType == "VAT")  SantizeAxonVatDeviceFile(file);
+                // stored ResultFileContent never holds the "<<n_ID.XML>>" markers. A file with no
+                // result yet has nothing to clean.
+                if (device.ProductId.ProducerId.Code.ToUpper() == "AXN" && file.FileType == "VAT" && file.ResultFileContent != null)  SantizeAxonVatDeviceFile(file);
 
                 DeviceFiles deviceFile = null;
 
@@ -2639,12 +2640,11 @@ IF @@ROWCOUNT = 0
                     deviceFile.CreateTime = createTime;
                     deviceFile.Device = device.DeviceId.ToString();
                     deviceFile.FileContent = System.Text.Encoding.UTF8.GetString(SMART.Models.XmlManager<ToshibaLottery>.Serialize(lotteryFile));
-                    // "hh" is a 12-hour hour, so afternoon times repeat morning ones in the name.
-                    // For example, 14:05 shows as 02.
-                    deviceFile.FileName = string.Format("{0}-{1:yyyyMMddThhmmss}-{2}-{3}-LOTTERIA.xml", device.SerialNumber, createTime, shiftNumber, operation);
+                    // "HH" is a 24-hour hour, so 14:05 shows as 14.
+                    deviceFile.FileName = string.Format("{0}-{1:yyyyMMddTHHmmss}-{2}-{3}-LOTTERIA.xml", device.SerialNumber, createTime, shiftNumber, operation);
                     deviceFile.FileType = "LOT";
                     deviceFile.ResultFileContent = System.Text.Encoding.UTF8.GetString(SMART.Models.XmlManager<SMART.Models.LotteryResult.LotteryResult>.Serialize(resultFile));
-                    deviceFile.ResultFileName = string.Format("{0}-{1:yyyyMMddThhmmss}-{2}-{3}-LOTTERIAESITO.xml", device.SerialNumber, createTime, shiftNumber, operation);
+                    deviceFile.ResultFileName = string.Format("{0}-{1:yyyyMMddTHHmmss}-{2}-{3}-LOTTERIAESITO.xml", device.SerialNumber, createTime, shiftNumber, operation);
 
                     deviceFiles.Add(deviceFile);
 

@@ -31,7 +31,7 @@ namespace SMART.Models
 
         public static byte[] Serialize(T obj)
         {
-            return Serialize(obj, EncodingType.Default);
+            return Serialize(obj, EncodingType.Utf8);
         }
         /// <summary>
         /// With Default, the declaration says utf-16 although the returned bytes are UTF-8 encoded.
@@ -106,14 +106,14 @@ namespace SMART.Models
             return Deserialize(xml, EncodingType.Default);
         }
         /// <summary>
-        /// Default encodes as ASCII, so any non-ASCII character becomes '?' before parsing.
+        /// Both encode as UTF-8, which the byte overload reads back unchanged.
         /// </summary>
         public static T Deserialize(string xml, EncodingType encodingType)
         {
             if (encodingType == EncodingType.Utf8)
                 return Deserialize(Encoding.UTF8.GetBytes(xml));
             else
-                return Deserialize(Encoding.ASCII.GetBytes(xml));
+                return Deserialize(Encoding.UTF8.GetBytes(xml));
         }
         /// <summary>
         /// Returns default(T) and logs if the bytes are not valid XML for T, including a null
