@@ -4,8 +4,8 @@ using System.Xml.Serialization;
 namespace SMART.Models.RTServerStatusResponse
 {
     /// <summary>
-    /// Unlike the RT variant, the flags and counters here are bytes, so values such as "true" or
-    /// numbers above 255 fail to parse.
+    /// Unlike the RT variant, the flags and the file counters here are bytes, so values such as
+    /// "true" or numbers above 255 fail to parse.
     /// </summary>
     [System.SerializableAttribute()]
     [System.ComponentModel.DesignerCategoryAttribute("code")]
@@ -31,9 +31,9 @@ namespace SMART.Models.RTServerStatusResponse
         private byte rtNoWorkingPeriodField;
 
         /// <summary>
-        /// Byte limits the number to 255; a higher report number makes deserialization fail.
+        /// Int, as the daily report number passes 255 within a year.
         /// </summary>
-        private byte rtZRepNumberField;
+        private int rtZRepNumberField;
 
         /// <summary>
         /// Counts over 255 fail here although the RT model accepts them as int.
@@ -137,7 +137,7 @@ namespace SMART.Models.RTServerStatusResponse
             }
         }
 
-        public byte rtZRepNumber
+        public int rtZRepNumber
         {
             get
             {
