@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using SMART.DataLayer;
@@ -21,7 +24,7 @@ namespace SMART.Tests
             Seed("pw");
             ade.Write("ade/corrispettivi/c.json", new object[] {
                 Closure("OP1", "99MEX000001", -4, "ELABORATO", new { matricolaCassa = "99MEX000001", imponibile = "1.000,00", imposta = "220,00", resi = "10,00", annullato = "0,00",
-                    datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "1.000,00", imposta = "220,00", natura = "", progressivo = "1" },
+                    datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "1.000,00", imposta = "220,00", resi = "10,00", natura = "", progressivo = "1" },
                         new { aliquota = "0.00", imponibile = "50,00", imposta = "0,00", natura = "Esenti", progressivo = "2" } } }),
                 Closure("OP2", "99MEX000001", -3, "ELABORATO", new { imponibile = "100,00", imposta = "22,00",
                     datiContabiliRT_MC = new object[] { new { aliquota = "22.00", imponibile = "100,00", imposta = "22,00", natura = "", progressivo = "1" } } }),
@@ -38,6 +41,7 @@ namespace SMART.Tests
                 var vats = new XPCollection<AEDeviceDayVats>(uow).OrderBy(v => v.AEDeviceDayVatId).ToList();
                 Assert.Equal(new[] { "OP1", "OP1", "OP2" }, vats.Select(v => v.AEDeviceDayHeaderId.OperationId));
                 Assert.Equal(new[] { 1000m, 50m, 100m }, vats.Select(v => v.SalesVatExcluded));
+                Assert.Equal(new[] { 1210m, 50m, 122m }, vats.Select(v => v.NetSalesVatIncluded));
                 Assert.Equal(new[] { "N4" }, vats.Where(v => v.ExemptionNature == "Esenti").Select(v => uow.GetObjectByKey<Vats>(v.VatId).EIVatExemptionCode));
                 var status = new XPCollection<RTDeviceStatus>(uow).OrderBy(s => s.DeviceId.SerialNumber).ToList();
                 Assert.Equal(new[] { "02", "01" }, status.Select(s => s.RTMainStatus));
@@ -47,8 +51,14 @@ namespace SMART.Tests
                 Assert.Equal(("OP3", "REJ", "99MEX000002"), (file.OperationId, file.FileStatus, file.DeviceId.SerialNumber));
             }
 
+            // Nothing of the run is left behind: no Playwright driver or browser, no extra certificate handler.
+            Assert.Equal(0, PlaywrightProcesses());
+            int handlers = ServicePointManager.ServerCertificateValidationCallback.GetInvocationList().Length;
+
             // The next run finds the same closures again: none is imported twice.
             ServiceSteps.Run("DownloadFromFiscalAuthority");
+            Assert.Equal(0, PlaywrightProcesses());
+            Assert.Equal(handlers, ServicePointManager.ServerCertificateValidationCallback.GetInvocationList().Length);
             using (var uow = XpoHelper.GetNewUnitOfWork())
             {
                 Assert.Equal(3, new XPCollection<AEDeviceDayHeaders>(uow).Count);
@@ -69,6 +79,33 @@ namespace SMART.Tests
                 // AE2 (password expiring) gives way to AE1; the connection issue AE3 is not closed by a failed login.
                 Assert.Equal(new[] { "AE1", "AE3" }, open);
             }
+        }
+
+        [Fact]
+        public void FailedDeviceListingAfterLoginClosesTheBrowser()
+        {
+            Seed("pw");
+            ade.Write("ade/dispositivi/d.json", "{");
+
+            ServiceSteps.Run("DownloadFromFiscalAuthority");
+            Assert.Equal(0, PlaywrightProcesses());
+        }
+
+        /// <summary>Live processes started under this one whose command line names Playwright (its driver, the browser it launched).</summary>
+        static int PlaywrightProcesses()
+        {
+            var procs = new Dictionary<int, (int parent, string cmd)>();
+            foreach (var dir in Directory.GetDirectories("/proc").Where(d => Path.GetFileName(d).All(char.IsDigit)))
+                try
+                {
+                    string[] stat = File.ReadAllText(dir + "/stat").Split(')').Last().Split(' ');
+                    if (stat[1] != "Z") procs[int.Parse(Path.GetFileName(dir))] = (int.Parse(stat[2]), File.ReadAllText(dir + "/cmdline"));
+                }
+                catch (IOException) { }
+            int self = Process.GetCurrentProcess().Id;
+            Func<int, bool> mine = null;
+            mine = pid => pid == self || (pid > 1 && procs.TryGetValue(pid, out var p) && mine(p.parent));
+            return procs.Count(p => p.Value.cmd.Contains("playwright") && mine(p.Key));
         }
 
         /// <summary>An account, a company with AdE credentials and its certificate, two disabled AdE devices and the settings the download reads.</summary>

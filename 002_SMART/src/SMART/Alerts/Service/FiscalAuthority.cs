@@ -68,8 +68,9 @@ namespace SMART.Alerts.Service
             webClient = new CookieAwareWebClient();
             
             // This callback is static, so it governs every ServicePointManager-based request in
-            // the process, and each new instance adds its handler again. Only certificates with no
-            // policy errors are accepted.
+            // the process; the handler is removed before it is added, so it is there only once.
+            // Only certificates with no policy errors are accepted.
+            ServicePointManager.ServerCertificateValidationCallback -= ValidateRemoteCertificate;
             ServicePointManager.ServerCertificateValidationCallback += ValidateRemoteCertificate;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.SystemDefault;
             issueManager = new IssueManager(this.unitOfWork);
@@ -125,6 +126,8 @@ namespace SMART.Alerts.Service
                 context = null;
                 page = null;
             }
+            playwright?.Dispose();
+            playwright = null;
         }
 
         /// <summary>
@@ -142,7 +145,7 @@ namespace SMART.Alerts.Service
                 unitOfWork.CommitChanges();
             }
         }
-        private bool ValidateRemoteCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
+        private static bool ValidateRemoteCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors sslPolicyErrors)
         {
             return sslPolicyErrors == System.Net.Security.SslPolicyErrors.None;
         }
@@ -152,7 +155,7 @@ namespace SMART.Alerts.Service
             CertificateWebClient certWebClient = new CertificateWebClient(certFilename, AECertPassphraseDecrypted);
             certWebClient.Headers.Add("Content-Type", "application/json");
             string url = string.Format("{0}/{1}", URL_AE_API_GETCLOSURES, idOperazione);
-            string body = "{ \"motivazione\":\"" + anomalyReason + "\"}";
+            string body = JsonConvert.SerializeObject(new { motivazione = anomalyReason });
             string response = certWebClient.UploadString(url, "PUT", body);
 
             return response;
@@ -198,48 +201,48 @@ namespace SMART.Alerts.Service
                 {
                     try
                     {
-                        LogHelper.LogInfo("Starting authentication to AE.");
-                        string pwd = EncryptionManager.DecryptStringAES(company.AEPassword);
-                        string pin = EncryptionManager.DecryptStringAES(company.AEPin);
-                        string userType = "";
-                        string delegateFiscalCode = company.AEDelegateFiscalCode;
-                        if (company.AEAssigningType == 0) userType = "INCARICO";
-
-                        Login(company.AELogin, pwd, pin, userType, delegateFiscalCode).GetAwaiter().GetResult();
-
-                        // A successful login closes AE1 and AE3. Invalid credentials close AE2,
-                        // open AE1 and continue, because the certificate-based calls below do not
-                        // need the browser session. Any other failure opens AE3 and aborts this
-                        // company.
-                        issueManager.CloseOpenIssuesByType(company, "AE1");
-                        issueManager.CloseOpenIssuesByType(company, "AE3");
-                    }
-                    catch (Exception ex)
-                    {
-                        LogHelper.LogError("Error while logging in to AE.", ex);
-                        if (ex.Message.Contains("INVALID_CREDENTIALS"))
+                        try
                         {
-                            issueManager.CloseOpenIssuesByType(company, "AE2");
-                            issueManager.CreateIssueIfNotExists(company, "AE1");
+                            LogHelper.LogInfo("Starting authentication to AE.");
+                            string pwd = EncryptionManager.DecryptStringAES(company.AEPassword);
+                            string pin = EncryptionManager.DecryptStringAES(company.AEPin);
+                            string userType = "";
+                            string delegateFiscalCode = company.AEDelegateFiscalCode;
+                            if (company.AEAssigningType == 0) userType = "INCARICO";
+
+                            Login(company.AELogin, pwd, pin, userType, delegateFiscalCode).GetAwaiter().GetResult();
+
+                            // A successful login closes AE1 and AE3. Invalid credentials close AE2,
+                            // open AE1 and continue, because the certificate-based calls below do not
+                            // need the browser session. Any other failure opens AE3 and aborts this
+                            // company.
+                            issueManager.CloseOpenIssuesByType(company, "AE1");
+                            issueManager.CloseOpenIssuesByType(company, "AE3");
                         }
-                        else
+                        catch (Exception ex)
                         {
-                            issueManager.CreateIssueIfNotExists(company, "AE3");
-                            throw ex;
+                            LogHelper.LogError("Error while logging in to AE.", ex);
+                            if (ex.Message.Contains("INVALID_CREDENTIALS"))
+                            {
+                                issueManager.CloseOpenIssuesByType(company, "AE2");
+                                issueManager.CreateIssueIfNotExists(company, "AE1");
+                            }
+                            else
+                            {
+                                issueManager.CreateIssueIfNotExists(company, "AE3");
+                                throw ex;
+                            }
                         }
-                    }
 
-                    // Devices come from the certificate API, independent of the browser login.
-                    // Synchronisation runs only when EnableAEDeviceSync is exactly "True".
-                    List<Dispositivo> downloadedDevices = GetDevices();
-                    var setting = unitOfWork.FindObject<Settings>(CriteriaOperator.Parse("SettingName = 'EnableAEDeviceSync'"));
-                    if (setting != null && setting.SettingValue == "True")
-                    {
-                        SynchronizeDevices(downloadedDevices, devices);
-                    }
+                        // Devices come from the certificate API, independent of the browser login.
+                        // Synchronisation runs only when EnableAEDeviceSync is exactly "True".
+                        List<Dispositivo> downloadedDevices = GetDevices();
+                        var setting = unitOfWork.FindObject<Settings>(CriteriaOperator.Parse("SettingName = 'EnableAEDeviceSync'"));
+                        if (setting != null && setting.SettingValue == "True")
+                        {
+                            SynchronizeDevices(downloadedDevices, devices);
+                        }
 
-                    try
-                    {
                         foreach (Devices device in devices)
                         {
                             try
@@ -301,8 +304,8 @@ namespace SMART.Alerts.Service
                         LogHelper.LogInfo("Finished the download from AE.");
                     } finally
                     {
-                        // The browser is closed even when the loop throws, so every run starts
-                        // with a fresh login.
+                        // The browser is closed even when the login, the device listing or the
+                        // loop throws, so every run starts with a fresh login.
                         this.CloseBrowserAsync().GetAwaiter().GetResult();
                     }
                 }
@@ -1002,10 +1005,9 @@ namespace SMART.Alerts.Service
                 deviceDayVat.NetVatValue = ParseStringToDecimal(d.imposta);
                 deviceDayVat.PartialAmount = ParseStringToDecimal(d.importoParziale);
                 // The per-row NetSalesVatIncluded is computed before ReturnsVatExcluded and
-                // VoidsVatExcluded are assigned below, so the result depends on this statement
-                // order; moving either block changes the stored totals.
+                // VoidsVatExcluded are assigned below, so it parses the returns and voids itself.
                 if (string.IsNullOrEmpty(d.importoParziale))
-                    deviceDayVat.NetSalesVatIncluded = deviceDayVat.SalesVatExcluded + deviceDayVat.NetVatValue - deviceDayVat.ReturnsVatExcluded - deviceDayVat.VoidsVatExcluded;
+                    deviceDayVat.NetSalesVatIncluded = deviceDayVat.SalesVatExcluded + deviceDayVat.NetVatValue - ParseStringToDecimal(d.resi) - ParseStringToDecimal(d.annullato);
                 else
                     deviceDayVat.NetSalesVatIncluded = deviceDayVat.PartialAmount + deviceDayVat.NetVatValue;
                 // The rate is parsed with the invariant culture, so "22.00" gives 22. Amounts go
@@ -1333,23 +1335,31 @@ namespace SMART.Alerts.Service
             string userType = "";
             string delegateFiscalCode = company.AEDelegateFiscalCode;
             if (company.AEAssigningType == 0) userType = "INCARICO";
-            Login(company.AELogin, password, pin, userType, delegateFiscalCode).Wait();
-
-            if (File.Exists(certFilename))
+            try
             {
-                //If there's a certificate
-                XPCollection<Devices> xpcDevices = new XPCollection<Devices>(unitOfWork, CriteriaOperator.Parse("StoreId.CompanyId = ? AND IsAdEEnabled = ?", company.CompanyId, true));
-                if (xpcDevices == null || xpcDevices.Count == 0) throw new Exception("Test AdE download failed. No device Enabled.");
-                Devices dv1 = xpcDevices[0];
+                Login(company.AELogin, password, pin, userType, delegateFiscalCode).Wait();
 
-                List<Corrispettivo> downloadedDHders = GetDeviceDayHeaders(dv1);
-                if (downloadedDHders != null && downloadedDHders.Count > 0)
+                if (File.Exists(certFilename))
                 {
-                    CorrispettiviDettaglio test = GetDeviceDayVatsWithPlaywright(downloadedDHders[0]).GetAwaiter().GetResult();
+                    //If there's a certificate
+                    XPCollection<Devices> xpcDevices = new XPCollection<Devices>(unitOfWork, CriteriaOperator.Parse("StoreId.CompanyId = ? AND IsAdEEnabled = ?", company.CompanyId, true));
+                    if (xpcDevices == null || xpcDevices.Count == 0) throw new Exception("Test AdE download failed. No device Enabled.");
+                    Devices dv1 = xpcDevices[0];
+
+                    List<Corrispettivo> downloadedDHders = GetDeviceDayHeaders(dv1);
+                    if (downloadedDHders != null && downloadedDHders.Count > 0)
+                    {
+                        CorrispettiviDettaglio test = GetDeviceDayVatsWithPlaywright(downloadedDHders[0]).GetAwaiter().GetResult();
+                    }
                 }
+                else
+                    throw new Exception("Test AdE download failed. No Certificate Found.");
             }
-            else
-                throw new Exception("Test AdE download failed. No Certificate Found.");
+            finally
+            {
+                // The browser opened by the login is closed whatever the outcome.
+                this.CloseBrowserAsync().GetAwaiter().GetResult();
+            }
         }
         private void LogCookiesFromHeaders(CookieAwareWebClient webClient, string url, string operation)
         {
