@@ -244,7 +244,11 @@ namespace SMART.Tests
 
                 alerter.SendFiscalExpertFilesToSFTP(device, DateTime.Today, 7);
                 using (var session = XpoHelper.GetNewSession())
-                    Assert.Equal("FS_EX", Assert.Single(new XPCollection<DeviceTasks>(session)).TaskId.TaskTypeId.Code);
+                {
+                    var task = Assert.Single(new XPCollection<DeviceTasks>(session)).TaskId;
+                    Assert.Equal("FS_EX", task.TaskTypeId.Code);
+                    Assert.Contains("<ClosureNumber>7</ClosureNumber>", task.TaskParameters);
+                }
                 Assert.DoesNotContain(log.Logs, l => l.StartsWith("Fiscal Expert task already exists"));
 
                 foreach (var type in new[] { "ZRP", "VAT", "RPT" })

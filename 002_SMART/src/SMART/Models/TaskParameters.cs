@@ -62,11 +62,7 @@ namespace SMART.Models
         public string Command { get; set; }
     }
 
-    /// <summary>
-    /// Declared without an access modifier, so it is internal to this assembly, unlike its
-    /// siblings.
-    /// </summary>
-    class TaskParametersFiscalExpert
+    public class TaskParametersFiscalExpert
     {
         public DateTime Date { get; set; }
         public int ClosureNumber { get; set; }
