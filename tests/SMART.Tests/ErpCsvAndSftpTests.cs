@@ -106,6 +106,22 @@ namespace SMART.Tests
         }
 
         [Fact]
+        public void SaveERPFiscalDayHeadersComputesAMissingGrossAmountFromTheVatRate()
+        {
+            string dir = ImportFolder();
+            File.WriteAllText(dir + "erp.csv", Header + $"99MEX000001,S1,{Yesterday},22,,100.00,0,0,,12\n");
+            ServiceSteps.Run("SaveERPFiscalDayHeaders");
+
+            using (var session = XpoHelper.GetNewSession())
+            {
+                var header = Assert.Single(Headers(session));
+                Assert.Equal(122m, header.TotalNetSalesVatIncluded);
+                Assert.Equal(122m, Assert.Single(header.ERPFiscalDayVatsCollection).NetSalesVatIncluded);
+            }
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
         public void SendReceiptCSVToSFTPUploadsTheCsvOfEachNewEpsonRptFileAndSkipsFilesReadBeforeTheLastCsvTime()
         {
             TestDb.Reset();

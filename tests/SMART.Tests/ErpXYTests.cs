@@ -25,7 +25,7 @@ namespace SMART.Tests
                     $"S1 {Day1:yyyyMMdd} 1 1 docs 1 12.20 | 22 2.20 10.00 12.20 -",
                     $"S2 {Day1:yyyyMMdd} 1 1 docs 1 24.40 | 22 4.40 20.00 24.40 -",
                     $"S1 {Day2:yyyyMMdd} 2 1 docs 2 9.10 | 0 0.00 3.00 3.00 N4",
-                    $"S1 {Day2:yyyyMMdd} 2 1 docs 2 9.10 | 22 1.10 5.00 6.10 N4",
+                    $"S1 {Day2:yyyyMMdd} 2 1 docs 2 9.10 | 22 1.10 5.00 6.10 -",
                     $"S2 {Day2:yyyyMMdd} 2 1 docs 1 11.00 | 10 1.00 10.00 11.00 -",
                 };
                 Assert.Equal(expected.OrderBy(x => x), Rows());
@@ -46,6 +46,39 @@ namespace SMART.Tests
                 ServiceSteps.Run("GetXyERPClosures");
                 Assert.Empty(Rows());
                 Assert.Equal(Day1.AddDays(-1).ToString("yyyy-MM-dd HH:mm:ss.fff"), Marker());
+            }
+        }
+
+        [Fact]
+        public void AFailedDetailRequestLosesOnlyTheDetailOfItsOwnTransaction()
+        {
+            using (var erp = new RemoteServicesStandIn())
+            {
+                Seed(erp, "secret");
+                // The first transaction has no id, so the stand-in answers its detail request with 404.
+                erp.Write("erpxy/transactions/t.json", new[] { Tx(null, "S2", Day2, 2, 22, 1000, 220), Tx("t4", "S1", Day2, 2, 0, 300, 0, true) });
+                ServiceSteps.Run("GetXyERPClosures");
+                Assert.Equal(new[] { $"S1 {Day2:yyyyMMdd} 2 1 docs 1 3.00 | 0 0.00 3.00 3.00 N4", $"S2 {Day2:yyyyMMdd} 2 1 docs 1 12.20 | 22 2.20 10.00 12.20 -" }, Rows());
+                Assert.Equal(Day2.ToString("yyyy-MM-dd HH:mm:ss.fff"), Marker());
+            }
+        }
+
+        [Fact]
+        public void AClosureOverTwoDaysUnderALongPrinterNameAddsToItsHeaderAndCountsAReturnOnce()
+        {
+            using (var erp = new RemoteServicesStandIn())
+            {
+                Seed(erp, "secret");
+                // Closure 1 of S1 takes the sales of Day1 (one returned) and of Day2, fetched on two days.
+                erp.Write("erpxy/transactions/t.json", new[]
+                {
+                    Tx("a", "S1", Day1, 1, 22, 1000, 220, printer: "RT-PRINTER-1"), Tx("r", "S1", Day1, 1, 22, -200, -44, printer: "RT-PRINTER-1", returned: true),
+                    Tx("b", "S1", Day2, 1, 22, 500, 110, printer: "RT-PRINTER-1"),
+                });
+                ServiceSteps.Run("GetXyERPClosures");
+                Assert.Equal(new[] { $"S1 {Day1:yyyyMMdd} 1 1 docs 3 15.86 | 22 2.86 15.00 15.86 -" }, Rows());
+                using (var session = XpoHelper.GetNewSession())
+                    Assert.Equal(15m, new XPCollection<ERPFiscalDayHeaders>(session).Single().TotalSalesVatExcluded);
             }
         }
 
@@ -80,18 +113,18 @@ namespace SMART.Tests
             });
         }
 
-        static object Tx(string id, string store, DateTime day, int zRep, decimal rate, long net, long tax, bool exempt = false) => new
+        static object Tx(string id, string store, DateTime day, int zRep, decimal rate, long net, long tax, bool exempt = false, string printer = "1", bool returned = false) => new
         {
             id,
             zRepNumber = zRep.ToString(),
-            fiscalPrinterName = "1",
+            fiscalPrinterName = printer,
             taxExempt = exempt,
             channel = new { id = store },
             orderDate = new DateTimeOffset(day.Year, day.Month, day.Day, 12, 0, 0, TimeSpan.Zero).ToUnixTimeMilliseconds(),
             charges = new { taxRate = rate, netAmount = new { value = net + tax }, netAmountBeforeTax = new { value = net }, taxes = new { value = tax } },
             payments = new[] { new { type = "Cash", status = "Complete", amount = new { value = net + tax } } },
             revenueReport = new { reportDate = new { date = new { dateKey = long.Parse(day.ToString("yyyyMMdd")) } } },
-            node = new { id, fiscalPrinterSerialNumber = "SN-" + store, orderLines = new[] { new { returned = false, taxExemptCode = exempt ? new { code = "N4", name = "Esente", id = "N4" } : null } } },
+            node = new { id, fiscalPrinterSerialNumber = "SN-" + store, orderLines = new[] { new { returned, taxExemptCode = exempt ? new { code = "N4", name = "Esente", id = "N4" } : null } } },
         };
 
         /// <summary>One line per VAT row: its header (store, day, closure, register, documents, total) and the row.</summary>
