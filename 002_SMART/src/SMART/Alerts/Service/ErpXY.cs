@@ -301,10 +301,11 @@ namespace SMART.Alerts.Service
                     continue;
                 }
 
-                // First() throws if no transaction in the group has a node with a printer serial
-                // number. That can happen when the detail fetch stopped early. If the serial is
-                // not in the database, the device stays null.
-                Devices device = session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", group.Where(x => x.node?.fiscalPrinterSerialNumber != null).First().node.fiscalPrinterSerialNumber));
+                // The device stays null if no transaction in the group has a node with a printer
+                // serial number, for example after a failed detail request, or if the serial is
+                // not in the database.
+                string serialNumber = group.Where(x => x.node?.fiscalPrinterSerialNumber != null).FirstOrDefault()?.node.fiscalPrinterSerialNumber;
+                Devices device = serialNumber == null ? null : session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", serialNumber));
 
                 ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, group.Key.fiscalPrinterName));
 
