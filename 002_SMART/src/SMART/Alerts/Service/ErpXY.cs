@@ -521,9 +521,8 @@ namespace SMART.Alerts.Service
         }
 
         /// <summary>
-        /// Fetches the detail node for each transaction one by one from the base URL. The first
-        /// request that throws stops the whole loop silently, so the remaining transactions keep a
-        /// null node.
+        /// Fetches the detail node for each transaction one by one from the base URL. A request
+        /// that throws is logged and only its own transaction keeps a null node.
         /// </summary>
         private void GetFullTransactions(List<TransactionHit> transactions)
         {
@@ -542,7 +541,8 @@ namespace SMART.Alerts.Service
                 }
                 catch (Exception ex)
                 {
-                    return;
+                    LogHelper.LogError("Error requesting the detail of transaction " + transaction.id, ex);
+                    continue;
                 }
 
                 LogHelper.LogDebug("XY Full Transaction Response: " + response.Content);
