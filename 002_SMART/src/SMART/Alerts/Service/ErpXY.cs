@@ -307,7 +307,8 @@ namespace SMART.Alerts.Service
                 string serialNumber = group.Where(x => x.node?.fiscalPrinterSerialNumber != null).FirstOrDefault()?.node.fiscalPrinterSerialNumber;
                 Devices device = serialNumber == null ? null : session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", serialNumber));
 
-                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, group.Key.fiscalPrinterName));
+                // Looked up by the cash register value a new header is given below.
+                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, device != null ? device.CashRegister.ToString() : cashRegistrName));
 
                 if (fiscalDay == null)
                 {
