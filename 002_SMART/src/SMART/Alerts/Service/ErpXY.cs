@@ -349,12 +349,12 @@ namespace SMART.Alerts.Service
                 // Returns count only transactions that have a returned line and a negative amount
                 // before tax. The multiplier of 1 or 0 drops the non-negative ones. For example,
                 // -500 and +300 give 5 once made positive and divided by 100.
-                fiscalDay.TotalReturnsVatExcluded += Math.Abs(group.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                decimal returnsVatExcluded = Math.Abs(group.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                fiscalDay.TotalReturnsVatExcluded += returnsVatExcluded;
                 fiscalDay.CommercialDocumentCount += group.Count();
 
-                // Adds the header's running returns total back onto sales, after that total has
-                // been updated for this group.
-                fiscalDay.TotalSalesVatExcluded += fiscalDay.TotalReturnsVatExcluded;
+                // Adds this group's returns back onto sales.
+                fiscalDay.TotalSalesVatExcluded += returnsVatExcluded;
 
                 // Tax-exempt sales are booked on the VAT row with rate 0. Taxed sales get one row
                 // per tax rate below.
@@ -386,10 +386,11 @@ namespace SMART.Alerts.Service
                     dayVat.SalesVatExcluded += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmountBeforeTax.value) / 100;
                     dayVat.PartialAmount += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmountBeforeTax.value ?? 0) / 100;
                     dayVat.NetSalesVatIncluded += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmount.value) / 100;
-                    dayVat.ReturnsVatExcluded += Math.Abs(group.Where(x => x.taxExempt && (x.node?.orderLines?.Any(ol => ol.returned) ?? false)).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
-                    // Same rule as the header: the row's cumulative returns are added back onto
-                    // its sales.
-                    dayVat.SalesVatExcluded += dayVat.ReturnsVatExcluded;
+                    decimal exemptReturnsVatExcluded = Math.Abs(group.Where(x => x.taxExempt && (x.node?.orderLines?.Any(ol => ol.returned) ?? false)).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                    dayVat.ReturnsVatExcluded += exemptReturnsVatExcluded;
+                    // Same rule as the header: this group's returns are added back onto the
+                    // row's sales.
+                    dayVat.SalesVatExcluded += exemptReturnsVatExcluded;
                 }
 
                 if(group.Where(x => !x.taxExempt).Count() > 0)
@@ -422,8 +423,9 @@ namespace SMART.Alerts.Service
                         dayVat.PartialAmount += vatGroup.Sum(y => y.charges.netAmountBeforeTax.value ?? 0) / 100;
                         dayVat.NetSalesVatIncluded += vatGroup.Sum(y => y.charges.netAmount.value) / 100;
                         // Same negative-only return rule as the header, applied inside this rate.
-                        dayVat.ReturnsVatExcluded += Math.Abs(vatGroup.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
-                        dayVat.SalesVatExcluded += dayVat.ReturnsVatExcluded;
+                        decimal rateReturnsVatExcluded = Math.Abs(vatGroup.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                        dayVat.ReturnsVatExcluded += rateReturnsVatExcluded;
+                        dayVat.SalesVatExcluded += rateReturnsVatExcluded;
                     }
                 }
 
