@@ -502,9 +502,8 @@ namespace SMART.Alerts.Service
                                 continue;
                             }
 
-                            // Takes every VAT row of headers that have a zero-rate row, not just
-                            // the zero-rate rows themselves.
-                            var dayVatUpdated = query.Where(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0).Any()).SelectMany(x => x.ERPFiscalDayVatsCollection);
+                            // Takes only the zero-rate VAT rows of the matching headers.
+                            var dayVatUpdated = query.Where(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0).Any()).SelectMany(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0));
 
                             foreach (var dayVat in dayVatUpdated)
                             {
