@@ -1943,7 +1943,8 @@ namespace SMART.AlertsService
                         fiscalSale.VatRate = 0;
                         LogHelper.LogInfo("Vat Rate has been set to 0 with no Exemption Code, it may generate differences on closing");
                     }
-                    if (!string.IsNullOrEmpty(fiscalSale.NetSalesVatIncluded.ToString()) && fiscalSale.VatRate != null)
+                    // A missing gross amount reads as 0.
+                    if (fiscalSale.NetSalesVatIncluded != 0 && fiscalSale.VatRate != null)
                     {
                         if (!string.IsNullOrEmpty(fiscalSale.SalesVatExcluded.ToString()) || !string.IsNullOrEmpty(fiscalSale.ReturnsVatExcluded.ToString()) || !string.IsNullOrEmpty(fiscalSale.VoidsVatExcluded.ToString()))
                         {
@@ -1953,8 +1954,8 @@ namespace SMART.AlertsService
                     }
                     else
                     {
-                        // When the VAT rate is null, gross equals net with no VAT added. For
-                        // example 100 net at 22% becomes 122.
+                        // Gross is computed from net and the VAT rate, for example 100 net at 22%
+                        // becomes 122. When the VAT rate is null, gross equals net.
                         fiscalSale.NetSalesVatIncluded = (fiscalSale.SalesVatExcluded - fiscalSale.ReturnsVatExcluded - fiscalSale.VoidsVatExcluded) * (100 + (fiscalSale.VatRate ?? 0)) / 100;
                     }
                     fiscalSales.Add(fiscalSale);
