@@ -1899,7 +1899,7 @@ namespace SMART.AlertsService
                 // Commits once per file, then moves the file to a "done" folder so it is not read
                 // again. Both steps happen only after all groups succeed.
                 unitOfWork.CommitChanges();
-                Models.Utils.MoveFileToDoneFolder(file, inputDir + "done");
+                Models.Utils.MoveFileToDoneFolder(file, Path.Combine(inputDir, "done"));
             }
         }
         private void DeleteERPFiscalDayClosures(DateTime date, string closureNumber, int deviceId)
