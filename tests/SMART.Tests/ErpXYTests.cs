@@ -1,5 +1,9 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using DevExpress.Data.Filtering;
 using DevExpress.Xpo;
 using SMART.DataLayer;
@@ -53,10 +57,12 @@ namespace SMART.Tests
         public void AFailedDetailRequestLosesOnlyTheDetailOfItsOwnTransaction()
         {
             using (var erp = new RemoteServicesStandIn())
+            using (var proxy = DroppingProxy(erp, "t0"))
             {
                 Seed(erp, "secret");
-                // The first transaction has no id, so the stand-in answers its detail request with 404.
-                erp.Write("erpxy/transactions/t.json", new[] { Tx(null, "S2", Day2, 2, 22, 1000, 220), Tx("t4", "S1", Day2, 2, 0, 300, 0, true) });
+                TestDb.Exec($"UPDATE Settings SET SettingValue = '{proxy.Prefixes.Single().TrimEnd('/')}' WHERE SettingName = 'ERPAPIBaseUrl'");
+                // The detail request of t0, the first transaction, fails.
+                erp.Write("erpxy/transactions/t.json", new[] { Tx("t0", "S2", Day2, 2, 22, 1000, 220), Tx("t4", "S1", Day2, 2, 0, 300, 0, true) });
                 ServiceSteps.Run("GetXyERPClosures");
                 Assert.Equal(new[] { $"S1 {Day2:yyyyMMdd} 2 1 docs 1 3.00 | 0 0.00 3.00 3.00 N4", $"S2 {Day2:yyyyMMdd} 2 1 docs 1 12.20 | 22 2.20 10.00 12.20 -" }, Rows());
                 Assert.Equal(Day2.ToString("yyyy-MM-dd HH:mm:ss.fff"), Marker());
@@ -126,6 +132,43 @@ namespace SMART.Tests
             revenueReport = new { reportDate = new { date = new { dateKey = long.Parse(day.ToString("yyyyMMdd")) } } },
             node = new { id, fiscalPrinterSerialNumber = "SN-" + store, orderLines = new[] { new { returned, taxExemptCode = exempt ? new { code = "N4", name = "Esente", id = "N4" } : null } } },
         };
+
+        /// <summary>Passes each request on to the stand-in, but drops the connection in the middle of the answer to the
+        /// detail request of transaction id.</summary>
+        static HttpListener DroppingProxy(RemoteServicesStandIn erp, string id)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + RemoteServicesStandIn.FreePort() + "/");
+            listener.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var context = listener.GetContext();
+                        if (context.Request.Url.AbsolutePath.EndsWith("/node/" + id))
+                        {
+                            context.Response.ContentLength64 = 100;
+                            context.Response.OutputStream.Write(new byte[1], 0, 1);
+                            context.Response.OutputStream.Flush();
+                            context.Response.Abort();
+                            continue;
+                        }
+                        using (var web = new WebClient())
+                        {
+                            web.Headers["XY-GATEWAY-KEY"] = context.Request.Headers["XY-GATEWAY-KEY"];
+                            string url = erp.Url + context.Request.Url.PathAndQuery, body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                            byte[] answer = context.Request.HttpMethod == "POST" ? web.UploadData(url, Encoding.UTF8.GetBytes(body)) : web.DownloadData(url);
+                            context.Response.OutputStream.Write(answer, 0, answer.Length);
+                            context.Response.Close();
+                        }
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
 
         /// <summary>One line per VAT row: its header (store, day, closure, register, documents, total) and the row.</summary>
         static string[] Rows()
