@@ -1900,7 +1900,7 @@ namespace SMART.AlertsService
                 // Commits once per file, then moves the file to a "done" folder so it is not read
                 // again. Both steps happen only after all groups succeed.
                 unitOfWork.CommitChanges();
-                Models.Utils.MoveFileToDoneFolder(file, inputDir + "done");
+                Models.Utils.MoveFileToDoneFolder(file, Path.Combine(inputDir, "done"));
             }
         }
         private void DeleteERPFiscalDayClosures(DateTime date, string closureNumber, int deviceId)
@@ -1944,7 +1944,8 @@ namespace SMART.AlertsService
                         fiscalSale.VatRate = 0;
                         LogHelper.LogInfo("Vat Rate has been set to 0 with no Exemption Code, it may generate differences on closing");
                     }
-                    if (!string.IsNullOrEmpty(fiscalSale.NetSalesVatIncluded.ToString()) && fiscalSale.VatRate != null)
+                    // A missing gross amount reads as 0.
+                    if (fiscalSale.NetSalesVatIncluded != 0 && fiscalSale.VatRate != null)
                     {
                         if (!string.IsNullOrEmpty(fiscalSale.SalesVatExcluded.ToString()) || !string.IsNullOrEmpty(fiscalSale.ReturnsVatExcluded.ToString()) || !string.IsNullOrEmpty(fiscalSale.VoidsVatExcluded.ToString()))
                         {
@@ -1954,8 +1955,8 @@ namespace SMART.AlertsService
                     }
                     else
                     {
-                        // When the VAT rate is null, gross equals net with no VAT added. For
-                        // example 100 net at 22% becomes 122.
+                        // Gross is computed from net and the VAT rate, for example 100 net at 22%
+                        // becomes 122. When the VAT rate is null, gross equals net.
                         fiscalSale.NetSalesVatIncluded = (fiscalSale.SalesVatExcluded - fiscalSale.ReturnsVatExcluded - fiscalSale.VoidsVatExcluded) * (100 + (fiscalSale.VatRate ?? 0)) / 100;
                     }
                     fiscalSales.Add(fiscalSale);

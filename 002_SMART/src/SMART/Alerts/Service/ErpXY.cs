@@ -301,12 +301,14 @@ namespace SMART.Alerts.Service
                     continue;
                 }
 
-                // First() throws if no transaction in the group has a node with a printer serial
-                // number. That can happen when the detail fetch stopped early. If the serial is
-                // not in the database, the device stays null.
-                Devices device = session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", group.Where(x => x.node?.fiscalPrinterSerialNumber != null).First().node.fiscalPrinterSerialNumber));
+                // The device stays null if no transaction in the group has a node with a printer
+                // serial number, for example after a failed detail request, or if the serial is
+                // not in the database.
+                string serialNumber = group.Where(x => x.node?.fiscalPrinterSerialNumber != null).FirstOrDefault()?.node.fiscalPrinterSerialNumber;
+                Devices device = serialNumber == null ? null : session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", serialNumber));
 
-                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, group.Key.fiscalPrinterName));
+                // Looked up by the cash register value a new header is given below.
+                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, device != null ? device.CashRegister.ToString() : cashRegistrName));
 
                 if (fiscalDay == null)
                 {
@@ -347,12 +349,12 @@ namespace SMART.Alerts.Service
                 // Returns count only transactions that have a returned line and a negative amount
                 // before tax. The multiplier of 1 or 0 drops the non-negative ones. For example,
                 // -500 and +300 give 5 once made positive and divided by 100.
-                fiscalDay.TotalReturnsVatExcluded += Math.Abs(group.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                decimal returnsVatExcluded = Math.Abs(group.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                fiscalDay.TotalReturnsVatExcluded += returnsVatExcluded;
                 fiscalDay.CommercialDocumentCount += group.Count();
 
-                // Adds the header's running returns total back onto sales, after that total has
-                // been updated for this group.
-                fiscalDay.TotalSalesVatExcluded += fiscalDay.TotalReturnsVatExcluded;
+                // Adds this group's returns back onto sales.
+                fiscalDay.TotalSalesVatExcluded += returnsVatExcluded;
 
                 // Tax-exempt sales are booked on the VAT row with rate 0. Taxed sales get one row
                 // per tax rate below.
@@ -384,10 +386,11 @@ namespace SMART.Alerts.Service
                     dayVat.SalesVatExcluded += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmountBeforeTax.value) / 100;
                     dayVat.PartialAmount += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmountBeforeTax.value ?? 0) / 100;
                     dayVat.NetSalesVatIncluded += group.Where(x => x.taxExempt).Sum(y => y.charges.netAmount.value) / 100;
-                    dayVat.ReturnsVatExcluded += Math.Abs(group.Where(x => x.taxExempt && (x.node?.orderLines?.Any(ol => ol.returned) ?? false)).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
-                    // Same rule as the header: the row's cumulative returns are added back onto
-                    // its sales.
-                    dayVat.SalesVatExcluded += dayVat.ReturnsVatExcluded;
+                    decimal exemptReturnsVatExcluded = Math.Abs(group.Where(x => x.taxExempt && (x.node?.orderLines?.Any(ol => ol.returned) ?? false)).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                    dayVat.ReturnsVatExcluded += exemptReturnsVatExcluded;
+                    // Same rule as the header: this group's returns are added back onto the
+                    // row's sales.
+                    dayVat.SalesVatExcluded += exemptReturnsVatExcluded;
                 }
 
                 if(group.Where(x => !x.taxExempt).Count() > 0)
@@ -420,8 +423,9 @@ namespace SMART.Alerts.Service
                         dayVat.PartialAmount += vatGroup.Sum(y => y.charges.netAmountBeforeTax.value ?? 0) / 100;
                         dayVat.NetSalesVatIncluded += vatGroup.Sum(y => y.charges.netAmount.value) / 100;
                         // Same negative-only return rule as the header, applied inside this rate.
-                        dayVat.ReturnsVatExcluded += Math.Abs(vatGroup.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
-                        dayVat.SalesVatExcluded += dayVat.ReturnsVatExcluded;
+                        decimal rateReturnsVatExcluded = Math.Abs(vatGroup.Where(x => x.node?.orderLines?.Any(ol => ol.returned) ?? false).Sum(y => (y.charges.netAmountBeforeTax?.value ?? 0) * (y.charges.netAmountBeforeTax?.value < 0 ? 1 : 0)) / 100);
+                        dayVat.ReturnsVatExcluded += rateReturnsVatExcluded;
+                        dayVat.SalesVatExcluded += rateReturnsVatExcluded;
                     }
                 }
 
@@ -498,9 +502,8 @@ namespace SMART.Alerts.Service
                                 continue;
                             }
 
-                            // Takes every VAT row of headers that have a zero-rate row, not just
-                            // the zero-rate rows themselves.
-                            var dayVatUpdated = query.Where(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0).Any()).SelectMany(x => x.ERPFiscalDayVatsCollection);
+                            // Takes only the zero-rate VAT rows of the matching headers.
+                            var dayVatUpdated = query.Where(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0).Any()).SelectMany(x => x.ERPFiscalDayVatsCollection.Where(v => v.VatRate == 0));
 
                             foreach (var dayVat in dayVatUpdated)
                             {
@@ -520,9 +523,8 @@ namespace SMART.Alerts.Service
         }
 
         /// <summary>
-        /// Fetches the detail node for each transaction one by one from the base URL. The first
-        /// request that throws stops the whole loop silently, so the remaining transactions keep a
-        /// null node.
+        /// Fetches the detail node for each transaction one by one from the base URL. A request
+        /// that throws is logged and only its own transaction keeps a null node.
         /// </summary>
         private void GetFullTransactions(List<TransactionHit> transactions)
         {
@@ -541,7 +543,8 @@ namespace SMART.Alerts.Service
                 }
                 catch (Exception ex)
                 {
-                    return;
+                    LogHelper.LogError("Error requesting the detail of transaction " + transaction.id, ex);
+                    continue;
                 }
 
                 LogHelper.LogDebug("XY Full Transaction Response: " + response.Content);
