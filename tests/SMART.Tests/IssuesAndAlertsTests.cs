@@ -148,7 +148,6 @@ namespace SMART.Tests
                 Assert.Equal(false, uow.ExecuteScalar($"SELECT dbo.CheckDeviceLicense(1, {devices[1].DeviceId})"));
             }
         }
-    
 
         [Fact]
         public void ExpiredCertificateAndCorruptedFileWithoutRetriesSettingRaiseTheirIssues()

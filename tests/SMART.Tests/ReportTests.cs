@@ -137,7 +137,6 @@ namespace SMART.Tests
                     Assert.Equal(DateTime.Now.Date.AddDays(-1), session.FindObject<AspNetUsers>(CriteriaOperator.Parse("Id = ?", "u1")).LastReportTime);
             }
         }
-    
 
         [Fact]
         public void NewDevicesMailGoesOutWhenANewDeviceHasNoStatusRowYet()
