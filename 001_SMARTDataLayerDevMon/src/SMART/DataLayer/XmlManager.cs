@@ -9,12 +9,11 @@ namespace SMART.DataLayer {
         public enum EncodingType { Utf8, Default }
 
         public static byte[] Serialize(T obj) {
-            return Serialize(obj, EncodingType.Default);
+            return Serialize(obj, EncodingType.Utf8);
         }
 
         public static byte[] Serialize(T obj, EncodingType encodingType) {
-            // The bytes are UTF-8 whatever encodingType says, so the declaration says utf-8 too.
-            TextWriter writer = GetStringWriter(EncodingType.Utf8);
+            TextWriter writer = GetStringWriter(encodingType);
             XmlWriter xmlWriter = null;
 
             try {

@@ -103,17 +103,17 @@ namespace SMART.Models
         }
         public static T Deserialize(string xml)
         {
-            return Deserialize(xml, EncodingType.Default);
+            return Deserialize(xml, EncodingType.Utf8);
         }
         /// <summary>
-        /// Both encode as UTF-8, which the byte overload reads back unchanged.
+        /// Default encodes as ASCII, so any non-ASCII character becomes '?' before parsing.
         /// </summary>
         public static T Deserialize(string xml, EncodingType encodingType)
         {
             if (encodingType == EncodingType.Utf8)
                 return Deserialize(Encoding.UTF8.GetBytes(xml));
             else
-                return Deserialize(Encoding.UTF8.GetBytes(xml));
+                return Deserialize(Encoding.ASCII.GetBytes(xml));
         }
         /// <summary>
         /// Returns default(T) and logs if the bytes are not valid XML for T, including a null

@@ -308,7 +308,8 @@ namespace SMART.Alerts.Service
                 Devices device = serialNumber == null ? null : session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", serialNumber));
 
                 // Looked up by the cash register value a new header is given below.
-                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, device != null ? device.CashRegister.ToString() : cashRegistrName));
+                string cashRegister = device != null ? device.CashRegister.ToString() : cashRegistrName;
+                ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, cashRegister));
 
                 if (fiscalDay == null)
                 {
@@ -319,7 +320,7 @@ namespace SMART.Alerts.Service
                         DeviceId = device,
                         ClosureDate = group.Key.Date,
                         ClosureNumber = group.Key.zRepNumber,
-                        CashRegister = device != null ? device.CashRegister.ToString() : cashRegistrName,
+                        CashRegister = cashRegister,
                         TotalNetSalesVatIncluded = 0,
                         TotalNetVatValue = 0,
                         TotalSalesVatExcluded = 0,
