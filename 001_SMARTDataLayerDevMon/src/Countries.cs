@@ -73,9 +73,9 @@ namespace SMART.DataLayer.DevMon {
         }
         
         /// <summary>
-        /// Size -1 maps to an unlimited-length column, so flag images have no fixed byte cap.
+        /// SizeAttribute.Unlimited maps to an unlimited-length column, so flag images have no fixed byte cap.
         /// </summary>
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         [MemberDesignTimeVisibility(true)]
         public byte[] FlagPhoto {
             get {

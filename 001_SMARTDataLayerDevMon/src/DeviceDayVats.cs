@@ -178,7 +178,7 @@ namespace SMART.DataLayer.DevMon {
         /// <summary>
         /// Unlimited length, unlike the 1000-character Notes on the header.
         /// </summary>
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string Notes {
             get {
                 return this.fNotes;

@@ -112,7 +112,7 @@ namespace SMART.DataLayer.DevMon
             }
         }
 
-        #region Propets
+        #region Properties
 
         /// <summary>
         /// Key(true) makes the database generate the value, so new objects keep zero until saved.
@@ -155,9 +155,9 @@ namespace SMART.DataLayer.DevMon
         }
 
         /// <summary>
-        /// Size(-1) maps to an unlimited-length text column, so whole file contents fit.
+        /// SizeAttribute.Unlimited maps to an unlimited-length text column, so whole file contents fit.
         /// </summary>
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string FileContent
         {
             get { return fFileContent; }
@@ -187,7 +187,7 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<string>("ResultCode", ref fResultCode, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string ResultDescription
         {
             get { return fResultDescription; }
@@ -201,7 +201,7 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<string>("ResultFileName", ref fResultFileName, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string ResultFileContent
         {
             get { return fResultFileContent; }
@@ -230,7 +230,7 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<DateTime>("RejectTime", ref fRejectTime, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string Notes
         {
             get { return fNotes; }
@@ -255,7 +255,7 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<string>("OperationId", ref fOperationId, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string AdEStatus
         {
             get { return fAdEStatus; }
@@ -268,14 +268,14 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<DateTime>("SignalizeAnomalyTime", ref fSignalizeAnomalyTime, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string SignalizeAnomalyResponse
         {
             get { return fSignalizeAnomalyResponse; }
             set { SetPropertyValue<string>("SignalizeAnomalyResponse", ref fSignalizeAnomalyResponse, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string SignalizeAnomalyReason
         {
             get { return fSignalizeAnomalyReason; }
@@ -297,7 +297,7 @@ namespace SMART.DataLayer.DevMon
             get { return fCorruptedFileRetriesCount; }
             set { SetPropertyValue<int>("CorruptedFileRetriesCount", ref fCorruptedFileRetriesCount, value); }
         }
-        #endregion Propets
+        #endregion Properties
 
 
         /// <summary>

@@ -34,7 +34,7 @@ namespace SMART.DataLayer.DevMon
             // Place here your initialization code.
         }
 
-        #region Propets
+        #region Properties
 
         [Key(true)]
         public int DeviceSettingId
@@ -78,6 +78,6 @@ namespace SMART.DataLayer.DevMon
             get { return fSettingValue; }
             set { SetPropertyValue<string>("SettingValue", ref fSettingValue, value); }
         }
-        #endregion Propets
+        #endregion Properties
     }
 }

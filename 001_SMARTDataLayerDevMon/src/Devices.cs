@@ -63,7 +63,7 @@ namespace SMART.DataLayer.DevMon
 
         private bool fIsAdEEnabled = false;
 
-        private DateTime? fLastReceiptSentTime;
+        private DateTime? fLastReceiptCSVCreateTime;
 
         #endregion Fields
 
@@ -79,7 +79,7 @@ namespace SMART.DataLayer.DevMon
             // Place here your initialization code.
         }
 
-        #region Propets
+        #region Properties
 
 
         /// <summary>
@@ -298,7 +298,7 @@ namespace SMART.DataLayer.DevMon
 
         }
 
-        #endregion Propets
+        #endregion Properties
 
         #region License
 
@@ -321,22 +321,22 @@ namespace SMART.DataLayer.DevMon
         {
             get
             {
-                string Relase = "";
+                string release = "";
 
                 try
                 {
-                    if (FPDeviceStatusCollection.Count == 1) { Relase = FPDeviceStatusCollection[0].CpuRel; }
+                    if (FPDeviceStatusCollection.Count == 1) { release = FPDeviceStatusCollection[0].CpuRel; }
 
-                    return Relase.Trim();
+                    return release.Trim();
                 }
                 catch (Exception)
                 {
-                    return Relase;
+                    return release;
                 }
             }
         }
         #endregion Extensions
-        #region Propets
+        #region Properties
 
         [Key(true)]
         public int DeviceId
@@ -378,7 +378,7 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<string>("SerialNumber", ref fSerialNumber, value); }
         }
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string Notes
         {
             get { return fNotes; }
@@ -481,7 +481,7 @@ namespace SMART.DataLayer.DevMon
         }
 
 
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public byte[] QRCodeImageBytes
         {
             get { return fQRCodeImageBytes; }
@@ -495,17 +495,14 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<bool>("IsAdEEnabled", ref fIsAdEEnabled, value); }
         }
 
-        /// <summary>
-        /// XPO names the persisted member after this property, not after its backing field.
-        /// </summary>
         public DateTime? LastReceiptCSVCreateTime
         {
-            get { return fLastReceiptSentTime; }
-            set { SetPropertyValue<DateTime?>("LastReceiptCSVCreateTime", ref fLastReceiptSentTime, value); }
+            get { return fLastReceiptCSVCreateTime; }
+            set { SetPropertyValue<DateTime?>("LastReceiptCSVCreateTime", ref fLastReceiptCSVCreateTime, value); }
         }
 
 
-        #endregion Propets
+        #endregion Properties
 
         /// <summary>
         /// Aggregated collections are deleted together with the device.

@@ -54,7 +54,7 @@ namespace SMART.DataLayer.DevMon
         /// <summary>
         /// Unlimited length, so parameters of any size fit in a single column.
         /// </summary>
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         public string TaskParameters
         {
             get { return fTaskParameters; }

@@ -47,9 +47,9 @@ namespace SMART.DataLayer.DevMon
             set { SetPropertyValue<int>(nameof(version), ref fversion, value); }
         }
         /// <summary>
-        /// Size(-1) maps to an unlimited-length column.
+        /// SizeAttribute.Unlimited maps to an unlimited-length column.
         /// </summary>
-        [Size(-1)]
+        [Size(SizeAttribute.Unlimited)]
         [MemberDesignTimeVisibility(true)]
         public byte[] definition
         {

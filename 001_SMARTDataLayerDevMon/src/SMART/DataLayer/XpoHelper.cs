@@ -9,8 +9,7 @@ namespace SMART.DataLayer {
     public class XpoHelper {
         public static string ConnectionString { get; set; }
         public static Session GetNewSession() {
-            Session session = new Session(DataLayer);
-            return session;
+            return new Session(DataLayer);
         }
         public static UnitOfWork GetNewUnitOfWork() {
             return new UnitOfWork(DataLayer);
@@ -41,8 +40,7 @@ namespace SMART.DataLayer {
             // Load the persistent classes.
             dict.GetDataStoreSchema(typeof(DevMon.Devices).Assembly);
 
-            IDataLayer dataLayer = new ThreadSafeDataLayer(dict, store);
-            return dataLayer;
+            return new ThreadSafeDataLayer(dict, store);
         }
     }
 }
