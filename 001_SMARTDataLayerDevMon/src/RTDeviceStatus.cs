@@ -180,25 +180,17 @@ namespace SMART.DataLayer.DevMon
             get { return fRTInstantLotteryActivationDate; }
             set { SetPropertyValue(nameof(RTInstantLotteryActivationDate), ref fRTInstantLotteryActivationDate, value); }
         }
-        /// <summary>
-        /// The field and property names differ; XPO persists the property name, so renaming the
-        /// property renames the column.
-        /// </summary>
-        int fRTPrinterTimeDifferance;
+        int fRTPrinterDateTimeDifferance;
         public int RTPrinterDateTimeDifferance
         {
-            get { return fRTPrinterTimeDifferance; }
-            set { SetPropertyValue(nameof(RTPrinterDateTimeDifferance), ref fRTPrinterTimeDifferance, value); }
+            get { return fRTPrinterDateTimeDifferance; }
+            set { SetPropertyValue(nameof(RTPrinterDateTimeDifferance), ref fRTPrinterDateTimeDifferance, value); }
         }
-        /// <summary>
-        /// The backing field name differs from the persisted property name; only the property name
-        /// sets the column.
-        /// </summary>
-        int fRTNumberOfLotteryCodes;
+        int fRTInstantLotteryAvailableCodesCount;
         public int RTInstantLotteryAvailableCodesCount
         {
-            get { return fRTNumberOfLotteryCodes; }
-            set { SetPropertyValue(nameof(RTInstantLotteryAvailableCodesCount), ref fRTNumberOfLotteryCodes, value); }
+            get { return fRTInstantLotteryAvailableCodesCount; }
+            set { SetPropertyValue(nameof(RTInstantLotteryAvailableCodesCount), ref fRTInstantLotteryAvailableCodesCount, value); }
         }
         int fRTInstantLotteryVersion;
         public int RTInstantLotteryVersion
@@ -206,20 +198,17 @@ namespace SMART.DataLayer.DevMon
             get { return fRTInstantLotteryVersion; }
             set { SetPropertyValue(nameof(RTInstantLotteryVersion), ref fRTInstantLotteryVersion, value); }
         }
-        /// <summary>
-        /// Stored under the property name, not the field's HTTP-related name.
-        /// </summary>
-        int fRTHttpRequestResult;
+        int fRTInstantLotteryResultCode;
         public int RTInstantLotteryResultCode
         {
-            get { return fRTHttpRequestResult; }
-            set { SetPropertyValue(nameof(RTInstantLotteryResultCode), ref fRTHttpRequestResult, value); }
+            get { return fRTInstantLotteryResultCode; }
+            set { SetPropertyValue(nameof(RTInstantLotteryResultCode), ref fRTInstantLotteryResultCode, value); }
         }
-        string fRTSubErrorHttpRequestResult;
+        string fRTInstantLotterySubErrorResultCode;
         public string RTInstantLotterySubErrorResultCode
         {
-            get { return fRTSubErrorHttpRequestResult; }
-            set { SetPropertyValue(nameof(RTInstantLotterySubErrorResultCode), ref fRTSubErrorHttpRequestResult, value); }
+            get { return fRTInstantLotterySubErrorResultCode; }
+            set { SetPropertyValue(nameof(RTInstantLotterySubErrorResultCode), ref fRTInstantLotterySubErrorResultCode, value); }
         }
         string fRTVatCodeActivation;
         public string RTVatCodeActivation
