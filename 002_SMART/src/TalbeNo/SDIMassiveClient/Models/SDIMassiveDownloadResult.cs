@@ -6,14 +6,14 @@ namespace TalbeNo.SDIMassiveClient.Models
 {
     /// <summary>
     /// Outcome of a bulk download call, built through the factory methods below. IsSuccess and
-    /// isPending are set independently; Pending leaves IsSuccess false, so callers must check
-    /// isPending before treating a result as failed.
+    /// IsPending are set independently; Pending leaves IsSuccess false, so callers must check
+    /// IsPending before treating a result as failed.
     /// </summary>
     public class SDIMassiveDownloadResult
     {
         public bool IsSuccess { get; set; }
 
-        public bool isPending { get; set; }
+        public bool IsPending { get; set; }
 
         public string RequestId { get; set; }
 
@@ -23,7 +23,7 @@ namespace TalbeNo.SDIMassiveClient.Models
 
         public string ErrorMessage { get; set; }
 
-        public SDIMassiveDownloadClient.StatoType resultTypeStatus { get; set; }
+        public SDIMassiveDownloadClient.StatoType RequestStatus { get; set; }
 
         public static SDIMassiveDownloadResult Success(string requestId, byte[] fileContent, DateTime timestamp)
         {
@@ -44,14 +44,14 @@ namespace TalbeNo.SDIMassiveClient.Models
         {
             return new SDIMassiveDownloadResult
             {
-                isPending = true,
+                IsPending = true,
                 RequestId = requestId,
                 Timestamp = timestamp
             };
         }
 
         /// <summary>
-        /// Leaves resultTypeStatus at its default value of the enum.
+        /// Leaves RequestStatus at its default value of the enum.
         /// </summary>
         public static SDIMassiveDownloadResult Failure(string errorMessage)
         {
@@ -68,7 +68,7 @@ namespace TalbeNo.SDIMassiveClient.Models
             {
                 IsSuccess = false,
                 ErrorMessage = errorMessage,
-                resultTypeStatus=requestStatus
+                RequestStatus=requestStatus
             };
         }
 

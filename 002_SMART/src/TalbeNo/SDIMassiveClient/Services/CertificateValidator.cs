@@ -38,10 +38,10 @@ namespace TalbeNo.SDIMassiveClient.Services
             // when the extension is present.
             if (extension != null)
             {
-                var keyUsageFlags = (X509KeyUsageExtension)extension;
+                var keyUsageExtension = (X509KeyUsageExtension)extension;
                 // DigitalSignature must be among the flags; a certificate marked only for key
                 // encipherment, for example, is rejected.
-                if ((keyUsageFlags.KeyUsages & X509KeyUsageFlags.DigitalSignature) == 0)
+                if ((keyUsageExtension.KeyUsages & X509KeyUsageFlags.DigitalSignature) == 0)
                 {
                     throw new InvalidOperationException("Certificate KeyUsage extension does not include DigitalSignature");
                 }

@@ -194,8 +194,7 @@ namespace TalbeNo.SDIMassiveClient.Services
                     LogHelper.LogDebug($"[EUQESClient] XML signed successfully. Signed document ID: {signedDocumentId}");
                     
                     // Retrieve the actual signed document bytes from the returned ID
-                    var signedDocumentBytes = await GetSignedDocumentAsync(signedDocumentId);
-                    return signedDocumentBytes;
+                    return await GetSignedDocumentAsync(signedDocumentId);
                 }
             }
             catch (Exception ex)

@@ -105,20 +105,20 @@ namespace TalbeNo.SDIMassiveClient.Services
         {
             try
             {
-                // STEP 1: Sign the XML with P7M
+                // Sign the XML with P7M
                 var signedContent = _signingService.SignXmlWithP7M(requestXml, _certificate);
                 LogHelper.LogDebug("? Request signed with P7M");
 
-                // STEP 2: Create request object
+                // Create request object
                 var requestObj = CreateInoltroRichiestaRequest(signedContent);
 
-                // STEP 3: Call SOAP service
+                // Call SOAP service
                 LogHelper.LogDebug("? Submitting to SDI service...");
                 // The signed P7M travels as the request's file payload; signing happens before the
                 // call, so a signing exception is also reported as a Failure result.
                 var response = await _wcfClient.inoltroRichiestaAsync(requestObj);
 
-                // STEP 4: Process response
+                // Process response
                 if (response == null || response.InoltroRichiestaResponse1 == null)
                 {
                     LogHelper.LogDebug("? Response is null");
@@ -272,11 +272,10 @@ namespace TalbeNo.SDIMassiveClient.Services
         private EsitoRichiestaRequestType CreateEsitoRichiestaRequest(string requestId)
         {
             // Create proper request object
-            var request = new EsitoRichiestaRequestType
+            return new EsitoRichiestaRequestType
             {
                 IdRichiesta = requestId
             };
-            return request;
         }
 
         /// <summary>
@@ -285,11 +284,10 @@ namespace TalbeNo.SDIMassiveClient.Services
         private ScaricoFileRequestType CreateScaricoFileRequest(string requestId)
         {
             // Create proper request object
-            var request = new ScaricoFileRequestType
+            return new ScaricoFileRequestType
             {
                 IdRichiesta = requestId
             };
-            return request;
         }
 
         /// <summary>

@@ -94,7 +94,7 @@ namespace TalbeNo.SDIMassiveClient.Services
         }
 
         // Convert an XML string to a byte array
-        public static byte[] XmlStringToBase64ByteArray(string xml)
+        public static byte[] XmlStringToByteArray(string xml)
         {
             if (xml == null) throw new ArgumentNullException(nameof(xml));
             // Convert the string to a byte array using UTF8 encoding
@@ -155,13 +155,13 @@ namespace TalbeNo.SDIMassiveClient.Services
             // when the service reports an error.
             return invoiceResponse.IdRichiesta;
         }
-        public SDIMassiveDownloadResult ProcessMassiveDownloadRequest(SDIMassiveRequests pendingRequest, UnitOfWork unitofWork, List<string> vat = default) 
+        public SDIMassiveDownloadResult ProcessMassiveDownloadRequest(SDIMassiveRequests pendingRequest, UnitOfWork unitOfWork, List<string> vat = default) 
         {
             // Blocks on the async version. The only await there is Task.Run, so the continuation
             // does not need the caller's synchronization context.
-            return ProcessMassiveDownloadRequestAsync(pendingRequest, unitofWork, vat).GetAwaiter().GetResult();
+            return ProcessMassiveDownloadRequestAsync(pendingRequest, unitOfWork, vat).GetAwaiter().GetResult();
         }
-        public async Task<SDIMassiveDownloadResult> ProcessMassiveDownloadRequestAsync(SDIMassiveRequests pendingRequest, UnitOfWork unitofWork, List<string> vat = default)
+        public async Task<SDIMassiveDownloadResult> ProcessMassiveDownloadRequestAsync(SDIMassiveRequests pendingRequest, UnitOfWork unitOfWork, List<string> vat = default)
         {
             // Without an ID from an earlier submission there is nothing to poll, so this returns
             // before any service call or commit.
@@ -172,27 +172,26 @@ namespace TalbeNo.SDIMassiveClient.Services
             var finalResult = new SDIMassiveDownloadResult();
             try
             {
-                // 6. Check request status(DOWNLOADING XML FILE)
+                // Check request status(DOWNLOADING XML FILE)
                 var statusRequest = new EsitoRichiestaRequestType
                 {
                     IdRichiesta = pendingRequest.RequestId.ToString()
                 };
 
                 //Status Code and Message
-                var esitoRequest = _serviceClient.esitoRichiesta(statusRequest);
+                var esitoResponse = _serviceClient.esitoRichiesta(statusRequest);
                 // Status codes: ST00 rejects the ID, ST01 means not ready yet, ST02 is an error
                 // with an optional outcome file, and ST03 has a downloadable archive. ST00 and
                 // ST01 return before the shared commit and the LatestMessageTime stamp at the end,
                 // so their status fields are set on the object but not committed here.
-                if (esitoRequest.Stato == StatoType.ST00)
+                if (esitoResponse.Stato == StatoType.ST00)
                 {
                     pendingRequest.StatusCode = "ST00";
                     pendingRequest.StatusMessage = "ID not valid";
-                    finalResult = SDIMassiveDownloadResult.Failure("ID not valid", esitoRequest.Stato);
-                    return finalResult;
+                    return SDIMassiveDownloadResult.Failure("ID not valid", esitoResponse.Stato);
                 }
 
-                if (esitoRequest.Stato == StatoType.ST01)
+                if (esitoResponse.Stato == StatoType.ST01)
                 {
                     // Still processing - save the request ID to process later
                     LogHelper.LogDebug($"Request {pendingRequest.RequestId} is still being processed (ST01). Will check again later.");
@@ -203,15 +202,15 @@ namespace TalbeNo.SDIMassiveClient.Services
                     return SDIMassiveDownloadResult.Pending("ID not valid", DateTime.Now);
                 }
 
-                if (esitoRequest.Stato == StatoType.ST02)
+                if (esitoResponse.Stato == StatoType.ST02)
                 {
                     // Request Error - extract error information
                     string errorMessage = "";
-                    if (esitoRequest.EsitoFile != null)
+                    if (esitoResponse.EsitoFile != null)
                     {
                         try
                         {
-                            errorMessage = InterpretEsitoXML(esitoRequest, errorMessage);
+                            errorMessage = InterpretEsitoXML(esitoResponse, errorMessage);
                         }
                         catch (Exception ex)
                         {
@@ -223,20 +222,20 @@ namespace TalbeNo.SDIMassiveClient.Services
                     LogHelper.LogError($"Request {pendingRequest.RequestId} returned error status (ST02): {errorMessage}");
                     // This also returns before LatestMessageTime is set and before the commit, so
                     // the ST02 message stays in the unit of work uncommitted.
-                    return finalResult = SDIMassiveDownloadResult.Failure($"Request Error: {errorMessage}", esitoRequest.Stato);
+                    return SDIMassiveDownloadResult.Failure($"Request Error: {errorMessage}", esitoResponse.Stato);
                 }
 
-                if (esitoRequest.Stato == StatoType.ST03)
+                if (esitoResponse.Stato == StatoType.ST03)
                 {
                     LogHelper.LogInfo($"Request {pendingRequest.RequestId} is ready for download (ST03). Downloading file...");
 
-                    byte[] resultFileXml = esitoRequest.EsitoFile.File;
+                    byte[] resultFileXml = esitoResponse.EsitoFile.File;
                     var xmlDocument = XmlDocumentFromBytes(resultFileXml);
                     // The outcome file must contain an Archivio element; the first child's text is
                     // taken as the file ID. If the node is missing, the null reference is caught
                     // below and becomes the generic failure.
                     XmlNode archiveNode = xmlDocument.SelectSingleNode("//Archivio");
-                    var idFile = (archiveNode.FirstChild).InnerText;
+                    var idFile = archiveNode.FirstChild.InnerText;
                     var fileRequestType = new ScaricoFileRequestType
                     {
                         IdRichiesta = pendingRequest.RequestId,
@@ -256,7 +255,7 @@ namespace TalbeNo.SDIMassiveClient.Services
                     // Every receipt XML in the archive is committed inside
                     // ExtractAndTransformCorrispettiviZip. If one file fails, the ones before it
                     // stay stored, and this request is reported as a generic failure.
-                    await Task.Run(() => ExtractAndTransformCorrispettiviZip(filepath, unitofWork));
+                    await Task.Run(() => ExtractAndTransformCorrispettiviZip(filepath, unitOfWork));
                     pendingRequest.StatusCode = "ST03";
                     pendingRequest.StatusMessage = "Download Successful";
                     finalResult = SDIMassiveDownloadResult.Success(pendingRequest.RequestId.ToString(), finalResultFile.ArchivioFile.File, DateTime.Now);
@@ -273,7 +272,7 @@ namespace TalbeNo.SDIMassiveClient.Services
             // Only ST03 and exceptions reach this point, apart from a status outside ST00 to ST03,
             // which commits with an empty result.
             pendingRequest.LatestMessageTime = DateTime.Now;
-            unitofWork.CommitChanges();
+            unitOfWork.CommitChanges();
             return finalResult;
         }
 
@@ -281,10 +280,10 @@ namespace TalbeNo.SDIMassiveClient.Services
         /// Tries the namespaced Errore node first and then the unnamespaced one. The passed-in
         /// message is returned unchanged unless both Codice and Descrizione are found.
         /// </summary>
-        private static string InterpretEsitoXML(EsitoRichiestaResponseType esitoRequest, string errorMessage)
+        private static string InterpretEsitoXML(EsitoRichiestaResponseType esitoResponse, string errorMessage)
         {
             XmlDocument xmlDocument = new XmlDocument();
-            string responseXml = Encoding.UTF8.GetString(esitoRequest.EsitoFile.File);
+            string responseXml = Encoding.UTF8.GetString(esitoResponse.EsitoFile.File);
             xmlDocument.LoadXml(responseXml);
 
             XmlNamespaceManager nsmgr = new XmlNamespaceManager(xmlDocument.NameTable);
@@ -397,8 +396,7 @@ namespace TalbeNo.SDIMassiveClient.Services
                 string reqXML = Encoding.UTF8.GetString(fileBytes);
                 LogHelper.LogDebug("File Richiesta XML Done: " + reqXML);
                 var signer = EUQESClient.CreateFromConfig();
-                byte[] signedBytes = signer.SignXml(reqXML);
-                return signedBytes;
+                return signer.SignXml(reqXML);
             }
             catch (Exception ex)
             {
@@ -783,11 +781,11 @@ namespace TalbeNo.SDIMassiveClient.Services
             {
                 // Set totals from main totals
                 var totali = datiRT.Totali;
-                decimal SalesVatExcluded = 0;
-                decimal NetVatValue = 0;
-                decimal ReturnsVatExcluded = 0;
-                decimal VoidsVatExcluded = 0;
-                decimal NetSalesVatIncluded = 0;
+                decimal totalSalesVatExcluded = 0;
+                decimal totalNetVatValue = 0;
+                decimal totalReturnsVatExcluded = 0;
+                decimal totalVoidsVatExcluded = 0;
+                decimal totalNetSalesVatIncluded = 0;
                 if (totali != null)
                 {
                     header.CashPayment = totali.PagatoContanti ?? 0;
@@ -824,7 +822,7 @@ namespace TalbeNo.SDIMassiveClient.Services
                             // Imposta must be present when IVA is set; .Value throws on null and
                             // aborts the whole file.
                             vatRecord.NetVatValue = iva.Imposta.Value;
-                            NetVatValue += iva.Imposta.Value;
+                            totalNetVatValue += iva.Imposta.Value;
                             
                             // Find corresponding VAT record in database
                             var correspondingVats =
@@ -837,34 +835,34 @@ namespace TalbeNo.SDIMassiveClient.Services
                         {
                             // VAT-exempt amounts (exemption nature)
                             string natura = riepilogo.Natura;
-                            vatRecord.ExemptionNature = natura.ToString();
+                            vatRecord.ExemptionNature = natura;
                             vatRecord.VatRate = 0;
                             vatRecord.NetVatValue = 0;
 
                             // Find corresponding VAT record in database by EIVatExemptionCode
-                            var correspondingVats = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("EIVatExemptionCode = ?", natura.ToString() ));
+                            var correspondingVats = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("EIVatExemptionCode = ?", natura ));
                             if (correspondingVats != null)
                                 vatRecord.VatId = correspondingVats.VatId;
                         }
                         vatRecord.SalesVatExcluded = riepilogo.Ammontare ?? 0;
-                        SalesVatExcluded += vatRecord.SalesVatExcluded;
+                        totalSalesVatExcluded += vatRecord.SalesVatExcluded;
                         vatRecord.ReturnsVatExcluded = riepilogo.TotaleAmmontareResi ?? 0;
-                        ReturnsVatExcluded += vatRecord.ReturnsVatExcluded;
+                        totalReturnsVatExcluded += vatRecord.ReturnsVatExcluded;
                         vatRecord.VoidsVatExcluded = riepilogo.TotaleAmmontareAnnulli ?? 0;
-                        VoidsVatExcluded += vatRecord.VoidsVatExcluded;
+                        totalVoidsVatExcluded += vatRecord.VoidsVatExcluded;
                         // Worked example: sales 100, returns 10, voids 5 and VAT 22 give a net
                         // VAT-inclusive amount of 100 - 10 - 5 + 22 = 107.
                         vatRecord.NetSalesVatIncluded = vatRecord.SalesVatExcluded - vatRecord.ReturnsVatExcluded - vatRecord.VoidsVatExcluded + vatRecord.NetVatValue;
-                        NetSalesVatIncluded += vatRecord.NetSalesVatIncluded;
+                        totalNetSalesVatIncluded += vatRecord.NetSalesVatIncluded;
                         
                         LogHelper.LogInfo($"Created AEDeviceDayVats record for header {header.AEDeviceDayHeaderId} with VAT rate {riepilogo.IVA?.AliquotaIVA ?? 0}%");
                     }
                     
-                    header.TotalSalesVatExcluded = SalesVatExcluded;
-                    header.TotalReturnsVatExcluded = ReturnsVatExcluded;
-                    header.TotalVoidsVatExcluded = VoidsVatExcluded;
-                    header.TotalNetVatValue = NetVatValue;
-                    header.TotalNetSalesVatIncluded = NetSalesVatIncluded;
+                    header.TotalSalesVatExcluded = totalSalesVatExcluded;
+                    header.TotalReturnsVatExcluded = totalReturnsVatExcluded;
+                    header.TotalVoidsVatExcluded = totalVoidsVatExcluded;
+                    header.TotalNetVatValue = totalNetVatValue;
+                    header.TotalNetSalesVatIncluded = totalNetSalesVatIncluded;
 
                     // The count logged here includes skipped zero lines, so it can exceed the
                     // number of rows actually created.
@@ -894,7 +892,7 @@ namespace TalbeNo.SDIMassiveClient.Services
             }
         }
 
-        private void MapDocumentiCommerciliData(AEDeviceDayHeaders header, DocumentoCommerciale datiDC)
+        private void MapDocumentiCommercialiData(AEDeviceDayHeaders header, DocumentoCommerciale datiDC)
         {
             // Map commercial documents data to appropriate fields
             header.TotalSalesVatExcluded = datiDC.Imponibile;

@@ -12,7 +12,7 @@ namespace TalbeNo.SDIMassiveClient.Services
         /// Keyed by request id; holds how many times the status was polled and the last status
         /// handed out.
         /// </summary>
-        private readonly Dictionary<string, (int pollCount, string státo)> _requestStates = new Dictionary<string, (int pollCount, string státo)>();
+        private readonly Dictionary<string, (int pollCount, string status)> _requestStates = new Dictionary<string, (int pollCount, string status)>();
 
         public Task<InoltroRichiestaResponse> SubmitRequestAsync(string requestXml)
         {
