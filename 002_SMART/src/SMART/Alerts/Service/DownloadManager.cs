@@ -204,7 +204,7 @@ namespace SMART.Alerts.Service
             }
         }
 
-        void CreateNewSDPendingRequest(UnitOfWork unitOfWork, string fileName, byte[] fileContent, string statusCode, string statusMessage, DateTime dateFrom, DateTime dateTo)
+        void CreateNewSDIPendingRequest(UnitOfWork unitOfWork, string fileName, byte[] fileContent, string statusCode, string statusMessage, DateTime dateFrom, DateTime dateTo)
         {
             // The new request belongs to the given unit of work. It is only saved when the caller
             // commits.
@@ -273,7 +273,7 @@ namespace SMART.Alerts.Service
                                 TimeSpan chunk = now - startDateRequest;
 
                                 string requestSetName;
-                                string tmp;
+                                string requestXml;
                                 byte[] fileContent;
 
                                 // When less than a day is left, the request reaches back seven
@@ -283,9 +283,9 @@ namespace SMART.Alerts.Service
                                 {
 
                                     requestSetName = $"{company.VatCode}_{startDateRequest.AddDays(-7):yyyyMMdd}_{now:yyyyMMdd}.xml";
-                                    tmp = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest.AddDays(-7), now, "CORR", requestSetName);
-                                    fileContent = Encoding.UTF8.GetBytes(tmp);
-                                    CreateNewSDPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest.AddDays(-7), now);
+                                    requestXml = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest.AddDays(-7), now, "CORR", requestSetName);
+                                    fileContent = Encoding.UTF8.GetBytes(requestXml);
+                                    CreateNewSDIPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest.AddDays(-7), now);
 
 
                                     LogHelper.LogDebug($"Created pending request for company {company.Name} with date range {startDateRequest.AddDays(-7):yyyy-MM-dd} to {now:yyyy-MM-dd}");
@@ -300,9 +300,9 @@ namespace SMART.Alerts.Service
                                 {
 
                                     requestSetName = $"{company.VatCode}_{startDateRequest:yyyyMMdd}_{now:yyyyMMdd}.xml";
-                                    tmp = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest, now, "CORR", requestSetName);
-                                    fileContent = Encoding.UTF8.GetBytes(tmp);
-                                    CreateNewSDPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest, now);
+                                    requestXml = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest, now, "CORR", requestSetName);
+                                    fileContent = Encoding.UTF8.GetBytes(requestXml);
+                                    CreateNewSDIPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest, now);
 
                                     LogHelper.LogDebug($"Created pending request for company {company.Name} with date range {startDateRequest:yyyy-MM-dd} to {now:yyyy-MM-dd}");
                                     
@@ -316,9 +316,9 @@ namespace SMART.Alerts.Service
                                     // later. For example, 2019-01-01 gives 2019-01-01 to
                                     // 2019-04-01, and the next start becomes 2019-04-02.
                                     requestSetName = $"{company.VatCode}_{startDateRequest:yyyyMMdd}_{startDateRequest.AddMonths(3):yyyyMMdd}.xml";
-                                    tmp = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest, startDateRequest.AddMonths(3), "CORR", requestSetName);
-                                    fileContent = Encoding.UTF8.GetBytes(tmp);
-                                    CreateNewSDPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest, startDateRequest.AddMonths(3));
+                                    requestXml = downloader.CreateFileRichiestaXML(new List<string>() { company.VatCode.ToString() }, startDateRequest, startDateRequest.AddMonths(3), "CORR", requestSetName);
+                                    fileContent = Encoding.UTF8.GetBytes(requestXml);
+                                    CreateNewSDIPendingRequest(unitOfWork, requestSetName, fileContent, "USGN", "Request created, waiting for file upload", startDateRequest, startDateRequest.AddMonths(3));
 
                                     startDateRequest = startDateRequest.AddMonths(3).AddDays(1);
                                     LogHelper.LogDebug($"Created pending request for company {company.Name} with date range {startDateRequest:yyyy-MM-dd} to {now:yyyy-MM-dd}");
@@ -715,9 +715,9 @@ namespace SMART.Alerts.Service
                 // GetDirectoryName on the path with its trailing separator returns the Extracted
                 // folder itself. ExtractToDirectory throws if an entry name already exists there.
                 archive.ExtractToDirectory(Path.GetDirectoryName(destinationPath));
-                foreach (String extactedFile in Directory.GetFiles(destinationPath))
+                foreach (String extractedFile in Directory.GetFiles(destinationPath))
                 {
-                    String json = File.ReadAllText(extactedFile);
+                    String json = File.ReadAllText(extractedFile);
                     DeviceFile fileFormatted = JsonConvert.DeserializeObject<DeviceFile>(json);
                     // Each file gets its own unit of work and commit, so the files already loaded
                     // stay saved if a later file fails.
@@ -729,7 +729,7 @@ namespace SMART.Alerts.Service
                     }
                     // A file is deleted only after its commit, so a file that failed is still in
                     // Extracted.
-                    File.Delete(extactedFile);
+                    File.Delete(extractedFile);
 
                 }
             }
@@ -765,16 +765,16 @@ namespace SMART.Alerts.Service
                 // Processed files are moved to a Done subfolder of the device file path.
                 String doneDirectoryFiles = deviceFilesServerPathSetting.SettingValue + "\\Done\\";
                 if (!Directory.Exists(doneDirectoryFiles)) Directory.CreateDirectory(doneDirectoryFiles);
-                foreach (String dir in dirFiles)
+                foreach (String filePath in dirFiles)
                 {
-                    String json = File.ReadAllText(dir);
+                    String json = File.ReadAllText(filePath);
                     DeviceFile fileFormatted = JsonConvert.DeserializeObject<DeviceFile>(json);
                     Devices device = unitOfWork.GetObjectByKey<Devices>(Convert.ToInt32(fileFormatted.Device));
                     uploadFilesManager.UploadFile(fileFormatted, device, device.SerialNumber, unitOfWork);
                     // Each file's data is committed before the file is moved to Done, so an
                     // exception on a later file leaves no moved file without saved data.
                     unitOfWork.CommitChanges();
-                    Utils.MoveFileToDoneFolder(dir, doneDirectoryFiles);
+                    Utils.MoveFileToDoneFolder(filePath, doneDirectoryFiles);
 
                 }
                 unitOfWork.CommitChanges();

@@ -31,7 +31,7 @@ namespace SMART.Alerts.Service
         private string baseUrl = "https://api.erpxy.com/v1";
         private string gatewayKey = null;
         /// <summary>
-        /// Payment type lists used by cp and cr. Editing them moves amounts between the cash and
+        /// Payment type lists used by IsCashPayment and IsElectronicPayment. Editing them moves amounts between the cash and
         /// electronic totals.
         /// </summary>
         public string[] CashPayments = new string[] { TransactionCashPayment, StoreCreditPayment, ChequePayment};
@@ -48,7 +48,7 @@ namespace SMART.Alerts.Service
         {
             // The date key is compared as a long in eight-digit year, month, day form. That is why
             // the date is formatted without separators.
-            DateFilter date = new DateFilter()
+            DateFilter fromFilter = new DateFilter()
             {
                 attribute = "closedOn.date.dateKey",
                 type = "long",
@@ -56,12 +56,12 @@ namespace SMART.Alerts.Service
                 value = dateFrom.ToString("yyyyMMdd")
             };
 
-            DateFilter date2 = null;
+            DateFilter toFilter = null;
 
             // With no end date, only the lower bound is sent and the range stays open.
             if (dateTo.HasValue)
             {
-                date2 = new DateFilter()
+                toFilter = new DateFilter()
                 {
                     attribute = "closedOn.date.dateKey",
                     type = "long",
@@ -77,7 +77,7 @@ namespace SMART.Alerts.Service
 
             FilterRequest request = new FilterRequest()
             {
-                filters = date2 == null ? new List<Filter> { date } : new List<Filter> { date, date2 },
+                filters = toFilter == null ? new List<Filter> { fromFilter } : new List<Filter> { fromFilter, toFilter },
                 sortBy = new List<SortBy>()
                 {
                     new SortBy()
@@ -94,13 +94,13 @@ namespace SMART.Alerts.Service
             {
                 string jsondata = JsonConvert.SerializeObject(request);
 
-                var firstRequest = new RestSharp.RestRequest(this.baseUrl + $"/storemanagement/storeclose/query?from={from}&size=20", RestSharp.Method.Post).AddJsonBody(jsondata);
-                firstRequest.AddHeader("XY-GATEWAY-KEY", this.gatewayKey);
-                firstRequest.AddHeader("Content-Type", "application/json");
+                var pageRequest = new RestSharp.RestRequest(this.baseUrl + $"/storemanagement/storeclose/query?from={from}&size=20", RestSharp.Method.Post).AddJsonBody(jsondata);
+                pageRequest.AddHeader("XY-GATEWAY-KEY", this.gatewayKey);
+                pageRequest.AddHeader("Content-Type", "application/json");
 
                 try
                 {
-                    var response = this.client.Post(firstRequest);
+                    var response = this.client.Post(pageRequest);
                     LogHelper.LogDebug("XY Response: " + response.Content);
 
                     var result = JsonConvert.DeserializeObject<StoreCloseResponse>(response.Content);
@@ -146,7 +146,7 @@ namespace SMART.Alerts.Service
 
         public void GetErpTransactions(DateTime dateFrom, DateTime? dateTo, UnitOfWork session)
         {
-            DateFilter date = new DateFilter()
+            DateFilter fromFilter = new DateFilter()
             {
                 attribute = "revenueReport.reportDate.date.dateKey",
                 type = "long",
@@ -154,11 +154,11 @@ namespace SMART.Alerts.Service
                 value = dateFrom.ToString("yyyyMMdd")
             };
 
-            DateFilter date2 = null;
+            DateFilter toFilter = null;
 
             if (dateTo.HasValue)
             {
-                date2 = new DateFilter()
+                toFilter = new DateFilter()
                 {
                     attribute = "revenueReport.reportDate.date.dateKey",
                     type = "long",
@@ -174,7 +174,7 @@ namespace SMART.Alerts.Service
 
             FilterRequest request = new FilterRequest()
             {
-                filters = date2 == null ? new List<Filter> { date } : new List<Filter> { date, date2 },
+                filters = toFilter == null ? new List<Filter> { fromFilter } : new List<Filter> { fromFilter, toFilter },
                 sortBy = new List<SortBy>()
                 {
                     new SortBy()
@@ -192,18 +192,18 @@ namespace SMART.Alerts.Service
             {
                 string jsondata = JsonConvert.SerializeObject(request);
 
-                var firstRequest = new RestSharp.RestRequest(this.baseUrl + $"/transaction/order/query?from={from}&size=20", RestSharp.Method.Post);
+                var pageRequest = new RestSharp.RestRequest(this.baseUrl + $"/transaction/order/query?from={from}&size=20", RestSharp.Method.Post);
 
                 LogHelper.LogInfo("Requesting transactions at link: " + this.baseUrl + $"/transaction/order/query?from={from}&size=20");
                 LogHelper.LogDebug("Requesting transactions with body: " + jsondata);
 
-                firstRequest.AddJsonBody(jsondata);
-                firstRequest.AddHeader("XY-GATEWAY-KEY", this.gatewayKey);
-                firstRequest.AddHeader("Content-Type", "application/json");
+                pageRequest.AddJsonBody(jsondata);
+                pageRequest.AddHeader("XY-GATEWAY-KEY", this.gatewayKey);
+                pageRequest.AddHeader("Content-Type", "application/json");
 
                 try
                 {
-                    var response = this.client.Post(firstRequest);
+                    var response = this.client.Post(pageRequest);
 
                     LogHelper.LogDebug("XY Response: " + response.Content);
 
@@ -284,13 +284,13 @@ namespace SMART.Alerts.Service
 
             foreach (var group in groups)
             {
-                var cashRegistrName = group.Key.fiscalPrinterName;
+                var cashRegisterName = group.Key.fiscalPrinterName;
 
                 // Printer names longer than 8 characters are cut to the first 8, for example
                 // "ABCDEFGHIJ" becomes "ABCDEFGH". This value is used only when no device is
                 // found.
                 if (group.Key.fiscalPrinterName?.Length > 8)
-                    cashRegistrName = group.Key.fiscalPrinterName.Substring(0, 8);
+                    cashRegisterName = group.Key.fiscalPrinterName.Substring(0, 8);
                 LogHelper.LogInfo($"Creating ERPDayHeader for transaction group-- Store:{group.Key.id} Date:{group.Key.Date} CashRegister:{group.Key.fiscalPrinterName} ClosureNumber:{group.Key.zRepNumber}");
 
                 Stores store = session.FindObject<Stores>(CriteriaOperator.Parse("Code = ?", group.Key.id));
@@ -308,7 +308,7 @@ namespace SMART.Alerts.Service
                 Devices device = serialNumber == null ? null : session.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = ?", serialNumber));
 
                 // Looked up by the cash register value a new header is given below.
-                string cashRegister = device != null ? device.CashRegister.ToString() : cashRegistrName;
+                string cashRegister = device != null ? device.CashRegister.ToString() : cashRegisterName;
                 ERPFiscalDayHeaders fiscalDay = session.FindObject<ERPFiscalDayHeaders>(CriteriaOperator.Parse("StoreId = ? AND ClosureNumber = ? AND CashRegister = ?", store.StoreId, group.Key.zRepNumber, cashRegister));
 
                 if (fiscalDay == null)
@@ -343,9 +343,9 @@ namespace SMART.Alerts.Service
                 // Only completed payments with a positive amount count. Cash covers Cash,
                 // StoreCredit and Cheque. Electronic covers CreditCard and WireTransfer. Other
                 // types, such as Omaggi, go into neither total.
-                fiscalDay.CashPayment += group.Sum(x => x.payments?.Where(cp).Sum(p => p.amount.value) ?? 0) / 100;
+                fiscalDay.CashPayment += group.Sum(x => x.payments?.Where(IsCashPayment).Sum(p => p.amount.value) ?? 0) / 100;
 
-                fiscalDay.ElectronicPayment += group.Sum(x => x.payments?.Where(cr).Sum(p => p.amount.value) ?? 0) / 100;
+                fiscalDay.ElectronicPayment += group.Sum(x => x.payments?.Where(IsElectronicPayment).Sum(p => p.amount.value) ?? 0) / 100;
 
                 // Returns count only transactions that have a returned line and a negative amount
                 // before tax. The multiplier of 1 or 0 drops the non-negative ones. For example,
@@ -562,13 +562,13 @@ namespace SMART.Alerts.Service
         /// Cash payment test: listed cash type, status exactly "Complete", amount above zero. A
         /// missing amount fails the test.
         /// </summary>
-        private bool cp(TransactionPayment p) => this.CashPayments.Contains(p.type) && p.status == "Complete" && p.amount?.value > 0;
+        private bool IsCashPayment(TransactionPayment p) => this.CashPayments.Contains(p.type) && p.status == "Complete" && p.amount?.value > 0;
         
         /// <summary>
         /// Electronic payment test, with the same status and positive-amount rules as the cash
         /// test.
         /// </summary>
-        private bool cr(TransactionPayment p) => this.ElectronicPayments.Contains(p.type) && p.status == "Complete" && p.amount?.value > 0;
+        private bool IsElectronicPayment(TransactionPayment p) => this.ElectronicPayments.Contains(p.type) && p.status == "Complete" && p.amount?.value > 0;
     
 
     }

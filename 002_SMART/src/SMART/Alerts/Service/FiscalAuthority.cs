@@ -156,9 +156,7 @@ namespace SMART.Alerts.Service
             certWebClient.Headers.Add("Content-Type", "application/json");
             string url = string.Format("{0}/{1}", URL_AE_API_GETCLOSURES, idOperazione);
             string body = JsonConvert.SerializeObject(new { motivazione = anomalyReason });
-            string response = certWebClient.UploadString(url, "PUT", body);
-
-            return response;
+            return certWebClient.UploadString(url, "PUT", body);
         }
         /// <summary>
         /// Fails before any network call when the certificate passphrase is empty or the
@@ -273,15 +271,15 @@ namespace SMART.Alerts.Service
                                     issueManager.CheckDeviceRTStatus(device);
                                 }
 
-                                var downloadedDHders = GetDeviceDayHeaders(device);
+                                var downloadedHeaders = GetDeviceDayHeaders(device);
 
-                                if (downloadedDHders != null)
+                                if (downloadedHeaders != null)
                                 {
                                     // Headers are processed in transmission order.
                                     // dataOraTrasmissione has the fixed-width
                                     // "yyyy-MM-ddTHH:mm:ss" form, so string order matches
                                     // chronological order.
-                                    List<Corrispettivo> headers = downloadedDHders.Distinct(new HeaderEqualityComparer()).OrderBy(x => x.dataOraTrasmissione).ToList();
+                                    List<Corrispettivo> headers = downloadedHeaders.Distinct(new HeaderEqualityComparer()).OrderBy(x => x.dataOraTrasmissione).ToList();
                                     LogHelper.LogInfo(string.Format("{0} Device Day Headers were downloaded.", headers.Count));
 
                                     foreach (Corrispettivo c in headers)
@@ -491,8 +489,8 @@ namespace SMART.Alerts.Service
         /// </summary>
         private async Task ValidateExistsAsync(ILocator locator, string errorMessage)
         {
-            var exists = await locator.CountAsync();
-            if (exists == 0)
+            var count = await locator.CountAsync();
+            if (count == 0)
                 throw new Exception(errorMessage);
         }
 
@@ -508,21 +506,21 @@ namespace SMART.Alerts.Service
             CertificateWebClient certWebClient = new CertificateWebClient(certFilename, AECertPassphraseDecrypted);
             LogHelper.LogInfo(string.Format("certFilename={0}", certFilename));
 
-            int rowsx = 50;
-            int startx = 1;
+            int rows = 50;
+            int start = 1;
 
             List<Dispositivo> dispositivoLista = new List<Dispositivo>();
             PaginaDispositivo pagina = null;
             do
             {
 
-                string urlx = string.Format("{0}?perPage={1}&start={2}", URL_AE_API_GETDEVICES, rowsx, startx);
-                string jsonx = certWebClient.DownloadString(urlx);
+                string url = string.Format("{0}?perPage={1}&start={2}", URL_AE_API_GETDEVICES, rows, start);
+                string json = certWebClient.DownloadString(url);
 
-                pagina = JsonConvert.DeserializeObject<PaginaDispositivo>(jsonx);
+                pagina = JsonConvert.DeserializeObject<PaginaDispositivo>(json);
                 dispositivoLista.AddRange(pagina.dispositivi);
-                startx += rowsx;
-            } while (pagina.dispositivi.Count == rowsx);
+                start += rows;
+            } while (pagina.dispositivi.Count == rows);
 
             foreach (var dispositivo in dispositivoLista)
             {
@@ -549,8 +547,7 @@ namespace SMART.Alerts.Service
             string url = string.Format("{0}/{1}/info", URL_AE_API_GETDEVICES, downloadedDevice.uid);
             string json = certWebClient.DownloadString(url);
 
-            DispositivoAssociato result = JsonConvert.DeserializeObject<DispositivoAssociato>(json);
-            return result;
+            return JsonConvert.DeserializeObject<DispositivoAssociato>(json);
         }
         /// <summary>
         /// Only the first RTDeviceStatus is reused, and one is created when none exists. Unlisted
@@ -815,16 +812,16 @@ namespace SMART.Alerts.Service
                     }
                     Save(deviceDayHeader, header, details, device);
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
                     // Only a Playwright timeout waiting for the Response event is retried, and
                     // only once (isRetried). The open transaction is rolled back, the existing
                     // page logs in again, and the header is reprocessed; a second failure or any
                     // other error is rethrown to the per-device catch.
-                    if(ex2 is TimeoutException && ex2.Message.Contains("exceeded while waiting for event \"Response\"")
+                    if(ex is TimeoutException && ex.Message.Contains("exceeded while waiting for event \"Response\"")
                         && isRetried == false)
                     {
-                        LogHelper.LogError(" Timed Out while checking: " + header.idOperazione, ex2);
+                        LogHelper.LogError(" Timed Out while checking: " + header.idOperazione, ex);
                         if (unitOfWork.InTransaction)
                             unitOfWork.RollbackTransaction();
                         Login(company.AELogin, EncryptionManager.DecryptStringAES(company.AEPassword), EncryptionManager.DecryptStringAES(company.AEPin), "INCARICO", company.AEDelegateFiscalCode).GetAwaiter().GetResult();
@@ -833,8 +830,8 @@ namespace SMART.Alerts.Service
                     }
                     else
                     {
-                        LogHelper.LogError(ex2);
-                        throw ex2;
+                        LogHelper.LogError(ex);
+                        throw ex;
                     }
 
                 }
@@ -854,14 +851,13 @@ namespace SMART.Alerts.Service
             string url = string.Format("{0}/{1}", URL_AE_API_GETCLOSURES, header.idOperazione);
             string json = certWebClient.DownloadString(url);
 
-            DettaglioCorrispettivo result = JsonConvert.DeserializeObject<DettaglioCorrispettivo>(json);
-            return result;
+            return JsonConvert.DeserializeObject<DettaglioCorrispettivo>(json);
         }
 
         private CorrispettiviDettaglio GetDeviceDayVats(Corrispettivo header, TokenB2BCookieResponse tkb)
         {
             LogHelper.LogInfo("Downloading VATs for operation " + header.idOperazione + " from date " + header.dataOraTrasmissione);
-            string url = String.Format("{0}/XX{1}/?v={2}", URL_AE_GETDEVICEDAYVATS, header.idOperazione, GetMilisecondsSinceJan1st1970());
+            string url = String.Format("{0}/XX{1}/?v={2}", URL_AE_GETDEVICEDAYVATS, header.idOperazione, GetMillisecondsSinceJan1st1970());
             webClient.Headers.Add("x-token", tkb.xtoken);
             webClient.Headers.Add("x-b2bcookie", tkb.xb2bcookie);
             string json = webClient.DownloadString(url);
@@ -893,8 +889,8 @@ namespace SMART.Alerts.Service
                     response.Headers.ContainsKey("content-type") &&
                     response.Headers["content-type"].Contains("application/json"));
 
-            LogHelper.LogDebug("Getting to page: " + AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione);
-            await page.GotoAsync(AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMilisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione, new()
+            LogHelper.LogDebug("Getting to page: " + AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMillisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione);
+            await page.GotoAsync(AE_PORTAL_HOST + "/cons/cons-web/?v=" + GetMillisecondsSinceJan1st1970() + "#/corrispettivi/dettaglio/XX" + header.idOperazione, new()
             {
                 Timeout = 60_000,
                 WaitUntil = WaitUntilState.NetworkIdle
@@ -943,12 +939,12 @@ namespace SMART.Alerts.Service
             deviceDayHeader.ElectronicPayment = ParseStringToDecimal(details.pagatoElettronicoTot);
             deviceDayHeader.DiscountPayment = ParseStringToDecimal(details.scontoAPagareTot);
             deviceDayHeader.TicketPayment = ParseStringToDecimal(details.pagatoTicketTot);
-            decimal Tc;
-            if (decimal.TryParse(details.numeroTicketTot, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out Tc))
-                deviceDayHeader.TicketCount = System.Convert.ToInt32(Tc);
-            decimal Cc;
-            if (decimal.TryParse(details.numeroDocCommercialiTot, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out Cc))
-                deviceDayHeader.CommercialDocumentCount = System.Convert.ToInt32(Cc);
+            decimal ticketCount;
+            if (decimal.TryParse(details.numeroTicketTot, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out ticketCount))
+                deviceDayHeader.TicketCount = System.Convert.ToInt32(ticketCount);
+            decimal documentCount;
+            if (decimal.TryParse(details.numeroDocCommercialiTot, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out documentCount))
+                deviceDayHeader.CommercialDocumentCount = System.Convert.ToInt32(documentCount);
 
             // Without a partial amount the total is sales + VAT − returns − voids, for example 100
             // + 22 − 10 − 5 = 107. With one it is partial + VAT, for example 90 + 22 = 112.
@@ -962,14 +958,14 @@ namespace SMART.Alerts.Service
             // skipped before reaching here.
             foreach (DatiContabiliRTMC d in details.datiContabiliRT_MC)
             {
-                Vats vAT = null;
+                Vats vat = null;
                 // Exemption text maps to an N code, and unrecognised text falls back to N4. A row
                 // without a nature, or whose code has no Vats match, is looked up by rate instead;
                 // with neither match VatId stays unset.
                 if (!string.IsNullOrEmpty(d.natura))
                 {
                     string naturaCode = null;
-                    if (vAT == null)
+                    if (vat == null)
                     {
                         switch (d.natura)
                         {
@@ -995,11 +991,11 @@ namespace SMART.Alerts.Service
                                 naturaCode = "N4";
                                 break;
                         }
-                        vAT = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("EIVatExemptionCode = ?", naturaCode));
+                        vat = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("EIVatExemptionCode = ?", naturaCode));
                     }
                 }
-                if (vAT == null)
-                    vAT = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("Rate = ?", d.aliquota));
+                if (vat == null)
+                    vat = unitOfWork.FindObject<Vats>(CriteriaOperator.Parse("Rate = ?", d.aliquota));
                 AEDeviceDayVats deviceDayVat = new AEDeviceDayVats(unitOfWork);
                 deviceDayVat.SalesVatExcluded = ParseStringToDecimal(d.imponibile);
                 deviceDayVat.NetVatValue = ParseStringToDecimal(d.imposta);
@@ -1018,9 +1014,9 @@ namespace SMART.Alerts.Service
                 deviceDayVat.VoidsVatExcluded = ParseStringToDecimal(d.annullato);
                 // Empty strings are stored as null, and null stays null.
                 deviceDayVat.ExemptionNature = d.natura != "" ? d.natura : null;
-                decimal outVar;
-                if (decimal.TryParse(d.codiceAttivita, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out outVar))
-                    deviceDayVat.ActivityCode = System.Convert.ToInt32(outVar);
+                decimal activityCode;
+                if (decimal.TryParse(d.codiceAttivita, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out activityCode))
+                    deviceDayVat.ActivityCode = System.Convert.ToInt32(activityCode);
                 deviceDayVat.NotChargedFreeItem = ParseStringToDecimal(d.nonRiscossoOmmagio);
                 deviceDayVat.NotChargedDCRaSSN = ParseStringToDecimal(d.nonRiscossoDcrassn);
                 deviceDayVat.NotChargedInvoices = ParseStringToDecimal(d.nonRiscossoFatture);
@@ -1035,8 +1031,8 @@ namespace SMART.Alerts.Service
                 // header's save.
                 deviceDayVat.ProgressiveNumber = System.Convert.ToInt32(d.progressivo);
                 deviceDayVat.NotCharged = ParseStringToDecimal(d.nonRiscosso);
-                if (vAT != null)
-                    deviceDayVat.VatId = vAT.VatId;
+                if (vat != null)
+                    deviceDayVat.VatId = vat.VatId;
 
                 deviceDayHeader.AEDeviceDayVatsCollection.Add(deviceDayVat);
             }
@@ -1119,7 +1115,7 @@ namespace SMART.Alerts.Service
 
         private void GetFATSCCookie()
         {
-            string url = String.Format("{0}?v={1}", URL_AE_FATSC, GetMilisecondsSinceJan1st1970());
+            string url = String.Format("{0}?v={1}", URL_AE_FATSC, GetMillisecondsSinceJan1st1970());
             string result = webClient.DownloadString(url);
 
             EnsureCookieExists(url, "FATSC");
@@ -1127,7 +1123,7 @@ namespace SMART.Alerts.Service
 
         private TokenB2BCookieResponse GetTokenB2BCookie()
         {
-            string url = String.Format("{0}?v={1}", URL_AE_TOKENB2BCOOKIE, GetMilisecondsSinceJan1st1970());
+            string url = String.Format("{0}?v={1}", URL_AE_TOKENB2BCOOKIE, GetMillisecondsSinceJan1st1970());
             string result = webClient.DownloadString(url);
 
             string xtoken = webClient.ResponseHeaders["x-token"];
@@ -1137,19 +1133,18 @@ namespace SMART.Alerts.Service
             if (string.IsNullOrEmpty(xb2bcookie))
                 throw new Exception("x-b2bcookie not received.");
 
-            TokenB2BCookieResponse res = new TokenB2BCookieResponse()
+            return new TokenB2BCookieResponse()
             {
                 xtoken = xtoken,
                 xb2bcookie = xb2bcookie
             };
-            return res;
         }
 
         /// <summary>
         /// Milliseconds since the Unix epoch, so 1.5 s after it gives "1500". It is used as the v
         /// query value.
         /// </summary>
-        private string GetMilisecondsSinceJan1st1970()
+        private string GetMillisecondsSinceJan1st1970()
         {
             DateTime dt = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             long result = System.Convert.ToInt64((DateTime.UtcNow - dt).TotalMilliseconds);
@@ -1191,19 +1186,19 @@ namespace SMART.Alerts.Service
             LogCookiesFromHeaders(webClient, URL_AE_LOGIN_HOME, "PostLoginPage");
             LogCookiesFromContainer(webClient, URL_AE_LOGIN_HOME, "PostLoginPage");
 
-            string retj = System.Text.Encoding.UTF8.GetString(bytes);
-            if (!retj.Contains("isSignedIn = \"true\""))
+            string responseHtml = System.Text.Encoding.UTF8.GetString(bytes);
+            if (!responseHtml.Contains("isSignedIn = \"true\""))
                 throw new Exception("Login Failed for user " + login);
             string authToken = "Liferay.authToken = '";
-            int index = retj.IndexOf("Liferay.authToken = '");
+            int index = responseHtml.IndexOf("Liferay.authToken = '");
             if (index < 0)
                 throw new Exception("Login Failed. Could not find AuthKey in response.");
-            if (!retj.Contains("utenzaDiLavoro"))
+            if (!responseHtml.Contains("utenzaDiLavoro"))
                 throw new Exception("Login Failed. Could not find utenzaDiLavoro in response.");
-            if (!retj.Contains("utenzaDiLavoro = \"\""))
+            if (!responseHtml.Contains("utenzaDiLavoro = \"\""))
                 result.IsWorkingUserPreselected = true;
             // The auth key is taken as the 8 characters immediately after the marker.
-            result.AuthKey = retj.Substring(index + authToken.Length, 8);
+            result.AuthKey = responseHtml.Substring(index + authToken.Length, 8);
 
             return result;
         }
@@ -1232,26 +1227,26 @@ namespace SMART.Alerts.Service
 
             LogCookiesFromContainer(webClient, finalUrl, "PostSelectUserType");
 
-            string retj = System.Text.Encoding.UTF8.GetString(bytes);
-            if (!retj.Contains("<div id=\"utenza-2\">") && !(this.company.AEAssigningType == 3))
+            string responseHtml = System.Text.Encoding.UTF8.GetString(bytes);
+            if (!responseHtml.Contains("<div id=\"utenza-2\">") && !(this.company.AEAssigningType == 3))
                 throw new Exception("Cannot select User Type (Me Stesso / Incaricato / etc).");
 
             // Get Codice fiscale del soggetto
             string delegateFC = "";
-            int index = retj.IndexOf(company.AEDelegateFiscalCode + "-");
+            int index = responseHtml.IndexOf(company.AEDelegateFiscalCode + "-");
             if (!(index == -1))
             {
                 // The match keeps the code plus the next 4 characters, starting with the dash, so
                 // a 16-character code yields 20 characters. Without a match the bare code is
                 // returned.
-                delegateFC = retj.Substring(index, company.AEDelegateFiscalCode.Length + 4);
+                delegateFC = responseHtml.Substring(index, company.AEDelegateFiscalCode.Length + 4);
             }
             else
                 delegateFC = company.AEDelegateFiscalCode;
             return delegateFC;
         }
 
-        private void PostSelectAsigneeUser(string authKey, Companies company, string delegateFC)
+        private void PostSelectAssigneeUser(string authKey, Companies company, string delegateFC)
         {
             string url = "https://ivaservizi.agenziaentrate.gov.it/portale/scelta-utenza-lavoro?p_p_id=SceltaUtenzaLavoro_WAR_SceltaUtenzaLavoroportlet&p_p_lifecycle=1&p_p_state=normal&p_p_mode=view&p_p_col_id=column-1&p_p_col_count=1&_SceltaUtenzaLavoro_WAR_SceltaUtenzaLavoroportlet_javax.portlet.action=incarichiAction" + "&p_auth=" + authKey;
             NameValueCollection formParams = new NameValueCollection();
@@ -1284,8 +1279,8 @@ namespace SMART.Alerts.Service
             LogFormParams(formParams, url);
             byte[] bytes = webClient.UploadValues(url, formParams);
             LogCookiesFromContainer(webClient, url, "PostSelectUser - After First Try");
-            string ret = System.Text.Encoding.UTF8.GetString(bytes);
-            LogHelper.LogDebug("Select user result: " + ret);
+            string responseHtml = System.Text.Encoding.UTF8.GetString(bytes);
+            LogHelper.LogDebug("Select user result: " + responseHtml);
 
             //Try to get the session cookies, if it fails, try to select the vat number
             try
@@ -1318,10 +1313,10 @@ namespace SMART.Alerts.Service
         {
             // Keeping the container preserves the session cookies while headers set on the old
             // client are dropped.
-            var tmp = webClient.CookieContainer;
+            var savedCookies = webClient.CookieContainer;
             webClient = null;
             webClient = new CookieAwareWebClient();
-            webClient.CookieContainer = tmp;
+            webClient.CookieContainer = savedCookies;
         }
 
         /// <summary>
@@ -1344,12 +1339,12 @@ namespace SMART.Alerts.Service
                     //If there's a certificate
                     XPCollection<Devices> xpcDevices = new XPCollection<Devices>(unitOfWork, CriteriaOperator.Parse("StoreId.CompanyId = ? AND IsAdEEnabled = ?", company.CompanyId, true));
                     if (xpcDevices == null || xpcDevices.Count == 0) throw new Exception("Test AdE download failed. No device Enabled.");
-                    Devices dv1 = xpcDevices[0];
+                    Devices firstDevice = xpcDevices[0];
 
-                    List<Corrispettivo> downloadedDHders = GetDeviceDayHeaders(dv1);
-                    if (downloadedDHders != null && downloadedDHders.Count > 0)
+                    List<Corrispettivo> downloadedHeaders = GetDeviceDayHeaders(firstDevice);
+                    if (downloadedHeaders != null && downloadedHeaders.Count > 0)
                     {
-                        CorrispettiviDettaglio test = GetDeviceDayVatsWithPlaywright(downloadedDHders[0]).GetAwaiter().GetResult();
+                        CorrispettiviDettaglio test = GetDeviceDayVatsWithPlaywright(downloadedHeaders[0]).GetAwaiter().GetResult();
                     }
                 }
                 else
@@ -1507,8 +1502,7 @@ namespace SMART.Alerts.Service
             {
                 prodCode = "AXON";
             }
-            var newProduct = unitOfWork.FindObject<Products>(CriteriaOperator.Parse("Code= ?", prodCode));
-            return newProduct;
+            return unitOfWork.FindObject<Products>(CriteriaOperator.Parse("Code= ?", prodCode));
         }
     }
 }
