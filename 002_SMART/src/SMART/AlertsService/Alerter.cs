@@ -825,12 +825,12 @@ namespace SMART.AlertsService
                 lastDownloadDate = DateTime.Parse(ERPAPILastDownloadTime.SettingValue);
                 XPCollection<Companies> companies = new XPCollection<Companies>(unitOfWork);
 
-                foreach (Companies ComapnyItem in companies)
+                foreach (Companies company in companies)
                 {
-                    string erpApiKey = ComapnyItem.ErpApiKey;
+                    string erpApiKey = company.ErpApiKey;
                     if (erpApiKey == null || erpApiKey == "")
                     {
-                        LogHelper.LogInfo("No ERP API Key found for company " + ComapnyItem.Name + ". Skipping.");
+                        LogHelper.LogInfo("No ERP API Key found for company " + company.Name + ". Skipping.");
                         continue;
                     }
                     // Days run from the day after the last download up to yesterday. Today is
@@ -1001,7 +1001,7 @@ namespace SMART.AlertsService
                 sFTPManager.Connect();
                 // The manager is given the local CSV folder and the remote directory, and uploads
                 // every file found in the local folder.
-                sFTPManager.UploadAllFilesFromRemoteDirectory();
+                sFTPManager.UploadAllFilesFromLocalDirectory();
                 sFTPManager.Disconnect();
                 LogHelper.LogInfo("All files were sent to SFTP server");
             }
@@ -1017,9 +1017,8 @@ namespace SMART.AlertsService
         {
 
             Models.BravedorReceiptDecoder receiptDecoder = new Models.BravedorReceiptDecoder(deviceFile.FileContent);
-            var receipts = receiptDecoder.GetReceipts();
 
-            return receipts;
+            return receiptDecoder.GetReceipts();
         }
 
         private void CreateReceiptCSV(DeviceFiles deviceFile, string csvFilePath)
@@ -1306,7 +1305,7 @@ namespace SMART.AlertsService
         {
         }
 
-        public void CreateFBReportPDFAndSend(AspNetUsers user, Stores store, DateTime setting)
+        public void CreateFBReportPDFAndSend(AspNetUsers user, Stores store, DateTime fromDate)
         {
             Settings storePath = session.FindObject<Settings>(CriteriaOperator.Parse("SettingName = 'ServerPath'"));
             // A missing ServerPath setting throws here. Each store gets its own folder named after
@@ -1318,9 +1317,9 @@ namespace SMART.AlertsService
                 Directory.CreateDirectory(storeFolderPath);
             }
 
-            // With setting at 2024-05-03 08:00 this covers each day from the 3rd up to the current
+            // With fromDate at 2024-05-03 08:00 this covers each day from the 3rd up to the current
             // time. Every day keeps the 08:00 time of the start value.
-            for (DateTime day = setting; day < DateTime.Now; day = day.AddDays(1))
+            for (DateTime day = fromDate; day < DateTime.Now; day = day.AddDays(1))
             {
                 string filePath = Path.Combine(storeFolderPath, $"{store.Code}-{day:yyyy-MM-dd}.pdf");
 
@@ -1575,10 +1574,10 @@ namespace SMART.AlertsService
             request.Method = "POST";
 
             // Get the request stream and write the xml data to the stream.
-            System.IO.Stream dataStreamResquest = request.GetRequestStream();
+            System.IO.Stream requestStream = request.GetRequestStream();
 
-            dataStreamResquest.Write(data, 0, data.Length);
-            dataStreamResquest.Close();
+            requestStream.Write(data, 0, data.Length);
+            requestStream.Close();
 
             // Get the response from the web service.
             using (var response = (System.Net.HttpWebResponse)request.GetResponse())
@@ -1854,7 +1853,7 @@ namespace SMART.AlertsService
                     decimal totalVoidsVatExcluded = item.Sum(x => x.VoidsVatExcluded);
                     // Net VAT is (sales - returns - voids) * rate / 100. For example (100 - 10 -
                     // 0) * 22 / 100 = 19.80.
-                    decimal totalNetVatValue = item.Sum(x => (x.SalesVatExcluded - x.ReturnsVatExcluded - x.VoidsVatExcluded) * (decimal)(x.VatRate == null ? 0 : x.VatRate / 100));
+                    decimal totalNetVatValue = item.Sum(x => (x.SalesVatExcluded - x.ReturnsVatExcluded - x.VoidsVatExcluded) * (decimal)(x.VatRate == null ? 0 : x.VatRate / VATSCALE));
                     // A matching device day header in the same month with identical totals and
                     // closure number supplies the closure date when the CSV has none.
                     DeviceDayHeaders deviceDayHeaders = unitOfWork.FindObject<DeviceDayHeaders>(CriteriaOperator.Parse("DeviceId=? && GetMonth(CreateTime)=? && GetYear(CreateTime)=? && TotalSalesVatExcluded = ? && TotalNetSalesVatIncluded= ? && TotalReturnsVatExcluded = ? && TotalVoidsVatExcluded = ? && TotalNetVatValue = ? && ClosureNumber = ?", deviceWithSerial.DeviceId, item.Key.FiscalClosureDate.Value.Month, item.Key.FiscalClosureDate.Value.Year, totalSalesVatExcluded, totalNetSalesVatIncluded, totalReturnsVatExcluded, totalVoidsVatExcluded, totalNetVatValue, item.Key.FiscalClosureNumber));
@@ -1878,7 +1877,7 @@ namespace SMART.AlertsService
                         TotalReturnsVatExcluded = item.Sum(x => x.ReturnsVatExcluded),
                         TotalVoidsVatExcluded = item.Sum(x => x.VoidsVatExcluded),
                         StoreId = store,
-                        TotalNetVatValue = item.Sum(x => (x.SalesVatExcluded - x.ReturnsVatExcluded - x.VoidsVatExcluded) * (decimal)(x.VatRate == null ? 0 : x.VatRate / 100)),
+                        TotalNetVatValue = item.Sum(x => (x.SalesVatExcluded - x.ReturnsVatExcluded - x.VoidsVatExcluded) * (decimal)(x.VatRate == null ? 0 : x.VatRate / VATSCALE)),
                         ClosureNumber = item.Key.FiscalClosureNumber.ToString()
                     };
 
@@ -2021,8 +2020,8 @@ namespace SMART.AlertsService
                 taskParameters.GetClosure = true;
             }
 
-            DeviceFiles lot = device.DeviceFilesCollection.Where(df => df.FileType == "RPT" && df.CreateTime.Date == day.Date).FirstOrDefault();
-            if (lot == null)
+            DeviceFiles rpt = device.DeviceFilesCollection.Where(df => df.FileType == "RPT" && df.CreateTime.Date == day.Date).FirstOrDefault();
+            if (rpt == null)
             {
                 taskParameters.GetDGFE = true;
             }
@@ -2055,7 +2054,7 @@ namespace SMART.AlertsService
 
                 System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, zrp.FileName + ".txt"), zrp.FileContent);
                 System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, vat.FileName + ".xml"), vat.FileContent);
-                System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, lot.FileName + ".txt"), lot.FileContent);
+                System.IO.File.WriteAllText(Path.Combine(sFTPSettings.CSVPath, rpt.FileName + ".txt"), rpt.FileContent);
                 SendCSVFiles(sFTPSettings);
             }
         }
@@ -2063,16 +2062,16 @@ namespace SMART.AlertsService
         {
             // The target is the "done" subfolder of inputDir, with the file name kept. File.Move
             // throws if a file with that name is already there.
-            var destinateFile = Path.Combine(inputDir, "done", Path.GetFileName(filePath));
+            var destinationFile = Path.Combine(inputDir, "done", Path.GetFileName(filePath));
 
             //If Done folder doesn't exist create it
-            if (!Directory.Exists(Path.GetDirectoryName(destinateFile)))
+            if (!Directory.Exists(Path.GetDirectoryName(destinationFile)))
             {
-                Directory.CreateDirectory(Path.GetDirectoryName(destinateFile));
+                Directory.CreateDirectory(Path.GetDirectoryName(destinationFile));
 
             }
 
-            File.Move(filePath, destinateFile);
+            File.Move(filePath, destinationFile);
 
         }
     }

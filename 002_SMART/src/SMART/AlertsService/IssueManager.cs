@@ -36,10 +36,10 @@ namespace SMART.AlertsService
         public const string ISSUE_EXPIRED_FISCAL_VISIT = "EFV";
         public const string ISSUE_NO_RECENT_VAT_FILES = "NRV";
 
-        public const string ISSUE_PRINTER_TIME_NOT_SYNCRONIZED = "TNS";
+        public const string ISSUE_PRINTER_TIME_NOT_SYNCHRONIZED = "TNS";
 
 
-        public const string ISSUE_LESS_THEN_6_LOTTERY_CODES = "L6L";
+        public const string ISSUE_LESS_THAN_6_LOTTERY_CODES = "L6L";
         public const string ISSUE_NO_LOTTERY_CODES = "NLC";
         public const string ISSUE_EXPIRING_MEMORY = "EXM";
 
@@ -288,7 +288,7 @@ namespace SMART.AlertsService
 
                     // Expiring window: starts the configured number of days before RTExpiryCD and
                     // ends just before it.
-                    if (double.TryParse(SExpiryLimit.SettingValue.ToString(), out double numberOfDays))
+                    if (double.TryParse(SExpiryLimit.SettingValue, out double numberOfDays))
                         if (DateTime.Now >= rtDeviceStatus.RTExpiryCD.AddDays(-numberOfDays) && DateTime.Now < rtDeviceStatus.RTExpiryCD)
                             CreateIssueIfNotExists(device, ISSUE_EXPIRING_CDCERTIFICATE);
                         else
@@ -341,7 +341,7 @@ namespace SMART.AlertsService
                     {
                         if (SEOFEpson.SettingValue != null)
                         {
-                            if (int.TryParse(SEOFEpson.SettingValue.ToString(), out int closureNumberResetReminder))
+                            if (int.TryParse(SEOFEpson.SettingValue, out int closureNumberResetReminder))
                             {
                                 // Near-limit window for the 2300 limit: with a setting of 50 it
                                 // covers closure numbers 2251 through 2299. This branch and the
@@ -368,7 +368,7 @@ namespace SMART.AlertsService
                     {
                         if (SEOFEpson.SettingValue != null)
                         {
-                            if (int.TryParse(SEOFEpson.SettingValue.ToString(), out int closureNumberResetReminder))
+                            if (int.TryParse(SEOFEpson.SettingValue, out int closureNumberResetReminder))
                             {
                                 if (lastClosureNumber > 2000 - closureNumberResetReminder && lastClosureNumber < 2000)
                                 {
@@ -389,7 +389,7 @@ namespace SMART.AlertsService
                     {
                         if (SEOFEpson.SettingValue != null)
                         {
-                            if (int.TryParse(SEOFEpson.SettingValue.ToString(), out int closureNumberResetReminder))
+                            if (int.TryParse(SEOFEpson.SettingValue, out int closureNumberResetReminder))
                             {
                                 if (lastClosureNumber >= 3000 - closureNumberResetReminder && lastClosureNumber < 3000)
                                 {
@@ -411,7 +411,7 @@ namespace SMART.AlertsService
                 {
                     if (SEOFEpson.SettingValue != null)
                     {
-                        if (int.TryParse(SEOFEpson.SettingValue.ToString(), out int closureNumberResetReminder))
+                        if (int.TryParse(SEOFEpson.SettingValue, out int closureNumberResetReminder))
                         {
                             if (lastClosureNumber >= 3650 - closureNumberResetReminder && lastClosureNumber < 3650)
                             {
@@ -481,7 +481,7 @@ namespace SMART.AlertsService
             {
                 if (rtDeviceStatus.RTOldFileToSend > 0)
                 {
-                    Issues issue = FindOpenOrSuspenedIssue(device, ISSUE_FILES_TO_SEND);
+                    Issues issue = FindOpenOrSuspendedIssue(device, ISSUE_FILES_TO_SEND);
                     if (issue != null)
                     {
                         issue.Description = rtDeviceStatus.RTOldFileToSend.ToString();
@@ -500,7 +500,7 @@ namespace SMART.AlertsService
                 }
                 if (rtDeviceStatus.RTFileRejected > 0)
                 {
-                    Issues issue = FindOpenOrSuspenedIssue(device, ISSUE_FILES_REJECTED);
+                    Issues issue = FindOpenOrSuspendedIssue(device, ISSUE_FILES_REJECTED);
                     if (issue != null)
                     {
                         issue.Description = rtDeviceStatus.RTFileRejected.ToString();
@@ -540,8 +540,8 @@ namespace SMART.AlertsService
         public void CheckDeviceVATandDEPT(Devices device)
         {
             // The function's true result means every VAT matches, so true closes the issue.
-            bool allVATDifferences = (bool)unitOfWork.ExecuteScalar("SELECT dbo.GetDeviceVATDifferences(@p1)", new string[] { "p1" }, new object[] { device.DeviceId });
-            if (allVATDifferences)
+            bool allVATsMatch = (bool)unitOfWork.ExecuteScalar("SELECT dbo.GetDeviceVATDifferences(@p1)", new string[] { "p1" }, new object[] { device.DeviceId });
+            if (allVATsMatch)
                 CloseOpenIssuesByType(device, ISSUE_VAT_DIFF);
             else
                 CreateIssueIfNotExists(device, ISSUE_VAT_DIFF);
@@ -556,9 +556,9 @@ namespace SMART.AlertsService
             RTDeviceStatus rtDeviceStatus = unitOfWork.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId));
             // A missing status row throws a NullReferenceException here and in the lottery check.
             if (rtDeviceStatus.RTPrinterDateTimeDifferance == 0)
-                CloseOpenIssuesByType(device, ISSUE_PRINTER_TIME_NOT_SYNCRONIZED);
+                CloseOpenIssuesByType(device, ISSUE_PRINTER_TIME_NOT_SYNCHRONIZED);
             else
-                CreateIssueIfNotExists(device, ISSUE_PRINTER_TIME_NOT_SYNCRONIZED);
+                CreateIssueIfNotExists(device, ISSUE_PRINTER_TIME_NOT_SYNCHRONIZED);
         }
 
         /// <summary>
@@ -570,17 +570,17 @@ namespace SMART.AlertsService
             RTDeviceStatus rtDeviceStatus = unitOfWork.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId));
             if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount >= 6)
             {
-                CloseOpenIssuesByType(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
+                CloseOpenIssuesByType(device, ISSUE_LESS_THAN_6_LOTTERY_CODES);
                 CloseOpenIssuesByType(device, ISSUE_NO_LOTTERY_CODES);
             }
             else if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount < 6 && rtDeviceStatus.RTInstantLotteryAvailableCodesCount > 0)
             {
                 CloseOpenIssuesByType(device, ISSUE_NO_LOTTERY_CODES);
-                CreateIssueIfNotExists(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
+                CreateIssueIfNotExists(device, ISSUE_LESS_THAN_6_LOTTERY_CODES);
             }
             else if (rtDeviceStatus.RTInstantLotteryAvailableCodesCount == 0)
             {
-                CloseOpenIssuesByType(device, ISSUE_LESS_THEN_6_LOTTERY_CODES);
+                CloseOpenIssuesByType(device, ISSUE_LESS_THAN_6_LOTTERY_CODES);
                 CreateIssueIfNotExists(device, ISSUE_NO_LOTTERY_CODES);
             }
         }
@@ -612,7 +612,7 @@ namespace SMART.AlertsService
                 //check if the transmitted vats match the device/shop setup
                 var departmentsVisible = device.StoreId.BrandId.DepartmentsCollection.Where(x => x.IsVisible && !x.IsDeleted);
                 if (!departmentsVisible.Any()) return;
-                bool allVATDifferences = true;
+                bool allVATsMatch = true;
                 // Only VAT rows with some non-zero amount are checked; each one must match the
                 // rate of a visible, non-deleted department.
                 var allVats = AEDeviceDayHeader.AEDeviceDayVatsCollection.Where(x => (x.SalesVatExcluded != 0 || x.ReturnsVatExcluded != 0 || x.VoidsVatExcluded != 0) || x.NetVatValue != 0);
@@ -621,11 +621,11 @@ namespace SMART.AlertsService
                     var departmentVatExists = departmentsVisible.Where(x => x.VatId.Rate == aeDeviceDayVat.VatRate);
                     if (!departmentVatExists.Any())
                     {
-                        allVATDifferences = false;
+                        allVATsMatch = false;
                         break;
                     }
                 }
-                if (allVATDifferences)
+                if (allVATsMatch)
                     CloseOpenIssuesByType(device, ISSUE_AE_DIFFERENT_VATS);
                 else
                     CreateIssueIfNotExists(device, ISSUE_AE_DIFFERENT_VATS);
@@ -684,7 +684,7 @@ namespace SMART.AlertsService
             if (DateTodayIs >= FirstFiscalDayOfMonthPlusOne)
             {
                 //check if EFV is open or suspended
-                if (FindOpenOrSuspenedIssue(device, ISSUE_EXPIRED_FISCAL_VISIT) != null) return;
+                if (FindOpenOrSuspendedIssue(device, ISSUE_EXPIRED_FISCAL_VISIT) != null) return;
                 CreateIssueIfNotExists(device, ISSUE_EXPIRING_FISCAL_VISIT);
                 // Upgrade changes the type of the same issue record from NFV to EFV, so its open
                 // time is kept.
@@ -694,7 +694,7 @@ namespace SMART.AlertsService
             if (DateTodayIs >= FirstFiscalDayOfMonthMinusOne)
             {
                 //check if EFV is open or suspended
-                if (FindOpenOrSuspenedIssue(device, ISSUE_EXPIRED_FISCAL_VISIT) != null) return;
+                if (FindOpenOrSuspendedIssue(device, ISSUE_EXPIRED_FISCAL_VISIT) != null) return;
                 CreateIssueIfNotExists(device, ISSUE_EXPIRING_FISCAL_VISIT);
                 return;
             }
@@ -756,7 +756,7 @@ namespace SMART.AlertsService
         /// </summary>
         private IEnumerable<(DateTime, int)> GetLastIncreasingSequence(IEnumerable<(DateTime, int)> numbers)
         {
-            List<(DateTime, int)> s = new List<(DateTime, int)>();
+            List<(DateTime, int)> lastSequence = new List<(DateTime, int)>();
             List<(DateTime, int)> curr = new List<(DateTime, int)>();
             int? previousNumber = null;
 
@@ -770,7 +770,7 @@ namespace SMART.AlertsService
                 {
                     // A repeated number ends the current sequence
                     if (curr.Count > 1)
-                        s = new List<(DateTime, int)>(curr);
+                        lastSequence = new List<(DateTime, int)>(curr);
 
                     curr = new List<(DateTime, int)>();
                 }
@@ -778,7 +778,7 @@ namespace SMART.AlertsService
                 {
                     // Keep the current sequence if it has more than one number
                     if (curr.Count > 1)
-                        s = new List<(DateTime, int)>(curr);
+                        lastSequence = new List<(DateTime, int)>(curr);
 
                     // Start a new sequence
                     curr = new List<(DateTime, int)> { number };
@@ -789,9 +789,9 @@ namespace SMART.AlertsService
 
             // Check the last sequence
             if (curr.Count > 1)
-                s = curr;
+                lastSequence = curr;
 
-            return s;
+            return lastSequence;
         }
 
         public void CheckClosureNumberSequence(Devices device)
@@ -815,7 +815,7 @@ namespace SMART.AlertsService
                 IEnumerable<int> possibleClosureNumbers = Enumerable.Range(longestSequence.First().Item2, longestSequence.Last().Item2 - longestSequence.First().Item2 + 1);
 
                 // Get the missing closure numbers
-                List<int> missingClosuresNumber = possibleClosureNumbers.Except(headersInOrder.Select(x => Convert.ToInt32(x.Item2))).ToList();
+                List<int> missingClosuresNumber = possibleClosureNumbers.Except(headersInOrder.Select(x => x.Item2)).ToList();
 
                 if (missingClosuresNumber.Count > 0)
                 {
@@ -831,9 +831,9 @@ namespace SMART.AlertsService
                         }
                         
                         // Iterate over all open and suspended MZR issues
-                        XPCollection<Issues> didIss = new XPCollection<Issues>(unitOfWork);
-                        didIss.Criteria = CriteriaOperator.Parse("DeviceId = ? AND (CloseTime IS NULL OR CloseType = 'S') AND IssueTypeId.IssueTypeId = ?", device, ISSUE_MISSING_CLOSURE);
-                        foreach (Issues issue in didIss)
+                        XPCollection<Issues> missingClosureIssues = new XPCollection<Issues>(unitOfWork);
+                        missingClosureIssues.Criteria = CriteriaOperator.Parse("DeviceId = ? AND (CloseTime IS NULL OR CloseType = 'S') AND IssueTypeId.IssueTypeId = ?", device, ISSUE_MISSING_CLOSURE);
+                        foreach (Issues issue in missingClosureIssues)
                         { 
                             // Use regex to extract the missing closure number from the description
                             Match match = Regex.Match(issue.Description, @"Missing closure number:\s*(\d+)");
@@ -877,8 +877,7 @@ namespace SMART.AlertsService
         {
             // Matches the whole description, so number 12 does not match issue 123. This lookup
             // ignores close state, so a closed issue stops a new one from being created.
-            Issues issue = unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? AND IssueTypeId.IssueTypeId = ? AND Description = ?", device, issueType, $"Missing closure number: {missingClosureNumber}"));
-            return issue;
+            return unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? AND IssueTypeId.IssueTypeId = ? AND Description = ?", device, issueType, $"Missing closure number: {missingClosureNumber}"));
         }
         public void CloseOpenIssuesByClosureNumber(Devices device, string issueType, int closureNumber)
         {
@@ -891,7 +890,7 @@ namespace SMART.AlertsService
 
         public void CreateIssueIfNotExists(Devices device, string issueType)
         {
-            Issues issue = FindOpenOrSuspenedIssue(device, issueType);
+            Issues issue = FindOpenOrSuspendedIssue(device, issueType);
             if (issue == null)
             {
                 issue = CreateIssue(device, issueType);
@@ -900,7 +899,7 @@ namespace SMART.AlertsService
 
         public void UpgradeIssue(Devices device, string issueType)
         {
-            Issues issue = FindOpenOrSuspenedIssue(device, issueType);
+            Issues issue = FindOpenOrSuspendedIssue(device, issueType);
             if (issue != null)
             {
                 switch (issueType)
@@ -913,13 +912,12 @@ namespace SMART.AlertsService
             unitOfWork.CommitChanges();
         }
 
-        private Issues FindOpenOrSuspenedIssue(Devices device, string issueType)
+        private Issues FindOpenOrSuspendedIssue(Devices device, string issueType)
         {
             // A suspended issue (CloseType 'S') counts as existing, so it stops a new one from
             // being created. CloseOpenIssuesByType does not match suspended issues, so it never
             // closes them.
-            Issues issue = unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? and (CloseTime IS NULL OR CloseType='S') AND IssueTypeId.IssueTypeId = ?", device, issueType));
-            return issue;
+            return unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("DeviceId = ? and (CloseTime IS NULL OR CloseType='S') AND IssueTypeId.IssueTypeId = ?", device, issueType));
         }
         private Issues CreateIssue(Devices device, string issueType)
         {
@@ -975,17 +973,16 @@ namespace SMART.AlertsService
 
         public void CreateIssueIfNotExists(Companies company, string issueType)
         {
-            Issues issue = FindOpenOrSuspenedIssue(company, issueType);
+            Issues issue = FindOpenOrSuspendedIssue(company, issueType);
             if (issue == null)
             {
                 issue = CreateIssue(null, issueType, null, null, company);
             }
         }
 
-        private Issues FindOpenOrSuspenedIssue(Companies company, string issueType)
+        private Issues FindOpenOrSuspendedIssue(Companies company, string issueType)
         {
-            Issues issue = unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("CompanyId = ? and (CloseTime IS NULL OR CloseType='S') AND IssueTypeId.IssueTypeId = ?", company, issueType));
-            return issue;
+            return unitOfWork.FindObject<Issues>(CriteriaOperator.Parse("CompanyId = ? and (CloseTime IS NULL OR CloseType='S') AND IssueTypeId.IssueTypeId = ?", company, issueType));
         }
 
 
@@ -999,8 +996,8 @@ namespace SMART.AlertsService
 
         public void CheckAEPasswordExpireTime()
         {
-            XPCollection<Companies> cpmpanies = new XPCollection<Companies>(unitOfWork);
-            foreach (var company in cpmpanies)
+            XPCollection<Companies> companies = new XPCollection<Companies>(unitOfWork);
+            foreach (var company in companies)
             {
                 Issues issue = company.IssuesCollection.FirstOrDefault(i => i.CloseTime == null && i.IssueTypeId.IssueTypeId == ISSUE_AE_INVALID_CREDENTIALS);
                 // Raised 80 days after the password change unless an invalid-credentials issue is

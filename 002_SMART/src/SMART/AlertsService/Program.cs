@@ -12,10 +12,9 @@ namespace SMART.AlertsService
         /// </summary>
         static void Main()
         {
-            ServiceBase[] ServicesToRun;
-            ServicesToRun = new ServiceBase[]
+            ServiceBase[] ServicesToRun = new ServiceBase[]
             {
-                new AlertsService.Service1()
+                new Service1()
             };
             // Blocks until the service stops; it is meant to be started by the service host, not
             // run directly.

@@ -115,12 +115,12 @@ namespace SMART.AlertsService
         /// </summary>
         private void GenerateIssues()
         {
-            IssueManager db = null;
+            IssueManager issueManager = null;
             try
             {
                 LogHelper.LogInfo("Starting generating issues.");
-                db = new IssueManager();
-                db.CheckAllDevices();
+                issueManager = new IssueManager();
+                issueManager.CheckAllDevices();
                 LogHelper.LogInfo("Finished generating issues.");
             }
             catch(Exception ex)
@@ -129,9 +129,9 @@ namespace SMART.AlertsService
                 // to the local log.
                 try
                 {
-                    // db is still null if the IssueManager constructor threw, so this throws and
+                    // issueManager is still null if the IssueManager constructor threw, so this throws and
                     // falls to the local log.
-                    db.SaveLogToDatabase("ISSUE_MANAGER", "CREATE_ISSUE", ex.Message, 1); // 1 = error level
+                    issueManager.SaveLogToDatabase("ISSUE_MANAGER", "CREATE_ISSUE", ex.Message, 1); // 1 = error level
                 }
                 catch(Exception)
                 {
@@ -363,7 +363,7 @@ namespace SMART.AlertsService
         {
             public string mailAddress;
             public string description;
-            public List<System.Net.Mail.Attachment> attachmens = new List<System.Net.Mail.Attachment>();
+            public List<System.Net.Mail.Attachment> attachments = new List<System.Net.Mail.Attachment>();
         }
 
         #endregion

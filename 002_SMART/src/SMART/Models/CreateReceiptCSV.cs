@@ -128,8 +128,7 @@ namespace SMART.Models
         public List<Receipt> DecodeReceipt(DeviceFiles deviceFile)
         {
             BravedorReceiptDecoder decoder = new BravedorReceiptDecoder(deviceFile.FileContent);
-            var r = decoder.GetReceipts();
-            return r;
+            return decoder.GetReceipts();
         }
 
         /// <summary>
@@ -157,7 +156,7 @@ namespace SMART.Models
             {
                 var sftpManager = new SFTPManager(sftpSettings.SFTPURL, sftpSettings.SFTPPort, sftpSettings.SFTPUserName, sftpSettings.SFTPPassword, sftpSettings.CSVPath, sftpSettings.SFTPRemoteDirectory);
                 sftpManager.Connect();
-                sftpManager.UploadAllFilesFromRemoteDirectory();
+                sftpManager.UploadAllFilesFromLocalDirectory();
                 sftpManager.Disconnect();
                 LogHelper.LogInfo("All files were sent to SFTP server");
             }

@@ -425,7 +425,7 @@ namespace SMART.Models
                         {
                             // Takes the first word of the line before the dashes; an empty line
                             // there throws on lineArr[0].
-                            var mpNameLine = lines[lineIndex - 1]; ;
+                            var mpNameLine = lines[lineIndex - 1];
                             var lineArr = mpNameLine.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             receipt.MPName = lineArr[0];
                             lineIndex = 0;

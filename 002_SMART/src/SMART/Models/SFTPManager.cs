@@ -17,16 +17,16 @@ namespace SMART.Models
         private int port = 22; // Default SFTP port
         private string username;
         private string password;
-        private string localFilePath;
+        private string localDirectory;
         private string remoteDirectory;
 
-        public SFTPManager(string host, int port, string username, string password, string localFilePath, string remoteDirectory)
+        public SFTPManager(string host, int port, string username, string password, string localDirectory, string remoteDirectory)
         {
             this.host = host;
             this.port = port;
             this.username = username;
             this.password = password;
-            this.localFilePath = localFilePath;
+            this.localDirectory = localDirectory;
             this.remoteDirectory = remoteDirectory;
         }
 
@@ -39,14 +39,14 @@ namespace SMART.Models
             Alerts.LogHelper.LogInfo("Connected to SFTP server.");
         }
 
-        public void UploadAllFilesFromRemoteDirectory()
+        public void UploadAllFilesFromLocalDirectory()
         {
             // Any exception stops the whole loop: files after the failing one are neither uploaded
             // nor moved, and remain for the next run.
             try
             {
-                // get all files from localFilePath
-                string[] files = System.IO.Directory.GetFiles(localFilePath);
+                // get all files from localDirectory
+                string[] files = System.IO.Directory.GetFiles(localDirectory);
 
                 // upload all files to remoteDirectory
                 foreach (string file in files)
@@ -63,7 +63,7 @@ namespace SMART.Models
                     }
 
                     // move file to done folder
-                    Utils.MoveFileToDoneFolder(file, localFilePath + "\\done\\");
+                    Utils.MoveFileToDoneFolder(file, localDirectory + "\\done\\");
                 }
             }
             catch (Exception ex)
@@ -77,24 +77,24 @@ namespace SMART.Models
         public void UploadFile(string file)
         {
             // The name is given without extension and ".csv" is appended, so "A1" becomes "A1.csv"
-            // under localFilePath.
+            // under localDirectory.
             try
             {
                 // valore fisso aggiungere alla fine di ogni file daemon
                 file += ".csv";
 
-                string localFile = Path.Combine(localFilePath, file);
+                string localFile = Path.Combine(localDirectory, file);
                 // open file
                 using (FileStream fileStream = new FileStream(localFile, FileMode.Open))
                 {
                     // upload file
-                    string remoteFilePath = remoteDirectory + "/" + file.Replace(localFilePath, "");
+                    string remoteFilePath = remoteDirectory + "/" + file.Replace(localDirectory, "");
                     client.UploadFile(fileStream, remoteFilePath);
                     Alerts.LogHelper.LogInfo("File uploaded to " + remoteDirectory + file);
                 }
 
                 // move file to done folder
-                Utils.MoveFileToDoneFolder(localFile, localFilePath + "\\done\\");
+                Utils.MoveFileToDoneFolder(localFile, localDirectory + "\\done\\");
             }
             catch (Exception ex)
             {

@@ -63,7 +63,7 @@ namespace SMART.Models
                 // Axon VAT files have their result content cleaned before it is stored, so the
                 // stored ResultFileContent never holds the "<<n_ID.XML>>" markers. A file with no
                 // result yet has nothing to clean.
-                if (device.ProductId.ProducerId.Code.ToUpper() == "AXN" && file.FileType == "VAT" && file.ResultFileContent != null)  SantizeAxonVatDeviceFile(file);
+                if (device.ProductId.ProducerId.Code.ToUpper() == "AXN" && file.FileType == "VAT" && file.ResultFileContent != null)  SanitizeAxonVatDeviceFile(file);
 
                 DeviceFiles deviceFile = null;
 
@@ -156,7 +156,7 @@ namespace SMART.Models
                                     {
                                         case "RTP":
                                             RCHResponse rtStatus3 = SMART.Models.XmlManager<RCHResponse>.Deserialize(file.FileContent);
-                                            SavRCHRTStatusToDatabase(unitOfWork, device, rtStatus3, file);
+                                            SaveRCHRTStatusToDatabase(unitOfWork, device, rtStatus3, file);
                                             break;
                                     }
                                     break;
@@ -195,7 +195,7 @@ namespace SMART.Models
                                     break;
                                 case "RCH":
                                     RCHResponse rchResponse = SMART.Models.XmlManager<RCHResponse>.Deserialize(file.FileContent);
-                                    SavRCHFPStatusToDatabase(unitOfWork, device, rchResponse, file);
+                                    SaveRCHFPStatusToDatabase(unitOfWork, device, rchResponse, file);
                                     break;
                                 case "DTR":
                                     DitronFPStatusResponse dtrResponse = SMART.Models.XmlManager<DitronFPStatusResponse>.Deserialize(file.FileContent);
@@ -383,14 +383,13 @@ namespace SMART.Models
             // char (4 - 5) - percentuale utilizzo E.J.
             // char (6 - 7) - progressivo scheda E.J.
             // char (8) - dimensione del D.G.F.E.
-            string s = dgfeInfo;
             RTDGFEStatus dgfeStatus = new RTDGFEStatus();
-            dgfeStatus.Operator = s.Substring(0, 2);
-            dgfeStatus.EJStatus = s.Substring(2, 1);
-            dgfeStatus.EJPercentageUtilisation = s.Substring(3, 2);
-            dgfeStatus.EJCardSequenceNumber = s.Substring(5, 2);
-            dgfeStatus.Size = s.Substring(7, 1);
-            dgfeStatus.NU = s.Substring(8, 1);
+            dgfeStatus.Operator = dgfeInfo.Substring(0, 2);
+            dgfeStatus.EJStatus = dgfeInfo.Substring(2, 1);
+            dgfeStatus.EJPercentageUtilisation = dgfeInfo.Substring(3, 2);
+            dgfeStatus.EJCardSequenceNumber = dgfeInfo.Substring(5, 2);
+            dgfeStatus.Size = dgfeInfo.Substring(7, 1);
+            dgfeStatus.NU = dgfeInfo.Substring(8, 1);
 
             return dgfeStatus;
         }
@@ -446,7 +445,7 @@ namespace SMART.Models
             unitofWork.CommitChanges();
         }
 
-        private void SantizeAxonVatDeviceFile(DeviceFile file)
+        private void SanitizeAxonVatDeviceFile(DeviceFile file)
         {
             // Removes every "<<digits_ID.XML>>" marker, then the trailing 'K' characters, then the
             // trailing 'O' characters. A result that ends in "OK" therefore loses those two
@@ -526,8 +525,8 @@ namespace SMART.Models
 
             // Both certificate expiries come from the one certValidTo date, in "dd/MM/yyyy"
             // format.
-            deviceStatus.RTExpiryCD = Utils.ConverStringToDateTime(rtStatus.certValidTo, "dd/MM/yyyy");
-            deviceStatus.RTExpiryCA = Utils.ConverStringToDateTime(rtStatus.certValidTo, "dd/MM/yyyy");
+            deviceStatus.RTExpiryCD = Utils.ConvertStringToDateTime(rtStatus.certValidTo, "dd/MM/yyyy");
+            deviceStatus.RTExpiryCA = Utils.ConvertStringToDateTime(rtStatus.certValidTo, "dd/MM/yyyy");
 
             switch (rtStatus.demoMode)
             {
@@ -616,18 +615,18 @@ namespace SMART.Models
 
             // printerStatus must render to at least 5 characters. A shorter value throws
             // IndexOutOfRangeException.
-            if (fpStatus.addInfo.printerStatus.ToString()[0] == '1' || fpStatus.addInfo.printerStatus.ToString()[1] == '1')
+            if (fpStatus.addInfo.printerStatus[0] == '1' || fpStatus.addInfo.printerStatus[1] == '1')
                 fpStatusStr = fpStatusStr + "3"; //  Periferica Scollegata
             else
-                if (fpStatus.addInfo.printerStatus.ToString()[2] == '1')
+                if (fpStatus.addInfo.printerStatus[2] == '1')
                 fpStatusStr = fpStatusStr + "2"; //  Sportello Aperto
             else
                 fpStatusStr = fpStatusStr + "0";
 
-            if (fpStatus.addInfo.printerStatus.ToString()[3] == '1')
+            if (fpStatus.addInfo.printerStatus[3] == '1')
                 fpStatusStr = fpStatusStr + "5"; //  BlackBox coperchio aperto
             else
-                if (fpStatus.addInfo.printerStatus.ToString()[4] == '1')
+                if (fpStatus.addInfo.printerStatus[4] == '1')
                 fpStatusStr = fpStatusStr + "1"; //  BlackBox quasi pieno
             else
                 fpStatusStr = fpStatusStr + "0";
@@ -748,7 +747,7 @@ namespace SMART.Models
 
         }
 
-        private void SavRCHFPStatusToDatabase(UnitOfWork unitOfWork, DataLayer.DevMon.Devices device, RCHResponse status, DeviceFile file)
+        private void SaveRCHFPStatusToDatabase(UnitOfWork unitOfWork, DataLayer.DevMon.Devices device, RCHResponse status, DeviceFile file)
         {
             // Updates the first FP status the device has, or creates one. Only the raw reply and
             // the firmware are taken from an RCH reply.
@@ -944,12 +943,12 @@ namespace SMART.Models
             rtDeviceStatus.RTFileToSend = rtStatusAddInfo.rtFileToSend;
             rtDeviceStatus.RTOldFileToSend = rtStatusAddInfo.rtOldFileToSend;
             rtDeviceStatus.RTFileRejected = rtStatusAddInfo.rtFileRejected;
-            rtDeviceStatus.RTExpiryCD = Utils.ConverStringToDateTime(rtStatusAddInfo.rtExpiryCD, "yyyyMMdd");
-            rtDeviceStatus.RTExpiryCA = Utils.ConverStringToDateTime(rtStatusAddInfo.rtExpiryCA, "yyyyMMdd");
+            rtDeviceStatus.RTExpiryCD = Utils.ConvertStringToDateTime(rtStatusAddInfo.rtExpiryCD, "yyyyMMdd");
+            rtDeviceStatus.RTExpiryCA = Utils.ConvertStringToDateTime(rtStatusAddInfo.rtExpiryCA, "yyyyMMdd");
             rtDeviceStatus.RTTrainingMode = Convert.ToChar(rtStatusAddInfo.rtTrainingMode);
 
 
-            rtDeviceStatus.RTInstantLotteryActivationDate = Utils.ConverStringToDateTime(rtStatusAddInfo.rtInstantLotteryActivationDate, "ddMMyy");
+            rtDeviceStatus.RTInstantLotteryActivationDate = Utils.ConvertStringToDateTime(rtStatusAddInfo.rtInstantLotteryActivationDate, "ddMMyy");
             rtDeviceStatus.RTPrinterDateTimeDifferance = rtStatusAddInfo.rtPrinterDateTimeDifferance;
             rtDeviceStatus.RTInstantLotteryAvailableCodesCount = rtStatusAddInfo.rtInstantLotteryAvailableCodesCount;
             rtDeviceStatus.RTInstantLotteryVersion = rtStatusAddInfo.rtInstantLotteryVersion;
@@ -963,8 +962,8 @@ namespace SMART.Models
 
             // The next fiscal visit only moves forward: an earlier date from the device never
             // replaces a later stored one. A date that fails to parse (MinValue) is ignored.
-            DateTime npdv = Utils.ConverStringToDateTime(rtStatusAddInfo.rtNextFiscalVisit, "ddMMyy");
-            if (npdv != DateTime.MinValue && rtDeviceStatus.RTNextFiscalVisit <= npdv) rtDeviceStatus.RTNextFiscalVisit = npdv;
+            DateTime nextFiscalVisit = Utils.ConvertStringToDateTime(rtStatusAddInfo.rtNextFiscalVisit, "ddMMyy");
+            if (nextFiscalVisit != DateTime.MinValue && rtDeviceStatus.RTNextFiscalVisit <= nextFiscalVisit) rtDeviceStatus.RTNextFiscalVisit = nextFiscalVisit;
 
         }
         /// <summary>
@@ -1024,29 +1023,29 @@ IF @@ROWCOUNT = 0
 
 
                 sqlConn = new SqlConnection(XpoHelper.ConnectionString);
-                SqlCommand result = new SqlCommand(strSql, sqlConn);
+                SqlCommand sqlCommand = new SqlCommand(strSql, sqlConn);
 
-                result.Parameters.AddWithValue("@DeviceId", device.DeviceId);
-                result.Parameters.AddWithValue("@ReadTime", now);
-                result.Parameters.AddWithValue("@LastReadAttemptTime", now);
-                result.Parameters.AddWithValue("@LastReadResultMessage", "OK");
-                result.Parameters.AddWithValue("@RTRawStatusValue", deviceFile.FileContent);
-                result.Parameters.AddWithValue("@LastCommand", rtStatusAddInfo.lastCommand);
-                result.Parameters.AddWithValue("@RTType", Convert.ToChar(rtStatusAddInfo.rtType));
-                result.Parameters.AddWithValue("@RTMainStatus", rtStatusAddInfo.rtMainStatus);
-                result.Parameters.AddWithValue("@RTSubStatus", rtStatusAddInfo.rtSubStatus);
-                result.Parameters.AddWithValue("@RTDailyOpen", rtStatusAddInfo.rtDailyOpen);
-                result.Parameters.AddWithValue("@RTNoWorkingPeriod", rtStatusAddInfo.rtNoWorkingPeriod);
-                result.Parameters.AddWithValue("@RTFileToSend", rtStatusAddInfo.rtFileToSend);
-                result.Parameters.AddWithValue("@RTOldFileToSend", rtStatusAddInfo.rtOldFileToSend);
-                result.Parameters.AddWithValue("@RTFileRejected", rtStatusAddInfo.rtFileRejected);
-                result.Parameters.AddWithValue("@RTExpiryCD", Utils.ConverStringToDateTime(rtStatusAddInfo.rtExpiryCD, "yyyyMMdd"));
-                result.Parameters.AddWithValue("@RTExpiryCA", Utils.ConverStringToDateTime(rtStatusAddInfo.rtExpiryCA, "yyyyMMdd"));
-                result.Parameters.AddWithValue("@RTTrainingMode", Convert.ToChar(rtStatusAddInfo.rtTrainingMode));
+                sqlCommand.Parameters.AddWithValue("@DeviceId", device.DeviceId);
+                sqlCommand.Parameters.AddWithValue("@ReadTime", now);
+                sqlCommand.Parameters.AddWithValue("@LastReadAttemptTime", now);
+                sqlCommand.Parameters.AddWithValue("@LastReadResultMessage", "OK");
+                sqlCommand.Parameters.AddWithValue("@RTRawStatusValue", deviceFile.FileContent);
+                sqlCommand.Parameters.AddWithValue("@LastCommand", rtStatusAddInfo.lastCommand);
+                sqlCommand.Parameters.AddWithValue("@RTType", Convert.ToChar(rtStatusAddInfo.rtType));
+                sqlCommand.Parameters.AddWithValue("@RTMainStatus", rtStatusAddInfo.rtMainStatus);
+                sqlCommand.Parameters.AddWithValue("@RTSubStatus", rtStatusAddInfo.rtSubStatus);
+                sqlCommand.Parameters.AddWithValue("@RTDailyOpen", rtStatusAddInfo.rtDailyOpen);
+                sqlCommand.Parameters.AddWithValue("@RTNoWorkingPeriod", rtStatusAddInfo.rtNoWorkingPeriod);
+                sqlCommand.Parameters.AddWithValue("@RTFileToSend", rtStatusAddInfo.rtFileToSend);
+                sqlCommand.Parameters.AddWithValue("@RTOldFileToSend", rtStatusAddInfo.rtOldFileToSend);
+                sqlCommand.Parameters.AddWithValue("@RTFileRejected", rtStatusAddInfo.rtFileRejected);
+                sqlCommand.Parameters.AddWithValue("@RTExpiryCD", Utils.ConvertStringToDateTime(rtStatusAddInfo.rtExpiryCD, "yyyyMMdd"));
+                sqlCommand.Parameters.AddWithValue("@RTExpiryCA", Utils.ConvertStringToDateTime(rtStatusAddInfo.rtExpiryCA, "yyyyMMdd"));
+                sqlCommand.Parameters.AddWithValue("@RTTrainingMode", Convert.ToChar(rtStatusAddInfo.rtTrainingMode));
 
 
                 sqlConn.Open();
-                result.ExecuteNonQuery();
+                sqlCommand.ExecuteNonQuery();
           
             }
             finally
@@ -1262,7 +1261,7 @@ IF @@ROWCOUNT = 0
             }
         }
 
-        private void SavRCHRTStatusToDatabase(UnitOfWork unitOfWork, SMART.DataLayer.DevMon.Devices device, RCHResponse rtStatus, DeviceFile deviceFile)
+        private void SaveRCHRTStatusToDatabase(UnitOfWork unitOfWork, SMART.DataLayer.DevMon.Devices device, RCHResponse rtStatus, DeviceFile deviceFile)
         {
             RTDeviceStatus rtDeviceStatus = device.RTDeviceStatusCollection.FirstOrDefault();
             if (rtDeviceStatus == null)
@@ -1355,8 +1354,8 @@ IF @@ROWCOUNT = 0
             rtDeviceStatus.RTFileToSend = Convert.ToInt32(rtServerStatusAddInfo.rtFileToSend);
             rtDeviceStatus.RTOldFileToSend = Convert.ToInt32(rtServerStatusAddInfo.rtOldFileToSend);
             rtDeviceStatus.RTFileRejected = Convert.ToInt32(rtServerStatusAddInfo.rtFileRejected);
-            rtDeviceStatus.RTExpiryCD = Utils.ConverStringToDateTime(rtServerStatusAddInfo.rtExpiryCD, "yyyyMMdd");
-            rtDeviceStatus.RTExpiryCA = Utils.ConverStringToDateTime(rtServerStatusAddInfo.rtExpiryCA, "yyyyMMdd");
+            rtDeviceStatus.RTExpiryCD = Utils.ConvertStringToDateTime(rtServerStatusAddInfo.rtExpiryCD, "yyyyMMdd");
+            rtDeviceStatus.RTExpiryCA = Utils.ConvertStringToDateTime(rtServerStatusAddInfo.rtExpiryCA, "yyyyMMdd");
             rtDeviceStatus.RTTrainingMode = Convert.ToChar(rtServerStatusAddInfo.rtTrainingMode);
         }
 
@@ -1971,8 +1970,7 @@ IF @@ROWCOUNT = 0
         /// </summary>
         private void SaveLogToDatabase(string operationId, string dataType, string message, byte level)
         {
-            Session session = null;
-            session = XpoHelper.GetNewSession();
+            Session session = XpoHelper.GetNewSession();
             ApplicationLog applicationLog = new ApplicationLog(session);
             applicationLog.OperationId = operationId;
             applicationLog.ApplicationLogType = dataType;
@@ -2136,7 +2134,7 @@ IF @@ROWCOUNT = 0
 
 
                     int aliquotaVatIndex = 0;
-                    aliquotaVatIndex = Convert.ToInt32(i);
+                    aliquotaVatIndex = i;
                     if (aliquotaVatIndex < 0)
                     {
                     }
@@ -2206,8 +2204,8 @@ IF @@ROWCOUNT = 0
                     // Each department is a '/'-separated record. Field 3 is the name, field 4 the
                     // VAT index, and character 7 of field 9 the sales type. Only VAT indexes from
                     // 1 to 12 are saved.
-                    string[] fileDepatment = rtStatus.DepartmentData[i - 1].Split('/');
-                    vatIndex = Convert.ToInt32(fileDepatment[4]);
+                    string[] departmentFields = rtStatus.DepartmentData[i - 1].Split('/');
+                    vatIndex = Convert.ToInt32(departmentFields[4]);
                     if (vatIndex > 12 || vatIndex < 1)
                     {
                     }
@@ -2224,7 +2222,7 @@ IF @@ROWCOUNT = 0
                         {
                             if (deviceDepartment != null)
                             {
-                                deviceDepartment.DepartmentName = fileDepatment[3];
+                                deviceDepartment.DepartmentName = departmentFields[3];
                                 deviceDepartment.VatIndex = vatIndex;
                             }
                             else
@@ -2232,13 +2230,13 @@ IF @@ROWCOUNT = 0
                                 deviceDepartment = new DeviceDepartments(unitOfWork);
                                 deviceDepartment.DeviceId = device;
                                 deviceDepartment.DepartmentIndex = departmentIndex;
-                                deviceDepartment.DepartmentName = fileDepatment[3];
+                                deviceDepartment.DepartmentName = departmentFields[3];
                                 deviceDepartment.VatIndex = vatIndex;
                             }
 
-                            string tempSubF = fileDepatment[9];
+                            string salesTypeField = departmentFields[9];
 
-                            deviceDepartment.SalesType = tempSubF?.ElementAt(7).ToString();
+                            deviceDepartment.SalesType = salesTypeField?.ElementAt(7).ToString();
 
 
                             int producerVatId = GetProducerVatId(unitOfWork, device, vatIndex);
@@ -2456,8 +2454,8 @@ IF @@ROWCOUNT = 0
             XmlNodeList nodeVatsStatusList = xmlDoc.GetElementsByTagName("dailyClosureResult");
             foreach (XmlNode vatsNode in nodeVatsStatusList)
             {
-                string tempStr = "<dailyClosureResult>" + vatsNode.InnerXml + "</dailyClosureResult>";
-                DitronRTDayVatsResponse vats = SMART.Models.XmlManager<DitronRTDayVatsResponse>.Deserialize(tempStr);
+                string dailyClosureXml = "<dailyClosureResult>" + vatsNode.InnerXml + "</dailyClosureResult>";
+                DitronRTDayVatsResponse vats = SMART.Models.XmlManager<DitronRTDayVatsResponse>.Deserialize(dailyClosureXml);
                 if (vats != null)
                 {
                     // The result file name is rebuilt as serial-time-closure-ESITO-operation.XML.
@@ -2485,8 +2483,8 @@ IF @@ROWCOUNT = 0
                 // gives the index and the second the rate. Text that does not parse leaves the
                 // index at 0 and the rate at 0.
                 string[] fields = printerResponse.Split(',');
-                string[] subFields = fields[0].ToString().Split('=');
-                string[] subFields2 = fields[1].ToString().Split('=');
+                string[] subFields = fields[0].Split('=');
+                string[] subFields2 = fields[1].Split('=');
                 int vatIndex = -1;
                 int.TryParse(subFields[1], out vatIndex);
                 int producerVatId = GetProducerVatId(unitOfWork, device, vatIndex);

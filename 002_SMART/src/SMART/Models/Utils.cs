@@ -15,7 +15,7 @@ namespace SMART.Models
     {
 
 
-        public static DateTime ConverStringToDateTime(string dateTime, string format)
+        public static DateTime ConvertStringToDateTime(string dateTime, string format)
         {
             // Any parse failure, including a null input, yields DateTime.MinValue rather than an
             // exception, so callers must treat that value as "unparsed".

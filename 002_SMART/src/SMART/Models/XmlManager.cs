@@ -91,12 +91,12 @@ namespace SMART.Models
             }
         }
 
-        private static TextWriter GetStringWriter(XmlManager<T>.EncodingType encodingType)
+        private static TextWriter GetStringWriter(EncodingType encodingType)
         {
             switch (encodingType)
             {
-                case XmlManager<T>.EncodingType.Utf8:
-                    return new XmlManager<T>.Utf8StringWriter();
+                case EncodingType.Utf8:
+                    return new Utf8StringWriter();
                 default:
                     return new StringWriter();
             }
@@ -121,13 +121,13 @@ namespace SMART.Models
         /// </summary>
         public static T Deserialize(byte[] obj)
         {
-            StreamReader sw = null;
+            StreamReader reader = null;
             try
             {
                 var serializer = new XmlSerializer(typeof(T));
                 // StreamReader detects the encoding from a byte order mark, else reads as UTF-8.
-                sw = new StreamReader(new MemoryStream(obj));
-                return (T)serializer.Deserialize(sw);
+                reader = new StreamReader(new MemoryStream(obj));
+                return (T)serializer.Deserialize(reader);
             }
             catch (Exception ex)
             {
@@ -136,8 +136,8 @@ namespace SMART.Models
             }
             finally
             {
-                if (sw != null)
-                    sw.Close();
+                if (reader != null)
+                    reader.Close();
             }
         }
     }

@@ -134,19 +134,15 @@ namespace SMART.Models.RT
 
         private string rtInstantLotteryActivationDateField;
 
-        /// <summary>
-        /// The field names differ from the property names; only the property name matters for the
-        /// XML.
-        /// </summary>
         private int rtPrinterDateTimeDifferanceField;
 
-        private int rtNumberOfInstantLotteryCodesField;
+        private int rtInstantLotteryAvailableCodesCountField;
 
-        private int rtVersionOfInstantLotteryField;
+        private int rtInstantLotteryVersionField;
 
-        private int rtRequestResultField;
+        private int rtInstantLotteryResultCodeField;
 
-        private string rtSubErrorRequestResultField;
+        private string rtInstantLotterySubErrorResultCodeField;
 
         private string rtVatCodeActivationField;
 
@@ -358,18 +354,17 @@ namespace SMART.Models.RT
         }
 
         /// <summary>
-        /// Read from element rtInstantLotteryAvailableCodesCount, backed by the field named for
-        /// code count.
+        /// Read from element rtInstantLotteryAvailableCodesCount.
         /// </summary>
         public int rtInstantLotteryAvailableCodesCount
         {
             get
             {
-                return this.rtNumberOfInstantLotteryCodesField;
+                return this.rtInstantLotteryAvailableCodesCountField;
             }
             set
             {
-                this.rtNumberOfInstantLotteryCodesField = value;
+                this.rtInstantLotteryAvailableCodesCountField = value;
             }
         }
 
@@ -377,26 +372,26 @@ namespace SMART.Models.RT
         {
             get
             {
-                return this.rtVersionOfInstantLotteryField;
+                return this.rtInstantLotteryVersionField;
             }
             set
             {
-                this.rtVersionOfInstantLotteryField = value;
+                this.rtInstantLotteryVersionField = value;
             }
         }
 
         /// <summary>
-        /// Read from element rtInstantLotteryResultCode, backed by the request result field.
+        /// Read from element rtInstantLotteryResultCode.
         /// </summary>
         public int rtInstantLotteryResultCode
         {
             get
             {
-                return this.rtRequestResultField;
+                return this.rtInstantLotteryResultCodeField;
             }
             set
             {
-                this.rtRequestResultField = value;
+                this.rtInstantLotteryResultCodeField = value;
             }
         }
 
@@ -407,11 +402,11 @@ namespace SMART.Models.RT
         {
             get
             {
-                return this.rtSubErrorRequestResultField;
+                return this.rtInstantLotterySubErrorResultCodeField;
             }
             set
             {
-                this.rtSubErrorRequestResultField = value;
+                this.rtInstantLotterySubErrorResultCodeField = value;
             }
         }
 
