@@ -77,8 +77,8 @@ namespace SMART.AlertsService
         private void ReadSettings()
         {
             // If the setting is missing or not a number, the default of 3 days is kept.
-            if (!int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'AELastFileMaxAgeDays'"), out AELastFileMaxAgeDays))
-                AELastFileMaxAgeDays = 3;
+            if (int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'AELastFileMaxAgeDays'"), out int maxAgeDays))
+                AELastFileMaxAgeDays = maxAgeDays;
         }
 
         /// <summary>
@@ -719,8 +719,8 @@ namespace SMART.AlertsService
         {
             int corruptedFileRetryCount = 10;
             // A missing or non-numeric setting keeps the default of 10.
-            if (!int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'MaxCorruptedFileRetries'"), out corruptedFileRetryCount))
-                corruptedFileRetryCount = 10;
+            if (int.TryParse((string)unitOfWork.ExecuteScalar("SELECT SettingValue FROM Settings WHERE SettingName = 'MaxCorruptedFileRetries'"), out int maxRetries))
+                corruptedFileRetryCount = maxRetries;
 
             XPQuery<DeviceFiles> querydFiles = unitOfWork.Query<DeviceFiles>();
             // Only corrupted files with no existing issue get a new one, so a file is never
