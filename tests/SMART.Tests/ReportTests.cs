@@ -146,12 +146,22 @@ namespace SMART.Tests
             {
                 using (var uow = XpoHelper.GetNewUnitOfWork())
                 {
-                    var device = Scene(uow, smtp, out var account);
-                    new RTDeviceStatus(uow) { DeviceId = device, ReadTime = DateTime.Now };
-                    new Devices(uow) { StoreId = device.StoreId, SerialNumber = "99MEX000002", IsEnabled = true, CreateTime = DateTime.Now };
+                    Scene(uow, smtp, out var account);
                     new Licenses(uow) { AccountId = account, EndDay = DateTime.Now.AddDays(30), DeviceCount = 10 };
                     Setting(uow, account, "NewDeviceAlertEmail", "ops@test.local");
                     Setting(uow, account, "FeesBalancingLastReportTime", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    uow.CommitChanges();
+                }
+
+                // The only new device has no status yet: no mail, and the 24-hour gap does not start.
+                ServiceSteps.Run("GenerateReport");
+                Assert.Empty(smtp.WaitFor(1, 1500));
+                using (var uow = XpoHelper.GetNewUnitOfWork())
+                {
+                    Assert.Null(uow.GetObjectByKey<Accounts>(1).LastNewEmailSentTime);
+                    var device = uow.FindObject<Devices>(CriteriaOperator.Parse("SerialNumber = '99MEX000001'"));
+                    new RTDeviceStatus(uow) { DeviceId = device, ReadTime = DateTime.Now };
+                    new Devices(uow) { StoreId = device.StoreId, SerialNumber = "99MEX000002", IsEnabled = true, CreateTime = DateTime.Now };
                     uow.CommitChanges();
                 }
 

@@ -488,7 +488,9 @@ namespace SMART.AlertsService
                 // be reported on two runs if they are more than 24 hours apart.
                 newDevices.Criteria = CriteriaOperator.Parse("CreateTime >= ? AND CreateTime <= ? ", DateTime.Now.Date.AddDays(-1), DateTime.Now);
 
-                if (CanSendDevicesEmail(account) && newDevices.Count > 0)
+                // Only new devices with an RTDeviceStatus row are listed, so until one has it no
+                // mail is sent and the 24-hour gap does not start.
+                if (CanSendDevicesEmail(account) && newDevices.Any(device => session.FindObject<RTDeviceStatus>(CriteriaOperator.Parse("DeviceId = ?", device.DeviceId)) != null))
                 {
                     SendNewDeviceEmail(account);
                     account.LastNewEmailSentTime = DateTime.Now;
